@@ -22,6 +22,9 @@ namespace libemnema {
 			LinkLocal_StateFull = 9,
 			LinkLocal_Static = 10,
 			LinkLocal_StateLess = 12,
+			// The names the config display uses
+			LinkLocal_StateFul = LinkLocal_StateFull,
+			LinkLocal_StateInfo = LinkLocal_StateLess,
 		};
 		/// <summary>
 		/// IPv4 block: 4 addresses (16 bytes) plus 4 prefix bytes = 20, gateway 4, three name
@@ -162,7 +165,7 @@ namespace libemnema {
 		/// Writes only non-empty fields; bytes for empty slots are left as they are in data, so the
 		/// caller should pass a zeroed buffer of at least offset+Length bytes.
 		/// </summary>
-		public void CopyTo(byte[] data, int offset) {
+		public virtual void CopyTo(byte[] data, int offset) {
 			for (int i = 0; i < LIBEMNEMA_ENGINE_0_ADDR_COUNT; ++i)
 				if (!IPv4_Addresses[i].Equals(IPAddress.Any) && IPv4_Prefixes[i] != 0) {
 					IPv4_Addresses[i].GetAddressBytes().CopyTo(data, offset + i * 4);
@@ -399,6 +402,7 @@ namespace libemnema {
 		public string DeviceName { get; set; }
 		public byte Prefix { get; set; }
 		public IPAddress ipaddress { get; set; }
+		public IPAddress IPAddress { get { return ipaddress; } set { ipaddress = value; } }
 
 		/// <summary>
 		/// family is not set here and keeps its default, which affects CompareTo.

@@ -44,7 +44,11 @@ namespace libemnema
 
 			IPv6_Local = 16,
 			IPv6_Site = 32,
-			IPv6_Org = 64
+			IPv6_Org = 64,
+
+			// The names the network selection uses
+			IPv4Ext = IPv4_Local, IPv4Net = IPv4_Site, IPv4All = IPv4_Org,
+			IPv6Ext = IPv6_Local, IPv6Net = IPv6_Site, IPv6All = IPv6_Org
 		}
 
 		/// <summary>
