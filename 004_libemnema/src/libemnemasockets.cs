@@ -266,17 +266,10 @@ namespace libemnema
 
 						// Same ClientId check as the upload ACK; byte 19 is the format and the
 						// payload starts at 20.
-						bool match = false;
+						bool match;
 						lock (this.NicStatusList)
 						{
-							foreach (var kvp in this.NicStatusList)
-							{
-								if (ByteArrayExtenders.MemCmp(this.ClientId, 0, buffer, 13, 6) == 0)
-								{
-									match = true;
-									break;
-								}
-							}
+							match = ByteArrayExtenders.MemCmp(this.ClientId, 0, buffer, 13, 6) == 0;
 						}
 						if (match)
 						{
