@@ -12,6 +12,8 @@ using System.Timers;
 using System.Diagnostics;
 using System.IO;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("FenroRa.Tests")]
+
 namespace libemnema
 {
 	/// <summary>
@@ -49,9 +51,9 @@ namespace libemnema
 
 		/// <summary>
 		/// Timer period in seconds; the countdowns below subtract this value once per tick, so they
-		/// count in whole ticks.
+		/// count in whole ticks. Tests set it lower before constructing.
 		/// </summary>
-		private const int timersec = 5;
+		internal static int timersec = 5;
 		/// <summary>
 		/// With a 5 second tick, every device is flagged to re-request its IP config, routes and
 		/// name servers every 12 ticks.
@@ -68,7 +70,7 @@ namespace libemnema
 		/// Six random bytes copied into every outgoing packet at offset 7; upload and download
 		/// config replies are only accepted when they echo these bytes.
 		/// </summary>
-		private readonly byte[] ClientId;
+		internal readonly byte[] ClientId;
 
 		/// <summary>Existing, detected EmNeMa devices.</summary>
 		public ObservableCollection<EmNeMaDevice> DeviceList { get; internal set; }

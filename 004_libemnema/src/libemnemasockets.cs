@@ -141,7 +141,7 @@ namespace libemnema
 		/// Frame: 0-5 "EmNeMa", 6 type, 7-12 device hardware address, then type-specific fields
 		/// from offset 13. Only odd (reply) types pass.
 		/// </summary>
-		void ParsePacket(byte[] buffer, int length, EndPoint EP)
+		internal void ParsePacket(byte[] buffer, int length, EndPoint EP)
 		{
 			byte[] header = Encoding.ASCII.GetBytes("EmNeMa");
 			if (length < 7)
