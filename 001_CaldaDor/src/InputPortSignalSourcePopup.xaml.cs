@@ -1,4 +1,4 @@
-using Matrix;
+using static CaldaDor.Matrix;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

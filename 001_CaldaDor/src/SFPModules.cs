@@ -25,6 +25,16 @@ namespace CaldaDor
         public event EventHandler<SubscriptionEventArgs> OnSetSubscription;
 
         /// <summary>
+        /// OptionIndex values of module properties with a known meaning.
+        /// </summary>
+        public static class SFPModuleOptionIndex
+        {
+            public const uint InputLosSoftware = 0x07;
+            public const uint OperatingModeSelect = 0x0C;
+            public const uint InputLosHardware = 0x0D;
+        }
+
+        /// <summary>
         /// Only raises OnSetSubscription; with no handler attached the request is dropped.
         /// </summary>
         public void SetSubscription(object owner, bool SubScribe)

@@ -16,7 +16,7 @@ namespace CaldaDor
 
             TestHardwareType.ParameterSpecifications.Add(0, new HardwareType.ParameterSpecification(0, "Some B", "wB"));
             TestHardwareType.ParameterSpecifications.Add(1, new HardwareType.ParameterSpecification(1, "Some I", "wI;min=10;max=20"));
-            TestHardwareType.ParameterSpecifications.Add(2, new HardwareType.ParameterSpecification(1, "Some E", "wE;0=test 0;1=some 1;2=XX"));
+            TestHardwareType.ParameterSpecifications.Add(2, new HardwareType.ParameterSpecification(2, "Some E", "wE;0=test 0;1=some 1;2=XX"));
 
             Item = new HardwareTypeInstance(TestHardwareType);
             Item.Status = "3000 Mhz locked";

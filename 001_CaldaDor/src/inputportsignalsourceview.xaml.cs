@@ -7,7 +7,7 @@ namespace CaldaDor
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Controls.Primitives;
-    using Matrix;
+    using static CaldaDor.Matrix;
 
     /// <summary>
     /// Interaction logic for InputPortSignalSourceView.xaml
