@@ -8,9 +8,9 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Controls;
 
-using CaldaDor.SFPModules;
+using static CaldaDor.SFPModules;
 using System.Collections.ObjectModel;
-using DebugRegistersView;
+using static FenroRa.DebugRegistersView;
 using CaldaDor;
 
 namespace FenroRa

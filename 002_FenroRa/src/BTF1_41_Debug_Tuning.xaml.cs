@@ -1,4 +1,3 @@
-using TorneTra;
 using System.Windows;
 using System.Windows.Controls;
 

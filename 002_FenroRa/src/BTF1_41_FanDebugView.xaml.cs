@@ -2,8 +2,7 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 
-using DebugRegistersView;
-using TelnetConsole;
+using static FenroRa.DebugRegistersView;
 
 namespace FenroRa
 {

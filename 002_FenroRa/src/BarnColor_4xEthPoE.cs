@@ -13,8 +13,8 @@ using System.Windows;
 using System.Windows.Threading;
 
 using CaldaDor;
-using CaldaDor.Matrix;
-using DebugRegistersView;
+using static CaldaDor.Matrix;
+using static FenroRa.DebugRegistersView;
 
 namespace FenroRa
 {

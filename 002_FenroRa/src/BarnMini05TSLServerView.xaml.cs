@@ -1,4 +1,3 @@
-using BarnMatrix;
 using Helpers;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using FenroRa.ENLT;
 using Helpers;
 using Microsoft.Win32;
 using System;

@@ -1,8 +1,8 @@
 using CaldaDor;
 using libemnema;
 using System.Collections.Specialized;
-using CaldaDor.Matrix;
-using SNMPObject;
+using static CaldaDor.Matrix;
+using static FenroRa.SNMPObject;
 using SnmpSharpNet;
 
 namespace FenroRa

@@ -1,10 +1,10 @@
 using CaldaDor;
-using CaldaDor.Matrix;
+using static CaldaDor.Matrix;
 using SnmpSharpNet;
 
 namespace FenroRa
 {
-    using SNMPObject;
+    using static FenroRa.SNMPObject;
 
     /// <summary>
     /// An input port whose label and five module parameter sets map to cells in the matrix input

@@ -6,7 +6,6 @@ using System.ComponentModel;
 
 using SnmpSharpNet;
 
-using BarnMatrix;
 
 
 

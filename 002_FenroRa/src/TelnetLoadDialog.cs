@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using BarnHelpers;
 using Microsoft.Win32;
 
 namespace FenroRa

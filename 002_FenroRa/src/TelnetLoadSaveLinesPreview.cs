@@ -1,4 +1,3 @@
-using BarnHelpers;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;

@@ -10,11 +10,11 @@ using System.IO.Compression;
 using Helpers;
 using libemnema;
 using CaldaDor;
-using AA_MADI;
-using TelnetObject;
-using CaldaDor.HardwareTypeInstance;
+using static FenroRa.AA_MADI;
+using static FenroRa.TelnetObject;
+using static CaldaDor.HardwareTypeInstance;
 using System.Windows.Media.Animation;
-using FirmwareUpload;
+using static FenroRa.FirmwareUpload;
 using OutputPort = CaldaDor.Matrix.OutputPort;
 using InputPort = CaldaDor.Matrix.InputPort;
 

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Text;
 using System.Threading;
-using AA_MADI;
+using static FenroRa.AA_MADI;
 using CaldaDor;
-using FirmwareUpload;
+using static FenroRa.FirmwareUpload;
 using Helpers;
 using TallyEditor;
 

@@ -6,7 +6,7 @@ using System.Net.NetworkInformation;
 using System.Xml.Linq;
 using System;
 using CaldaDor;
-using DebugRegistersView;
+using static FenroRa.DebugRegistersView;
 using Helpers;
 
 namespace FenroRa

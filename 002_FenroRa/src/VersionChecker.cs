@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using TornetraDeviceManager;
+using static FenroRa.TornetraDeviceManager;
 using Helpers;
 
 using Microsoft.Win32;

@@ -1,5 +1,5 @@
 using FenroRa.Properties;
-using TornetraDeviceBase;
+using static FenroRa.TornetraDeviceBase;
 using System.Windows.Controls;
 
 namespace FenroRa
