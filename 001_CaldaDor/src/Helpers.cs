@@ -146,6 +146,7 @@ namespace Helpers
             return Dictionary.TryGetValue(Key, out TValue Value) ? Value : null;
         }
 
+        public static string ToHexString(this string s) => BitConverter.ToString(System.Text.Encoding.UTF8.GetBytes(s)).Replace("-", "");
         /// <summary>
         /// The value of one hex digit ('0'-'9', 'a'-'f', 'A'-'F'); 0 for any other character.
         /// </summary>

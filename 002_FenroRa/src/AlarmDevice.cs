@@ -18,7 +18,7 @@ namespace FenroRa
         {
             this.Manager = Manager;
 
-            Manager.TornetraDeviceContainerCollection.CollectionChanged += TornetraDeviceContainerCollection_CollectionChanged;
+            ((INotifyCollectionChanged)Manager.TornetraDeviceContainerCollection).CollectionChanged += TornetraDeviceContainerCollection_CollectionChanged;
             // Replays the containers already in the collection as an Add, so those present before
             // construction are tracked and subscribed the same way as later arrivals.
             TornetraDeviceContainerCollection_CollectionChanged(Manager, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, Manager.TornetraDeviceContainerCollection));
@@ -295,7 +295,7 @@ namespace FenroRa
                     TornetraDevices.Clear();
                     if (Manager != null)
                     {
-                        Manager.TornetraDeviceContainerCollection.CollectionChanged -= TornetraDeviceContainerCollection_CollectionChanged;
+                        ((INotifyCollectionChanged)Manager.TornetraDeviceContainerCollection).CollectionChanged -= TornetraDeviceContainerCollection_CollectionChanged;
                         Manager = null;
                     }
                 }

@@ -42,6 +42,14 @@ namespace FenroRa
     HardwareTable = 0x0400,
     AAMADI = 0x0800,
     Lockdown = 0x1000,
+    // Other names the views use for the same values.
+    None = 0,
+    NONE = None,
+    none = None,
+    FlagHighFrequencyPolling = BasicInfo,
+    firmwareUpgradeLastLog = FirmwareUpgrade,
+    WindowsTab = Emnema,
+    MATRIXSTATUS = AAMADI,
   }
   /// <summary>
   /// A subscription is tied to the given source, so each consumer states separately what it needs

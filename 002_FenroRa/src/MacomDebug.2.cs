@@ -1,6 +1,6 @@
 namespace FenroRa
 {
-	static class MacomDebug
+	static partial class MacomDebug
 	{
 		/// <summary>
 		/// Builds the register map for one chip model by appending Register entries to Registers,

@@ -1,11 +1,10 @@
-using BranoDex;
-using DebugRegistersView;
+using static FenroRa.DebugRegistersView;
 using System;
 using System.Collections.ObjectModel;
 
 namespace FenroRa
 {
-    internal static class MacomDebug
+    internal static partial class MacomDebug
     {
         /// <summary>
         /// Builds the register and bit-field map for one chip model. Model is compared with 21024,

@@ -1,4 +1,3 @@
-using MatrixSNMP;
 using Microsoft.Win32;
 using System;
 using System.Collections.Specialized;

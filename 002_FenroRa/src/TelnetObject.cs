@@ -461,6 +461,15 @@ namespace FenroRa
 		}
 
 		/// <summary>
+		/// Drops what a queued load file shows before it is written. The base shows nothing of a
+		/// load file; a device whose SpawnAndQueueLoadFileData shows the loaded values overrides
+		/// this. Runs with invokers frozen, so its Invoke calls reach the view in one batch.
+		/// </summary>
+		internal virtual void ClearLoadedValues()
+		{
+		}
+
+		/// <summary>
 		/// Clears LastSection if it was the removed object, so the next value line looks the
 		/// section up again instead of writing into a disposed one.
 		/// </summary>
@@ -1010,6 +1019,7 @@ namespace FenroRa
 			{
 				public enum CommandType
 				{
+					Nothing, // a Command that was never filled in
 					Null,
 					Section,
 					ValueInt,

@@ -77,7 +77,7 @@ namespace FenroRa
                 if (_SFP != null)
                 {
                     _SFP.PropertyChanged -= _SFP_PropertyChanged;
-                    _SFP.Properties.CollectionChanged -= HardwareTypeInstanceVirtualSFPCableDriver_CollectionChanged;
+                    ((System.Collections.Specialized.INotifyCollectionChanged)_SFP.Properties).CollectionChanged -= HardwareTypeInstanceVirtualSFPCableDriver_CollectionChanged;
                     // Clearing both properties detaches their handlers from the old module, so its
                     // later changes cannot reach this instance.
                     Prop9 = null;
@@ -87,7 +87,7 @@ namespace FenroRa
                 if (_SFP != null)
                 {
                     _SFP.PropertyChanged += _SFP_PropertyChanged;
-                    _SFP.Properties.CollectionChanged += HardwareTypeInstanceVirtualSFPCableDriver_CollectionChanged;
+                    ((System.Collections.Specialized.INotifyCollectionChanged)_SFP.Properties).CollectionChanged += HardwareTypeInstanceVirtualSFPCableDriver_CollectionChanged;
                     foreach (SFPModules.SFPModule.SFPModuleProperty p in _SFP.Properties)
                     {
                         switch (p.OptionIndex)
@@ -364,7 +364,7 @@ public override HardwareType HardwareType
                 if (_SFP != null)
                 {
                     _SFP.PropertyChanged -= _SFP_PropertyChanged;
-                    _SFP.Properties.CollectionChanged -= HardwareTypeInstanceVirtualSFPCableDriver_CollectionChanged;
+                    ((System.Collections.Specialized.INotifyCollectionChanged)_SFP.Properties).CollectionChanged -= HardwareTypeInstanceVirtualSFPCableDriver_CollectionChanged;
                     // All three tracked properties are cleared so that no handler stays on the
                     // previous module's properties.
                     Prop7_SWLOS = null; Prop10_RXPowerDbm = null; Prop13_HWLOS = null;
@@ -373,7 +373,7 @@ public override HardwareType HardwareType
                 if (_SFP != null)
                 {
                     _SFP.PropertyChanged += _SFP_PropertyChanged;
-                    _SFP.Properties.CollectionChanged += HardwareTypeInstanceVirtualSFPCableDriver_CollectionChanged;
+                    ((System.Collections.Specialized.INotifyCollectionChanged)_SFP.Properties).CollectionChanged += HardwareTypeInstanceVirtualSFPCableDriver_CollectionChanged;
                     foreach (SFPModules.SFPModule.SFPModuleProperty p in _SFP.Properties)
                     {
                         switch (p.OptionIndex)
@@ -500,5 +500,20 @@ public override HardwareType HardwareType
             // dBm;0;0".
             Value = PresentString + ";" + RXPowerString + ";" + LOSString + ";" + HWLOSString;
         }
+    }
+
+    /// <summary>
+    /// Parameter numbers of the virtual SFP types, in the order of their Value strings:
+    /// "present;txpower;txdisable" for the cable driver, "present;rxpower;los;hwlos" for the
+    /// equalizer.
+    /// </summary>
+    enum P
+    {
+        SFPPresent = 0,
+        SFPTXPowerDbm = 1,
+        SFPTXDisable = 2,
+        RxPower = 1,
+        RxLOS = 2,
+        RxHWLOS = 3,
     }
 }

@@ -56,11 +56,10 @@ namespace FenroRa
                         else
                         {
                             // Stored values are escaped on write (backslash doubled first, then
-                            // newline and carriage return turned into \n and \r). Unescaping turns
-                            // \n and \r back before collapsing \\, so a backslash followed by a
-                            // literal n can be misread. Keep both sides in step when changing
-                            // either.
-                            string Serialize = ((string)reg.GetValue("DeviceSerialize")).Replace("\\n", "\n").Replace("\\r", "\r").Replace("\\\\", "\\");
+                            // newline and carriage return turned into \n and \r). Unescaping reads
+                            // them back in one pass, so a backslash followed by a literal n is not
+                            // misread. Both sides use the same pair.
+                            string Serialize = TornetraDeviceBase.serialize_unescape((string)reg.GetValue("DeviceSerialize"));
                             string EmnemaDevice_Id = (string)reg.GetValue("EmnemaDevice_Id", null);
 
                             //We aren't done, but we need this for future Comparison
@@ -440,7 +439,7 @@ namespace FenroRa
                 {
                     if (Register != null)
                     {
-                        Register.SetValue("DeviceSerialize", this.TornetraDevice.Serialize().Replace("\\", "\\\\").Replace("\n", "\\n").Replace("\r", "\\r"));
+                        Register.SetValue("DeviceSerialize", TornetraDeviceBase.serialize_escape(this.TornetraDevice.Serialize()));
                     }
                 }
                 if (e.PropertyName == "CurrentProtocol")

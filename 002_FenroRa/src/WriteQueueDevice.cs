@@ -1,4 +1,3 @@
-using libEmnetDotNet;
 using System;
 using System.Windows.Threading;
 

@@ -1,0 +1,13 @@
+using System;
+
+namespace FenroRa
+{
+    // issue 8 fills this: a skeleton holding only what the device core calls.
+    public partial class BarnMini22
+    {
+        public static TornetraDeviceBase NewWithDefaults(TornetraDeviceManager Manager)
+        {
+            throw new NotImplementedException("BarnMini22: issue 8");
+        }
+    }
+}
