@@ -888,11 +888,11 @@ namespace FenroRa
 				}
 				else if (ParameterName == "sysContact")
 				{
-					sysContact = CaldaDor.TornetraDeviceBase.serialize_unescape(Value);
+					sysContact = TornetraDeviceBase.serialize_unescape(Value);
 				}
 				else if (ParameterName == "sysLocation")
 				{
-					sysLocation = CaldaDor.TornetraDeviceBase.serialize_unescape(Value);
+					sysLocation = TornetraDeviceBase.serialize_unescape(Value);
 				}
 
 				#endregion
