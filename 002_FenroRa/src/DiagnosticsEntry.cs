@@ -33,9 +33,17 @@ namespace FenroRa
             NotifyPropertyChanged("ValueIntegerFormated");
         }
 
+        /// <summary>
+        /// The syntax without its access letter, e.g. "S" for "rS"; Writable tells the letter.
+        /// </summary>
+        public new string ValueFormat
+        {
+            get { string f = base.ValueFormat; return f.StartsWith("r") || f.StartsWith("w") ? f.Substring(1) : f; }
+        }
+
         public void SetValueFormatFromDevice(string Syntax)
         {
-            ValueFormat = Syntax;
+            base.ValueFormat = Syntax;
             IntegerFaultMinValue = IntegerWarningMinValue = int.MinValue;
             IntegerFaultMaxValue = IntegerWarningMaxValue = int.MaxValue;
             foreach (string Option in ValueFormat.Split(SplitterChars))

@@ -104,5 +104,25 @@ namespace FenroRa.Tests
 			log.FeedLogEntry(1, "kernel", "eth0", "link up");
 			Assert.Equal(new[] { "1 kernel [eth0] link up", "2 kernel [eth0] link down" }, log.Items.Select(i => i.ToString()));
 		}
+
+		[Fact]
+		public void DiagnosticsSyntaxGivesAccessLimitsFormatAndTheClearedState()
+		{
+			var sent = new List<bool>();
+			var d = new DiagnosticsEntryGeneric(0x1D, e => sent.Add(e.Mask));
+			d.SetValueFormatFromDevice("wI;scale=0.5;suffix=C;warnmax=70;faultmax=85");
+			d.SetValueFromDevice("83");
+			Assert.True(d.Writable);
+			Assert.Equal(70, d.IntegerWarningMaxValue);
+			Assert.Equal(85, d.IntegerFaultMaxValue);
+			Assert.Equal("41.5 C", d.ValueIntegerFormated);
+			d.Mask = true;
+			d.SetMask_FromDevice(true);
+			Assert.Equal(new[] { true }, sent);
+			d.SetValueFormatFromDevice("rS");     // what a device's cleared syntax leaves
+			Assert.Equal("S", d.ValueFormat);
+			Assert.False(d.Writable);
+			Assert.Equal(int.MaxValue, d.IntegerFaultMaxValue);
+		}
 	}
 }
