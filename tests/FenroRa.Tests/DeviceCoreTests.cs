@@ -24,6 +24,27 @@ namespace FenroRa.Tests
 			protected override void Execute() { if (Fail != null) throw new Exception(Fail); }
 		}
 
+		class Unit : TornetraDeviceBase
+		{
+			public Unit() : base(Dispatcher.CurrentDispatcher) { }
+			public override string Serialize() => "";
+		}
+
+		[Fact]
+		public void FrozenInvokesWaitForTheThawAndFailuresNameTheirValue()
+		{
+			var u = new Unit();
+			var ran = new List<int>();
+			u.FreezeInvokers();
+			u.Invoke("a", () => ran.Add(1));
+			u.Invoke("b", () => ran.Add(2));
+			Assert.Empty(ran);
+			u.ThawInvokers();
+			Assert.Equal(new[] { 1, 2 }, ran);
+			var ex = Assert.Throws<InvalidOperationException>(() => u.Invoke("[port.3] input.label", () => int.Parse("x")));
+			Assert.StartsWith("[port.3] input.label: ", ex.Message);
+		}
+
 		[Fact]
 		public void RunSyncRemovesASuccessfulWriteThroughItsTargetAndKeepsAFailedOneWithItsError()
 		{
