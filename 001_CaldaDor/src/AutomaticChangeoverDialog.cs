@@ -152,8 +152,10 @@ namespace CaldaDor
 					cbALock = null;
 					cbAErrors = null;
 
-					while (MainGrid.RowDefinitions.Count > 2)
-						MainGrid.RowDefinitions.RemoveAt(1);
+					foreach (Border border in mainGrid.Children.OfType<Border>().ToList())
+						mainGrid.Children.Remove(border);
+					while (mainGrid.RowDefinitions.Count > 1)
+						mainGrid.RowDefinitions.RemoveAt(1);
 				}
 
 				// The item stays null while the header controls are loaded below, so their

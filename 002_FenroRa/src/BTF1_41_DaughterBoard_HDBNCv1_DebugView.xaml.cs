@@ -1,4 +1,4 @@
-using CaldaDor.Matrix;
+using static CaldaDor.Matrix;
 using FenroRa;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Controls;
 
-using CaldaDor.SFPModules;
+using static CaldaDor.SFPModules;
 using System.Collections.ObjectModel;
 using DebugRegistersView;
 using CaldaDor;

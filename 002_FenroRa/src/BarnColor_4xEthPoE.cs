@@ -13,7 +13,7 @@ using System.Windows;
 using System.Windows.Threading;
 
 using CaldaDor;
-using CaldaDor.Matrix;
+using static CaldaDor.Matrix;
 using DebugRegistersView;
 
 namespace FenroRa

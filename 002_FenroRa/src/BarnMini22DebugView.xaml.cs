@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Specialized;
 using CaldaDor;
-using CaldaDor.SFPModules;
+using static CaldaDor.SFPModules;
 using System.ComponentModel;
 using System.Windows.Media;
 

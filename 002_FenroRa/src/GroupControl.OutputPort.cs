@@ -1,5 +1,5 @@
 using CaldaDor;
-using CaldaDor.Matrix;
+using static CaldaDor.Matrix;
 using SnmpSharpNet;
 using System;
 using System.Collections.ObjectModel;

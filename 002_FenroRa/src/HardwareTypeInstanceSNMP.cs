@@ -1,7 +1,7 @@
 using CaldaDor;
 using libemnema;
 using System.Collections.Specialized;
-using CaldaDor.Matrix;
+using static CaldaDor.Matrix;
 using SNMPObject;
 using SnmpSharpNet;
 

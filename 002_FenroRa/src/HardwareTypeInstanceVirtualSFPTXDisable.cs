@@ -1,6 +1,6 @@
 using System;
 using CaldaDor;
-using CaldaDor.Matrix;
+using static CaldaDor.Matrix;
 
 namespace FenroRa
 {

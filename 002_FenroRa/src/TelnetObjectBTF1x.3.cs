@@ -12,7 +12,7 @@ using libemnema;
 using CaldaDor;
 using AA_MADI;
 using TelnetObject;
-using CaldaDor.HardwareTypeInstance;
+using static CaldaDor.HardwareTypeInstance;
 using System.Windows.Media.Animation;
 using FirmwareUpload;
 using OutputPort = CaldaDor.Matrix.OutputPort;
