@@ -416,7 +416,7 @@ namespace FenroRa
                 else if (p.OptionIndex == 0x0D)
                     BarnMini22DebugView_SFP1_0x0d_Found(p);
             }
-            m.Properties.CollectionChanged += BarnMini22DebugView_SFP1_CollectionChanged;
+            ((INotifyCollectionChanged)m.Properties).CollectionChanged += BarnMini22DebugView_SFP1_CollectionChanged;
         }
 
         private void SFP2_Found(SFPModule m)
@@ -430,7 +430,7 @@ namespace FenroRa
                 else if (p.OptionIndex == 0x0D)
                     BarnMini22DebugView_SFP2_0x0d_Found(p);
             }
-            m.Properties.CollectionChanged += BarnMini22DebugView_SFP2_CollectionChanged;
+            ((INotifyCollectionChanged)m.Properties).CollectionChanged += BarnMini22DebugView_SFP2_CollectionChanged;
         }
 
         /// <summary>
@@ -448,7 +448,7 @@ namespace FenroRa
                 else if (p.OptionIndex == 0x0D)
                     BarnMini22DebugView_SFP1_0x0d_Removed(p);
             }
-            m.Properties.CollectionChanged -= BarnMini22DebugView_SFP1_CollectionChanged;
+            ((INotifyCollectionChanged)m.Properties).CollectionChanged -= BarnMini22DebugView_SFP1_CollectionChanged;
         }
 
         private void SFP2_Removed(SFPModule m)
@@ -462,7 +462,7 @@ namespace FenroRa
                 else if (p.OptionIndex == 0x0D)
                     BarnMini22DebugView_SFP2_0x0d_Removed(p);
             }
-            m.Properties.CollectionChanged -= BarnMini22DebugView_SFP2_CollectionChanged;
+            ((INotifyCollectionChanged)m.Properties).CollectionChanged -= BarnMini22DebugView_SFP2_CollectionChanged;
         }
 
         /// <summary>

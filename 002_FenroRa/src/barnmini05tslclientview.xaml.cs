@@ -7,7 +7,7 @@ using System.Collections.Specialized;
 
 using Helpers;
 
-using BarnMini05;
+using static FenroRa.BarnMini05;
 
 namespace FenroRa
 {
