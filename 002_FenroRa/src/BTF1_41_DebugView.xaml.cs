@@ -10,7 +10,7 @@ using System.Windows.Controls;
 
 using static CaldaDor.SFPModules;
 using System.Collections.ObjectModel;
-using DebugRegistersView;
+using static FenroRa.DebugRegistersView;
 using CaldaDor;
 
 namespace FenroRa

@@ -2,7 +2,7 @@ using CaldaDor;
 using libemnema;
 using System.Collections.Specialized;
 using static CaldaDor.Matrix;
-using SNMPObject;
+using static FenroRa.SNMPObject;
 using SnmpSharpNet;
 
 namespace FenroRa

@@ -4,7 +4,7 @@ using SnmpSharpNet;
 
 namespace FenroRa
 {
-    using SNMPObject;
+    using static FenroRa.SNMPObject;
 
     /// <summary>
     /// An input port whose label and five module parameter sets map to cells in the matrix input
