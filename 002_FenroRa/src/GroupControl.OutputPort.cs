@@ -262,6 +262,8 @@ namespace FenroRa
             {
                 Parameter_oid = SNMPObject.Oids.matrix.outputTable.AutoSourceParameters_oid + _Parent.Id;
                 ParentSNMP = _Parent;
+                // The inputs the dialog lists (GetInputCount, GetInputPort): all of the matrix.
+                InputPorts = _Parent.SyncPorts;
 
             }
 
@@ -280,13 +282,13 @@ namespace FenroRa
                 {
                     switch (b)
                     {
-                        case EEnabled.False:
+                        case EEnabled.Disabled:
                             MaskString += "0";
                             break;
-                        case EEnabled.True:
+                        case EEnabled.Selected:
                             MaskString += "1";
                             break;
-                        case EEnabled.Disabled:
+                        case EEnabled.SelectedMain:
                             MaskString += "2";
                             break;
                         default:
@@ -449,11 +451,11 @@ namespace FenroRa
             {
                 if (InputsEnabled == null)
                 {
-                    return EEnabled.False;
+                    return EEnabled.Disabled;
                 }
                 if (index < 0 || index >= InputsEnabled.Count())
                 {
-                    return EEnabled.False;
+                    return EEnabled.Disabled;
                 }
                 return InputsEnabled[index];
             }
@@ -744,16 +746,16 @@ namespace FenroRa
                         switch (b)
                         {
                             case '0':
-                                InputsEnabled[i++] = EEnabled.False;
-                                break;
-                            case '1':
-                                InputsEnabled[i++] = EEnabled.True;
-                                break;
-                            case '2':
                                 InputsEnabled[i++] = EEnabled.Disabled;
                                 break;
+                            case '1':
+                                InputsEnabled[i++] = EEnabled.Selected;
+                                break;
+                            case '2':
+                                InputsEnabled[i++] = EEnabled.SelectedMain;
+                                break;
                             default:
-                                InputsEnabled[i++] = EEnabled.False;
+                                InputsEnabled[i++] = EEnabled.Disabled;
                                 break;
                         }
                     }

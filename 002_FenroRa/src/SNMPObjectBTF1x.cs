@@ -1,13 +1,206 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Threading;
+using CaldaDor;
+using SnmpSharpNet;
+using static CaldaDor.Matrix;
 
 namespace FenroRa
 {
-    // issue 10 fills this: a skeleton holding only what the device core calls.
-    public partial class SNMPObjectBTF1x
+    /// <summary>
+    /// A BTF1 unit with firmware older than 0.1, which the program reaches over SNMP: besides what
+    /// every SNMPObject has, its routing matrix and ports, read from the input and output tables
+    /// of SNMPObject.Oids.matrix and set through the write queue by the SNMP ports.
+    /// </summary>
+    public class SNMPObjectBTF1x : SNMPObject, IMatrixAvailable, IInputPorts, IOutputPorts
     {
-        public static TornetraDeviceBase NewWithDefaults(TornetraDeviceManager Manager)
+        readonly SNMPMatrix _MatrixSwitch;
+
+        public SNMPObjectBTF1x(Dispatcher eventInvoker, string Input)
+            : base(eventInvoker, "BTF1", Input)
         {
-            throw new NotImplementedException("SNMPObjectBTF1x: issue 10");
+            _MatrixSwitch = new SNMPMatrix(this);
+            // The views of IInputPorts/IOutputPorts listen to the device for the Have* flags.
+            _MatrixSwitch.PropertyChanged += (s, e) => { if (e.PropertyName.StartsWith("Have")) NotifyPropertyChanged(e.PropertyName); };
+            DetectionThread_Start();
         }
+
+        public static SNMPObjectBTF1x NewWithDefaults(TornetraDeviceManager Manager)
+        {
+            return new SNMPObjectBTF1x(Manager.Dispatcher, "");
+        }
+
+        public static SNMPObjectBTF1x Deserialize(TornetraDeviceManager Manager, string Input)
+        {
+            return new SNMPObjectBTF1x(Manager.Dispatcher, Input);
+        }
+
+        /// <summary>
+        /// Names every OID of SNMPObject.Oids by its place there, e.g. "matrix.inputTable.NameUser",
+        /// so the trap receiver shows port 3's label as "matrix.inputTable.NameUser.3".
+        /// </summary>
+        public static void PopulateOidNames(SNMPTrapReceiver.OidDecoder Decoder)
+        {
+            PopulateOidNames(Decoder, typeof(Oids), "");
+        }
+
+        static void PopulateOidNames(SNMPTrapReceiver.OidDecoder Decoder, Type Group, string Prefix)
+        {
+            foreach (FieldInfo Field in Group.GetFields(BindingFlags.Public | BindingFlags.Static))
+                if (Field.GetValue(null) is Oid oid)
+                    Decoder.Add(oid, Prefix + Field.Name.Replace("_oid", ""));
+            foreach (Type Nested in Group.GetNestedTypes())
+                PopulateOidNames(Decoder, Nested, Prefix + Nested.Name + ".");
+        }
+
+        #region Values from the device
+        /// <summary>
+        /// What a value in each table column does to the port of its row (the last arc).
+        /// </summary>
+        static readonly Dictionary<Oid, Action<SNMPMatrix, uint, AsnType>> Columns = new Dictionary<Oid, Action<SNMPMatrix, uint, AsnType>>
+        {
+            { Oids.matrix.inputTable.Name_oid, (m, id, v) => m.InputPortForce(id).SetName(v.ToString()) },
+            { Oids.matrix.inputTable.NameUser_oid, (m, id, v) => m.InputPortForce(id).SetCustomName(v.ToString()) },
+            { Oids.matrix.inputTable.ExtEqualizerParameters_oid, (m, id, v) => m.Module(m.InputPortForce(id).ExtEqualizer, v, "HaveInputExtEq") },
+            { Oids.matrix.inputTable.ExtReclockerParameters_oid, (m, id, v) => m.Module(m.InputPortForce(id).ExtReclocker, v, "HaveInputExtRc") },
+            { Oids.matrix.inputTable.IntEqualizerParameters_oid, (m, id, v) => m.Module(m.InputPortForce(id).IntEqualizer, v, "HaveInputIntEq") },
+            { Oids.matrix.inputTable.IntReclockerParameters_oid, (m, id, v) => m.Module(m.InputPortForce(id).IntReclocker, v, "HaveInputIntRc") },
+            { Oids.matrix.inputTable.AnalyzerParameters_oid, (m, id, v) => m.Module(m.InputPortForce(id).Analyzer, v, "HaveInputAnalyzer") },
+            { Oids.matrix.outputTable.Name_oid, (m, id, v) => m.OutputPortForce(id).SetName(v.ToString()) },
+            { Oids.matrix.outputTable.NameUser_oid, (m, id, v) => m.OutputPortForce(id).SetCustomName(v.ToString()) },
+            { Oids.matrix.outputTable.InputPort_oid, (m, id, v) => m.OutputPortForce(id).SetSourceFromSNMP(m.InputPortOrNull(v)) },
+            { Oids.matrix.outputTable.SyncSelection_oid, (m, id, v) => { m.OutputPortForce(id).SetSyncSelectionFromSNMP(m.InputPortOrNull(v)); m.Have("HaveOutputSyncSource"); } },
+            { Oids.matrix.outputTable.IntReclockerParameters_oid, (m, id, v) => m.Module(m.OutputPortForce(id).IntReclocker, v, "HaveOutputIntRc") },
+            { Oids.matrix.outputTable.IntCableDriverParameters_oid, (m, id, v) => m.Module(m.OutputPortForce(id).IntCableDriver, v, "HaveOutputIntCD") },
+            { Oids.matrix.outputTable.ExtReclockerParameters_oid, (m, id, v) => m.Module(m.OutputPortForce(id).ExtReclocker, v, "HaveOutputExtRc") },
+            { Oids.matrix.outputTable.ExtCableDriverParameters_oid, (m, id, v) => m.Module(m.OutputPortForce(id).ExtCableDriver, v, "HaveOutputExtCD") },
+            { Oids.matrix.outputTable.AutoSourceParameters_oid, (m, id, v) => { m.OutputPortForce(id).SetAutoSourceParametersFromSNMP(v.ToString()); m.Have("HaveAutomaticChangeover"); } },
+        };
+
+        protected override void ValueFromDevice(Oid oid, AsnType value)
+        {
+            base.ValueFromDevice(oid, value);
+            uint[] Arcs = oid.ToArray();
+            if (Arcs.Length > 1 && Columns.TryGetValue(new Oid(Arcs.Take(Arcs.Length - 1).ToArray()), out Action<SNMPMatrix, uint, AsnType> Apply))
+                Apply(_MatrixSwitch, Arcs[Arcs.Length - 1], value);
+        }
+        #endregion
+
+        #region Matrix and ports
+        public CaldaDor.Matrix MatrixSwitch { get { return _MatrixSwitch; } }
+        public ReadOnlyObservableCollection<InputPort> InputPorts { get { return _MatrixSwitch.InputPorts; } }
+        public ReadOnlyObservableCollection<OutputPort> OutputPorts { get { return _MatrixSwitch.OutputPorts; } }
+        public bool HaveInputExtEq { get { return _MatrixSwitch.HaveInputExtEq; } }
+        public bool HaveInputExtRc { get { return _MatrixSwitch.HaveInputExtRc; } }
+        public bool HaveInputIntEq { get { return _MatrixSwitch.HaveInputIntEq; } }
+        public bool HaveInputIntRc { get { return _MatrixSwitch.HaveInputIntRc; } }
+        public bool HaveInputAnalyzer { get { return _MatrixSwitch.Has("HaveInputAnalyzer"); } }
+        public bool HaveOutputIntRc { get { return _MatrixSwitch.Has("HaveOutputIntRc"); } }
+        public bool HaveOutputIntCD { get { return _MatrixSwitch.Has("HaveOutputIntCD"); } }
+        public bool HaveOutputExtRc { get { return _MatrixSwitch.Has("HaveOutputExtRc"); } }
+        public bool HaveOutputExtCD { get { return _MatrixSwitch.Has("HaveOutputExtCD"); } }
+        public bool HaveAutomaticChangeover { get { return _MatrixSwitch.Has("HaveAutomaticChangeover"); } }
+        public bool HaveOutputSyncSource { get { return _MatrixSwitch.Has("HaveOutputSyncSource"); } }
+        public bool HaveMatrix { get { return true; } }
+
+        /// <summary>
+        /// A view showing ports subscribes like any other: the device then polls.
+        /// </summary>
+        public void SetSubscription(object owner, bool SubScribeInputPorts, bool SubScribeOutputPorts)
+        {
+            SetSubscription(owner, (SubScribeInputPorts ? SubscriptionFlags.InputPorts : SubscriptionFlags.None) | (SubScribeOutputPorts ? SubscriptionFlags.OutputPorts : SubscriptionFlags.None));
+        }
+
+        /// <summary>
+        /// The matrix as the device reports it: a port exists from the first value of its row, and
+        /// a kind of module from the first value of its column.
+        /// </summary>
+        internal class SNMPMatrix : CaldaDor.Matrix, IMatrixSources
+        {
+            readonly SNMPObjectBTF1x Parent;
+            readonly HardwareType None = new HardwareType(1, "None");
+            readonly HashSet<string> Haves = new HashSet<string>();
+
+            public SNMPMatrix(SNMPObjectBTF1x Parent)
+            {
+                this.Parent = Parent;
+            }
+
+            internal InputPortSNMP InputPortForce(uint id)
+            {
+                InputPort port = RealInputPorts.FirstOrDefault(p => p.Id == id);
+                if (port == null)
+                {
+                    port = new InputPortSNMP(id, None, Parent.SetString);
+                    RealInputPorts.Insert(RealInputPorts.Count(p => p.Id < id), port);
+                }
+                return (InputPortSNMP)port;
+            }
+
+            internal OutputPortSNMP OutputPortForce(uint id)
+            {
+                OutputPort port = RealOutputPorts.FirstOrDefault(p => p.Id == id);
+                if (port == null)
+                {
+                    port = new OutputPortSNMP(id, None, Parent.SetString, Parent.SetInteger, InputPorts, this);
+                    RealOutputPorts.Insert(RealOutputPorts.Count(p => p.Id < id), port);
+                }
+                return (OutputPortSNMP)port;
+            }
+
+            /// <summary>
+            /// The input whose id the value holds; 0 is none.
+            /// </summary>
+            internal InputPort InputPortOrNull(AsnType Value)
+            {
+                uint id = uint.Parse(Value.ToString());
+                return (id == 0) ? null : InputPortForce(id);
+            }
+
+            internal void Module(HardwareTypeInstance Module, AsnType Value, string HaveName)
+            {
+                (Module as HardwareTypeInstanceSNMP)?.ValueFromSNMP(Value.ToString());
+                Have(HaveName);
+            }
+
+            internal bool Has(string HaveName)
+            {
+                return Haves.Contains(HaveName);
+            }
+
+            internal void Have(string HaveName)
+            {
+                if (!Haves.Add(HaveName))
+                    return;
+                switch (HaveName)
+                {
+                    case "HaveInputExtEq": HaveInputExtEq = true; break;
+                    case "HaveInputExtRc": HaveInputExtRc = true; break;
+                    case "HaveInputIntEq": HaveInputIntEq = true; break;
+                    case "HaveInputIntRc": HaveInputIntRc = true; break;
+                    default: NotifyPropertyChanged(HaveName); break;
+                }
+            }
+
+            /// <summary>
+            /// This firmware has no lockdown (HaveLockDown stays false), so there is nothing to send.
+            /// </summary>
+            public override void RequestLockDownLevel(int Level)
+            {
+            }
+
+            public override void RequestLockDownMessage(string Message)
+            {
+            }
+
+            public override void SetSubscription(object owner, bool SubScribeInputPorts, bool SubScribeOutputPorts)
+            {
+                Parent.SetSubscription(owner, SubScribeInputPorts, SubScribeOutputPorts);
+            }
+        }
+        #endregion
     }
 }

@@ -1,13 +1,27 @@
-using System;
+using System.Windows.Threading;
 
 namespace FenroRa
 {
-    // issue 10 fills this: a skeleton holding only what the device core calls.
-    public partial class SNMPObjectBarnMini22
+    /// <summary>
+    /// A BarnMini-22 reached over SNMP: what every SNMPObject has (serial number, MIB-II values,
+    /// traps, connection parameters), nothing of its own.
+    /// </summary>
+    public class SNMPObjectBarnMini22 : SNMPObject
     {
-        public static TornetraDeviceBase NewWithDefaults(TornetraDeviceManager Manager)
+        public SNMPObjectBarnMini22(Dispatcher eventInvoker, string Input)
+            : base(eventInvoker, "BarnMini-22", Input)
         {
-            throw new NotImplementedException("SNMPObjectBarnMini22: issue 10");
+            DetectionThread_Start();
+        }
+
+        public static SNMPObjectBarnMini22 NewWithDefaults(TornetraDeviceManager Manager)
+        {
+            return new SNMPObjectBarnMini22(Manager.Dispatcher, "");
+        }
+
+        public static SNMPObjectBarnMini22 Deserialize(TornetraDeviceManager Manager, string Input)
+        {
+            return new SNMPObjectBarnMini22(Manager.Dispatcher, Input);
         }
     }
 }

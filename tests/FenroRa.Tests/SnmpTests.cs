@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Threading;
+using FenroRa.Stubs;
+using SnmpSharpNet;
+using Xunit;
+using static CaldaDor.Matrix;
+using static FenroRa.SNMPObject;
+
+namespace FenroRa.Tests
+{
+	public class SnmpTests
+	{
+		[Fact]
+		public void TrapValuesReachTheirPortsAndAreNotSentBack()
+		{
+			// a trap as a unit sends it: its serial number first, then the values that changed
+			var pdu = new Pdu(PduType.V2Trap) { TrapObjectID = Oids.Device_oid + 9 };
+			pdu.VbList.Add(Oids.firmware.SerialNumber_fixed_oid, new OctetString("SN-4711"));
+			pdu.VbList.Add(Oids.matrix.inputTable.Name_oid + 3, new OctetString("SDI 3"));
+			pdu.VbList.Add(Oids.matrix.inputTable.NameUser_oid + 3, new OctetString("Camera"));
+			pdu.VbList.Add(Oids.matrix.outputTable.InputPort_oid + 1, new Integer32(3));
+			byte[] data = new SnmpV2Packet("public") { Pdu = pdu }.encode();
+
+			using (var device = new SNMPObjectBTF1x(Dispatcher.CurrentDispatcher, "SerialNumber=SN-4711\n"))
+			{
+				var queued = new List<WriteQueueObject>();
+				device.WriteQueueAdd += (s, e) => queued.Add(e.obj);
+
+				// as SNMPTrapReceiver.ThreadHelper_Common and SimpleTrap take the packet apart
+				Assert.NotEqual((int)SnmpVersion.Ver1, SnmpPacket.GetProtocolVersion(data, data.Length));
+				var trap = new SnmpV2Packet();
+				trap.decode(data, data.Length);
+				Assert.Equal((byte)PduType.V2Trap, trap.Pdu.Type);
+				Assert.Equal(Oids.firmware.SerialNumber_fixed_oid, trap.Pdu.VbList[0].Oid);
+				Assert.Equal(device.firmwareSerialNumber, trap.Pdu.VbList[0].Value.ToString());
+				foreach (Vb vb in trap.Pdu.VbList.Skip(1))
+					device.SNMPValuesFromDevice(vb.Oid, vb.Value);
+
+				InputPort input = device.InputPorts.Single();
+				Assert.Equal(("SDI 3", "Camera"), (input.Name, input.Customname));
+				Assert.Same(input, device.OutputPorts.Single().Source);
+				Assert.Empty(queued);
+			}
+		}
+
+		[Fact]
+		public void ARouteQueuedThroughTheWriteQueueIsSetOnTheAgentAndReadBack()
+		{
+			using (var agent = new SnmpAgentStandIn("private"))
+			using (var device = new SNMPObjectBTF1x(Dispatcher.CurrentDispatcher, "SNMPForceConnect=True\nSNMPHost=127.0.0.1\nSNMPPort=" + agent.Port + "\n"))
+			{
+				Oid route = Oids.matrix.outputTable.InputPort_oid + 1;
+				lock (agent.Values)
+					agent.Values[route] = new Integer32(0);
+				var queued = new List<WriteQueueObject>();
+				var removed = new List<WriteQueueObject>();
+				device.WriteQueueAdd += (s, e) => queued.Add(e.obj);
+				device.WriteQueueRemove += (s, e) => removed.Add(e.obj);
+				device.SNMPValuesFromDevice(Oids.matrix.inputTable.Name_oid + 2, new OctetString("SDI 2"));
+				device.SNMPValuesFromDevice(route, new Integer32(0));
+				InputPort input = device.InputPorts.Single();
+				OutputPort output = device.OutputPorts.Single();
+
+				output.RequestNewSource(input);
+				Assert.Same(InputPort.NoSourceInstance, output.Source);
+				WriteQueueObject set = queued.Single();
+				set.RunSync(true); // as QueueViewer runs the manager's queue
+
+				Assert.Null(set.Error);
+				lock (agent.Values)
+					Assert.Equal("2", agent.Values[route].ToString());
+				Assert.Same(input, output.Source);
+				Assert.Equal(new[] { set }, removed);
+
+				// a cell the agent does not hold: the set fails with the agent's error and stays queued
+				output.Customname = "Monitor";
+				WriteQueueObject label = queued.Last();
+				label.RunSync(true);
+				Assert.Contains("error status 11", label.Error);
+				Assert.Single(removed);
+			}
+		}
+	}
+}
