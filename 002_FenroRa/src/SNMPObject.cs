@@ -456,8 +456,8 @@ namespace FenroRa
         #region Traps
         /// <summary>
         /// Held as object and made on first use (on the dispatcher): the list's type is nested in
-        /// the receiver control, and a field of that type would keep SNMPObject from loading
-        /// where the control's WPF assemblies are missing.
+        /// the receiver control, and a field of that type keeps SNMPObject from loading where
+        /// the control's WPF assemblies are missing (the tests under Mono).
         /// </summary>
         object _TrapsDiagnosticList;
 

@@ -65,7 +65,6 @@ namespace SnmpSharpNet
     public class Integer32 : AsnType
     {
         public int Value { get; set; }
-        public Integer32() : this(0) { }
         public Integer32(int value) { Type = Ber.Integer; Value = value; }
         internal override byte[] EncodeContent() { return Ber.IntegerContent(Value); }
         public override string ToString() { return Value.ToString(); }
@@ -79,7 +78,6 @@ namespace SnmpSharpNet
         private readonly byte[] data;
         public OctetString(byte[] data) { Type = Ber.OctetString; this.data = (byte[])data.Clone(); }
         public OctetString(string value) : this(Encoding.UTF8.GetBytes(value ?? "")) { }
-        public int Length { get { return data.Length; } }
         public byte[] ToArray() { return (byte[])data.Clone(); }
         internal override byte[] EncodeContent() { return ToArray(); }
         public override string ToString() { return Encoding.UTF8.GetString(data); }

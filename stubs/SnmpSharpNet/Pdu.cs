@@ -16,7 +16,6 @@ namespace SnmpSharpNet
         public AsnType Value { get; set; }
         public Vb(Oid oid) : this(oid, new Null()) { }
         public Vb(Oid oid, AsnType value) { Oid = oid; Value = value; }
-        public override string ToString() { return Oid + ": " + Value; }
     }
 
     public class VbCollection : IEnumerable<Vb>

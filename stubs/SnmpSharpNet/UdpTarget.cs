@@ -13,8 +13,8 @@ namespace SnmpSharpNet
         private static int NextRequestId = new Random().Next(1, 0x10000);
         private readonly Socket socket;
         private readonly IPEndPoint agent;
-        public int Timeout { get; }
-        public int Retry { get; }
+        private readonly int Timeout;
+        private readonly int Retry;
 
         /// <param name="timeout">milliseconds to wait for each response</param>
         /// <param name="retry">how often the request is sent again after a timeout</param>
@@ -26,9 +26,6 @@ namespace SnmpSharpNet
             socket = new Socket(peer.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
             socket.ReceiveTimeout = timeout;
         }
-
-        public IPAddress Address { get { return agent.Address; } }
-        public int Port { get { return agent.Port; } }
 
         /// <summary>
         /// Sends pdu with the community and returns the agent's response; answers to other

@@ -12,7 +12,7 @@ namespace FenroRa.Tests
 	public class SnmpTests
 	{
 		[Fact]
-		public void TrapValuesReachTheirPortsAndAreNotSentBack()
+		public void ATrapIsDecodedAndItsValuesReachThePortsWithoutBeingSentBack()
 		{
 			// a trap as a unit sends it: its serial number first, then the values that changed
 			var pdu = new Pdu(PduType.V2Trap) { TrapObjectID = Oids.Device_oid + 9 };
@@ -27,7 +27,9 @@ namespace FenroRa.Tests
 				var queued = new List<WriteQueueObject>();
 				device.WriteQueueAdd += (s, e) => queued.Add(e.obj);
 
-				// as SNMPTrapReceiver.ThreadHelper_Common and SimpleTrap take the packet apart
+				// as SNMPTrapReceiver.ThreadHelper_Common and SimpleTrap take the packet apart (the
+				// types nested in that control do not load under Mono): the manager finds the device
+				// by the serial number in the first binding, every further one goes to the device
 				Assert.NotEqual((int)SnmpVersion.Ver1, SnmpPacket.GetProtocolVersion(data, data.Length));
 				var trap = new SnmpV2Packet();
 				trap.decode(data, data.Length);
