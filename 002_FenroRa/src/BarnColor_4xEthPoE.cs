@@ -538,6 +538,8 @@ namespace FenroRa
 						  
 						else if (Name == "output.extrc.type")		{ if (P.OutputPort != null)	P.OutputPort.ExtReclocker.HardwareType = HardwareTypeForce(1); }
 						else if (Name == "output.extcd.type")		{ if (P.OutputPort != null)	P.OutputPort.ExtCableDriver.HardwareType = HardwareTypeForce(1); }
+						else if (Name == "input.label")				{ if (P.InputPort != null)	P.InputPort.CustomNameFromDevice(""); }
+						else if (Name == "output.label")			{ if (P.OutputPort != null)	P.OutputPort.CustomNameFromDevice(""); }
 
 						#endregion
 					} else {
@@ -545,6 +547,14 @@ namespace FenroRa
 						{
 							P.NameFromDevice((string)Value);
 						} 
+						else if (Name == "input.label" && Value is string)
+						{
+							P.InputPortForce().CustomNameFromDevice((string)Value);
+						}
+						else if (Name == "output.label" && Value is string)
+						{
+							P.OutputPortForce().CustomNameFromDevice((string)Value);
+						}
 						else if (Name == "input.exteq.type" && Value is int?)
 						{
 							P.InputPortForce().ExtEqualizer.HardwareType = HardwareTypeForce((UInt32)((int?)Value).Value);
@@ -750,6 +760,16 @@ namespace FenroRa
 			}
 
 			return "Unknown port " + PortNum.ToString() + " property";
+		}
+
+		/// <summary>
+		/// Names a queued write for the queue view; port keys get their own label.
+		/// </summary>
+		public override string LookupVariableName(string Section, string Name, object Value)
+		{
+			if ((Section.Length >= 5) && (Section.Substring(0, 5) == "port."))
+				return LookupVariableName_Port(Section, Name, Value);
+			return base.LookupVariableName(Section, Name, Value);
 		}
 
 		#endregion
@@ -2169,6 +2189,25 @@ namespace FenroRa
 		{
 			private readonly Port ParentPort;
 			public override string Name { get { return ParentPort.Name; } }
+			private string _Customname = "";
+			/// <summary>
+			/// A label edited in the view is sent to the device as input.label. One the device reported
+			/// is stored first in _Customname, so it is not sent back.
+			/// </summary>
+			public override string Customname
+			{
+				get { return base.Customname; }
+				set
+				{
+					if (_Customname != value) ParentPort.Parent.RequestChange("port." + Id.ToString(), "input.label", value);
+					base.Customname = value;
+				}
+			}
+			internal void CustomNameFromDevice(string value)
+			{
+				_Customname = value;
+				Customname = value;
+			}
 			/// <summary>
 			/// Each port name key becomes a HardwareTypeInstanceTelnet bound to this port, starting
 			/// with type "None".
@@ -2199,6 +2238,25 @@ namespace FenroRa
 		{
 			private readonly Port ParentPort;
 			public override string Name { get { return ParentPort.Name; } }
+			private string _Customname = "";
+			/// <summary>
+			/// A label edited in the view is sent to the device as output.label. One the device reported
+			/// is stored first in _Customname, so it is not sent back.
+			/// </summary>
+			public override string Customname
+			{
+				get { return base.Customname; }
+				set
+				{
+					if (_Customname != value) ParentPort.Parent.RequestChange("port." + Id.ToString(), "output.label", value);
+					base.Customname = value;
+				}
+			}
+			internal void CustomNameFromDevice(string value)
+			{
+				_Customname = value;
+				Customname = value;
+			}
 			internal TelnetOutputPort(Port ParentPort, CaldaDor.HardwareType None) : base(ParentPort.Id, "", "", 
 				new HardwareTypeInstanceTelnet(ParentPort, "output.intrc.parameters", None), 
 				new HardwareTypeInstanceTelnet(ParentPort, "output.intcd.parameters", None), 

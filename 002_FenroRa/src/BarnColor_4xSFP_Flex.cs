@@ -280,6 +280,16 @@ namespace FenroRa
                         if (P.OutputPort != null) P.OutputPort.ExtCableDriver.HardwareType = HardwareTypeForce(1);
                         return;
                     }
+                    else if (Name == "input.label")
+                    {
+                        P.InputPort?.CustomNameFromDevice("");
+                        return;
+                    }
+                    else if (Name == "output.label")
+                    {
+                        P.OutputPort?.CustomNameFromDevice("");
+                        return;
+                    }
                     #endregion
                 }
                 #region PortSec2 == "" - handle port level parameters
@@ -287,6 +297,10 @@ namespace FenroRa
                 // first time a value for it arrives, which also adds it to the public collections.
                 if (Name == "name" && Value is string)
                     P.NameFromDevice(Value as string);
+                else if (Name == "input.label" && Value is string)
+                    P.InputPortForce().CustomNameFromDevice(Value as string);
+                else if (Name == "output.label" && Value is string)
+                    P.OutputPortForce().CustomNameFromDevice(Value as string);
                 else if (Name == "input.exteq.type" && Value is int)
                     P.InputPortForce().ExtEqualizer.HardwareType = HardwareTypeForce((uint)(Value as int?).Value);
                 else if (Name == "input.exteq.parameters" && Value is string)
@@ -464,6 +478,11 @@ namespace FenroRa
             #endregion
             return "Unknown port " + PortId.ToString() + " property";
         }
+        /// <summary>
+        /// Names a queued write for the queue view; port keys get their own label.
+        /// </summary>
+        public override string LookupVariableName(string Section, string Name, object Value)
+            => Section.StartsWith("port.") ? LookupVariableName_Port(Section, Name, Value) : base.LookupVariableName(Section, Name, Value);
         #endregion
         #region BarnColor_4xSFP variables
         public string BarnColor_4xSFP_Flex_model { get; private set; } = "";
@@ -1516,6 +1535,25 @@ namespace FenroRa
         {
             private readonly Port ParentPort;
             public override string Name => ParentPort.Name;
+            private string _Customname = "";
+            /// <summary>
+            /// A label edited in the view is sent to the device as input.label. One the device reported
+            /// is stored first in _Customname, so it is not sent back.
+            /// </summary>
+            public override string Customname
+            {
+                get => base.Customname;
+                set
+                {
+                    if (_Customname != value) ParentPort.Parent.RequestChange("port." + Id.ToString(), "input.label", value);
+                    base.Customname = value;
+                }
+            }
+            internal void CustomNameFromDevice(string value)
+            {
+                _Customname = value;
+                Customname = value;
+            }
             internal TelnetInputPort(Port ParentPort, HardwareType None)
                 : base(ParentPort.Id, "", "",
                       new HardwareTypeInstanceTelnet(ParentPort, "input.exteq.parameters", None),
@@ -1540,6 +1578,25 @@ namespace FenroRa
         {
             private readonly Port ParentPort;
             public override string Name => ParentPort.Name;
+            private string _Customname = "";
+            /// <summary>
+            /// A label edited in the view is sent to the device as output.label. One the device reported
+            /// is stored first in _Customname, so it is not sent back.
+            /// </summary>
+            public override string Customname
+            {
+                get => base.Customname;
+                set
+                {
+                    if (_Customname != value) ParentPort.Parent.RequestChange("port." + Id.ToString(), "output.label", value);
+                    base.Customname = value;
+                }
+            }
+            internal void CustomNameFromDevice(string value)
+            {
+                _Customname = value;
+                Customname = value;
+            }
             internal TelnetOutputPort(Port ParentPort, HardwareType None)
                 : base(ParentPort.Id, "", "",
                       new HardwareTypeInstanceTelnet(ParentPort, "output.intrc.parameters", None),
