@@ -103,5 +103,28 @@ namespace FenroRa.Tests
 				Assert.Equal("Unknown Section/Name", device.LookupVariableName("diag.3", "sendToLed", 1));
 			}
 		}
+
+		[Fact]
+		public void ACardProbeReadsItsIdentityAndInstallReplaysAllButTheAnswer()
+		{
+			using (var dev = new TelnetDeviceStandIn("BarnMini-11"))
+			{
+				dev.Set("BarnMini-11", "model", "BarnMini-11");
+				dev.Set("BarnMini-11", "pcb_serialnumber", "M11-3");
+				dev.Set("BarnMini-11", "pcb_version", 3);
+				dev.Set("BarnMini-11", "firmwareversion", "0.9");
+				dev.Set("BarnMini-11", "12341.1.6", 5);
+				var done = new ManualResetEvent(false);
+				// as BarnMini11's probe opens it, with its device section
+				var c = new TelnetCardObject.CardConnectionTCP("BarnMini-11", IPAddress.Loopback, (ushort)dev.Port, x => done.Set(), s => { });
+				c.Start();
+				Assert.True(done.WaitOne(5000));
+				Assert.True(c.Successfull);
+				Assert.Equal(("BARNMINI-11", "M11-3", 3, "0.9"), (c.ModelDetected, c.PCBSerialNumberDetected, c.PCBVersionDetected.Value, c.firmwareversionDetected));
+				var replayed = new List<string>();
+				c.Install(x => { }, (x, Command) => replayed.Add(Command.Type + " " + Command.Name));
+				Assert.Equal(new[] { "Section BarnMini-11", "ValueString model", "ValueString pcb_serialnumber", "ValueInt pcb_version", "ValueString firmwareversion", "ValueInt 12341.1.6" }, replayed);
+			}
+		}
 	}
 }
