@@ -52,7 +52,7 @@ namespace FenroRa.Tests
 			{
 				dev.Set("BarnColor-4xEthPoE", "PhyFetch", "1:4_1=36");
 				dev.Set("port.1", "name", "SFP 1");
-				dev.Set("port.1", "input.label", "Camera");
+				dev.Set("port.1", "input.label", "Camera \"1\"");
 				dev.Set("port.1", "SFP.productiondate", 20230915);
 				dev.Set("port.1", "SFP.lengths", "10;0;0;300;0;400");
 				dev.Set("port.1", "SFP.bitrate", "3000;;4500");
@@ -62,7 +62,7 @@ namespace FenroRa.Tests
 				Assert.Equal(("BarnColor-4xEthPoE", "SN7", "v3.0", "1.2"), (device.firmwareModel, device.firmwareSerialNumber, device.BarnColor4x3EthPoE_pcb_version, ((IFirmwareVersion)device).FirmwareVersion));
 				Assert.Equal("XX00XXXX", device.QSGMIIStatusRegister);
 				InputPort input = ((IInputPorts)device).InputPorts.Single();
-				Assert.Equal(("SFP 1", "Camera"), (input.Name, input.Customname));
+				Assert.Equal(("SFP 1", "Camera \"1\""), (input.Name, input.Customname));
 				SFPModules.SFPModule sfp = ((ISFP)device).SFPs.SortedModules.Single();
 				Assert.Equal(new DateTime(2023, 9, 15), sfp.ProductionDate);
 				Assert.Equal((10, 300, 0, 400), (sfp.LengthSingleModeFiber, sfp.LengthMultiModeOM3Fiber, sfp.LengthCopper, sfp.LengthMultiModeOM4Fiber));
