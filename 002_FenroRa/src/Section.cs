@@ -108,6 +108,11 @@ namespace FenroRa
         }
 
         /// <summary>
+        /// What the device last reported, e.g. for a save file.
+        /// </summary>
+        public List<KeyValuePair<string, object>> DeviceValues() { return Values.ToList(); }
+
+        /// <summary>
         /// Forgets the device's value without telling anyone, so the next report of it counts as
         /// a change.
         /// </summary>

@@ -110,7 +110,7 @@ namespace FenroRa
 			// "x.12.parameter.5" has 4 parts, id 12 and parameter 5. Fewer than 3 parts are
 			// ignored, so a 2-part name only applies when it is "name".
 			string[] Sections = Section.Split(SplitterCharsDot, StringSplitOptions.None);
-			if (Sections.Count() < 3)
+			if (Sections.Count() < 2)
 				return;
 			// uint.Parse throws on a part that is not a number; this happens before the dispatcher
 			// call.

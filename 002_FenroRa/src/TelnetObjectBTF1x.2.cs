@@ -309,7 +309,7 @@ namespace FenroRa
 									// Value must arrive as a boxed int. Anything else, including
 									// null, makes .Value throw inside the invoked callback, so the
 									// register keeps its old value.
-									Register.RealValue = (uint)(Value as int?).Value;
+									Register.RealValue = (Value as int?).Value;
 									// This return leaves only the invoked lambda. It also skips
 									// the "aux" branch and the debugger break below.
 									return;
@@ -332,7 +332,7 @@ namespace FenroRa
 							foreach (var Register in FanAuxRegisters)
 								if (Register.RealIndex == index)
 								{
-									Register.RealValue = (uint)(Value as int?).Value;
+									Register.RealValue = (Value as int?).Value;
 									return;
 								}
 							if (System.Diagnostics.Debugger.IsAttached)
@@ -401,7 +401,7 @@ namespace FenroRa
 					{
 						if (Register.RealIndex == index)
 						{
-							Register.RealValue = (uint)(Value as int?).Value;
+							Register.RealValue = (Value as int?).Value;
 							return;
 						}
 					}

@@ -20,7 +20,7 @@ using InputPort = CaldaDor.Matrix.InputPort;
 
 namespace FenroRa
 {
-    public partial class TelnetObjectBTF1x : TelnetObject.TelnetObject, IMIBII, INetworkConfig, IMatrixAvailable, IDiagnostics, ISubscription, IFirmwareStatus, INotifyPropertyChanged, IFirmwareUpload, IAuthDB, ILogo, ISFP, IFirmwareVersion, IFactoryReset, IAPI1_Cards, ISaveFileData, TallyEditor.IGPIOs, IInputPorts, IOutputPorts, ISTM32
+    public partial class TelnetObjectBTF1x : TelnetObject, IMIBII, INetworkConfig, IMatrixAvailable, IDiagnostics, ISubscription, IFirmwareStatus, INotifyPropertyChanged, IFirmwareUpload, IAuthDB, ILogo, ISFP, IFirmwareVersion, IFactoryReset, IAPI1_Cards, ISaveFileData, TallyEditor.IGPIOs, IInputPorts, IOutputPorts, ISTM32
     {
         #region AA_MADI
         private partial class Telnet_AA_MADI : AA_MADI.IAPI1, INotifyPropertyChanged, IDisposable

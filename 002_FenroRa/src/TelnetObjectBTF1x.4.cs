@@ -11,7 +11,7 @@ using TallyEditor;
 
 namespace FenroRa
 {
-  public partial class TelnetObjectBTF1x : TelnetObject, IMIBII, INetworkConfig, IMatrixAvailable, IDiagnostics, ISubscription, IFirmwareStatus, INotifyPropertyChanged, IFirmwareUpload, IAuthDB, ILogo, ISFP, IFirmwareVersion, IFactoryReset, IAPI1_Cards, TelnetObject.ISaveFileData, IGPIOs, IInputPorts, IOutputPorts, ISTM32
+  public partial class TelnetObjectBTF1x : TelnetObject, IMIBII, INetworkConfig, IMatrixAvailable, IDiagnostics, ISubscription, IFirmwareStatus, INotifyPropertyChanged, IFirmwareUpload, IAuthDB, ILogo, ISFP, IFirmwareVersion, IFactoryReset, IAPI1_Cards, TelnetObject.ISaveFileData, TallyEditor.IGPIOs, IInputPorts, IOutputPorts, ISTM32
   {
       internal partial class SaveFileDataBTF1x : SaveFileData
       {
