@@ -48,9 +48,9 @@ namespace FenroRa
           // The matrix ports are replayed as removals in the same way, so every input and output
           // tracker drops its port before the handler goes.
           this.InputPorts_CollectionChanged(null, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, matrixItem.MatrixSwitch.InputPorts.ToList<InputPort>()));
-          matrixItem.MatrixSwitch.InputPorts.CollectionChanged -= InputPorts_CollectionChanged;
+          ((INotifyCollectionChanged)matrixItem.MatrixSwitch.InputPorts).CollectionChanged -= InputPorts_CollectionChanged;
           this.OutputPorts_CollectionChanged(null, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, matrixItem.MatrixSwitch.OutputPorts.ToList<OutputPort>()));
-          matrixItem.MatrixSwitch.OutputPorts.CollectionChanged -= OutputPorts_CollectionChanged;
+          ((INotifyCollectionChanged)matrixItem.MatrixSwitch.OutputPorts).CollectionChanged -= OutputPorts_CollectionChanged;
           // The property handler is unhooked before the clear is sent. The clear is then applied
           // once, and later changes from the old board cannot undo it.
           _Item.PropertyChanged -= _Item_PropertyChanged;
@@ -77,9 +77,9 @@ namespace FenroRa
         // Ports already present are bound to their trackers the same way before live changes are
         // followed.
         InputPorts_CollectionChanged(null, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, matrixItem2.MatrixSwitch.InputPorts.ToList<InputPort>()));
-        matrixItem2.MatrixSwitch.InputPorts.CollectionChanged += InputPorts_CollectionChanged;
+        ((INotifyCollectionChanged)matrixItem2.MatrixSwitch.InputPorts).CollectionChanged += InputPorts_CollectionChanged;
         OutputPorts_CollectionChanged(null, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, matrixItem2.MatrixSwitch.OutputPorts.ToList<OutputPort>()));
-        matrixItem2.MatrixSwitch.OutputPorts.CollectionChanged += OutputPorts_CollectionChanged;
+        ((INotifyCollectionChanged)matrixItem2.MatrixSwitch.OutputPorts).CollectionChanged += OutputPorts_CollectionChanged;
         _Item.PropertyChanged += _Item_PropertyChanged;
         // This is a private command that fills every MCU and firmware field from the board's
         // current values in one pass.

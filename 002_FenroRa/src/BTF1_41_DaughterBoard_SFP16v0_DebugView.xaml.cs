@@ -7,7 +7,6 @@ using System.Windows.Media;
 using System.ComponentModel;
 using static CaldaDor.Matrix;
 using static CaldaDor.SFPModules;
-using CaldaDor.Diagnostics.Matrix;
 using System.Windows.Markup;
 using System.Windows.Threading;
 using System.Windows;
