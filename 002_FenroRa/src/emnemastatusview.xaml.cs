@@ -15,8 +15,8 @@ namespace FenroRa
     public partial class EmNeMaStatusView : UserControl, INotifyPropertyChanged
     {
         internal EmNeMaDevice RealEmnema;
-        internal TornetraDeviceBase.TornetraDeviceBase RealTornetraDevice;
-        internal TornetraDeviceBase.INetworkConfig RealTornetraDeviceNetworkConfig;
+        internal TornetraDeviceBase RealTornetraDevice;
+        internal INetworkConfig RealTornetraDeviceNetworkConfig;
         /// <summary>
         /// Raised for Routes, ResolvConf and IPConfig so bindings to these texts refresh.
         /// </summary>
@@ -71,17 +71,17 @@ namespace FenroRa
         /// Write-only. Only a device that implements INetworkConfig is listened to; any other
         /// device is stored without hooking property changes.
         /// </summary>
-        public TornetraDeviceBase.TornetraDeviceBase TornetraDevice
+        public TornetraDeviceBase TornetraDevice
         {
             set
             {
                 if (value == RealTornetraDevice) return;
                 if (RealTornetraDeviceNetworkConfig != null)
                 {
-                    TornetraDeviceBase.TornetraDeviceBase OldTornetraDevice = RealTornetraDevice;
+                    TornetraDeviceBase OldTornetraDevice = RealTornetraDevice;
                     // The old device is given the None subscription before it is released.
                     RealTornetraDevice.PropertyChanged -= RealTornetraDevice_PropertyChanged;
-                    ((TornetraDeviceBase.ISubscription)OldTornetraDevice).SetSubscription(this, TornetraDeviceBase.SubscriptionFlags.None);
+                    ((ISubscription)OldTornetraDevice).SetSubscription(this, SubscriptionFlags.None);
                     RealTornetraDevice = null;
                 }
                 if (RealEmnema == null && RealTornetraDevice == null)
@@ -91,7 +91,7 @@ namespace FenroRa
                     emnemaDevice_DeviceRoute(RealEmnema, new EmNeMaDevice.EventRoutesArgs(new List<EmNeMaDeviceRoute>()));
                 }
                 RealTornetraDevice = value;
-                if ((RealTornetraDeviceNetworkConfig = RealTornetraDevice as TornetraDeviceBase.INetworkConfig) != null)
+                if ((RealTornetraDeviceNetworkConfig = RealTornetraDevice as INetworkConfig) != null)
                 {
                     RealTornetraDevice.PropertyChanged += RealTornetraDevice_PropertyChanged;
 
@@ -103,7 +103,7 @@ namespace FenroRa
                         emnemaDevice_DeviceResolvConf(RealEmnema, new EmNeMaDevice.EventStringArgs(RealTornetraDeviceNetworkConfig.EmnemaStatusResolveConf));
                         emnemaDevice_DeviceRoute(RealEmnema, new EmNeMaDevice.EventRoutesArgs(RealTornetraDeviceNetworkConfig.EmnemaStatusRoute));
                     }
-                    ((TornetraDeviceBase.ISubscription)RealTornetraDevice).SetSubscription(this, this.IsVisible ? TornetraDeviceBase.SubscriptionFlags.WindowsTab : TornetraDeviceBase.SubscriptionFlags.None);
+                    ((ISubscription)RealTornetraDevice).SetSubscription(this, this.IsVisible ? SubscriptionFlags.WindowsTab : SubscriptionFlags.None);
                 }
             }
         }
@@ -201,7 +201,7 @@ namespace FenroRa
         private void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (RealTornetraDevice != null)
-                ((TornetraDeviceBase.ISubscription)RealTornetraDevice).SetSubscription(this, this.IsVisible? TornetraDeviceBase.SubscriptionFlags.WindowsTab : TornetraDeviceBase.SubscriptionFlags.None);
+                ((ISubscription)RealTornetraDevice).SetSubscription(this, this.IsVisible? SubscriptionFlags.WindowsTab : SubscriptionFlags.None);
         }
     }
 
