@@ -19,6 +19,8 @@ namespace FenroRa
         bool _VirtualDelete;
         public string UserName { get { return _UserName; } internal set { if (_UserName == value) return; _UserName = value; NotifyPropertyChanged("UserName"); } }
         public string RealName { get { return _RealName; } internal set { if (_RealName == value) return; _RealName = value; NotifyPropertyChanged("RealName"); } }
+        uint _AccessLevel;
+        public uint AccessLevel { get { return _AccessLevel; } internal set { if (_AccessLevel == value) return; _AccessLevel = value; NotifyPropertyChanged("AccessLevel"); } }
         public bool VirtualDelete { get { return _VirtualDelete; } internal set { if (_VirtualDelete == value) return; _VirtualDelete = value; NotifyPropertyChanged("VirtualDelete"); } }
 
         public event PropertyChangedEventHandler PropertyChanged;
