@@ -1,4 +1,3 @@
-using BarnTools;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -104,7 +104,7 @@ namespace TallyEditor
                 // The label maps a null source and a null selection to NoSourceInstance. An output
                 // with no source and "unset" selected therefore reads "Set".
                 StatusLabel.Content = ((SelectedOutput.Source ?? CaldaDor.Matrix.InputPort.NoSourceInstance) == (SelectedInput ?? CaldaDor.Matrix.InputPort.NoSourceInstance)) ? "Set" : "Unset";
-                BooleanValue = SelectedOutput.Source == SelectedInput;
+                BooleanValue = (SelectedOutput.Source ?? CaldaDor.Matrix.InputPort.NoSourceInstance) == (SelectedInput ?? CaldaDor.Matrix.InputPort.NoSourceInstance);
             }
         }
 

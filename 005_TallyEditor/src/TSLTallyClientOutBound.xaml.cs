@@ -264,7 +264,7 @@ namespace TallyEditor {
         }
 
         private void GPIO_PropertyChanged(object sender, PropertyChangedEventArgs e) {
-            if (e.PropertyName == "TSLTallyClient_Present") {
+            if (e.PropertyName == "TSLTallyClients_Present") {
                 UpdateTSLTallyClientPresent();
             }
         }

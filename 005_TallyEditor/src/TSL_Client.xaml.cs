@@ -194,7 +194,7 @@ namespace TallyEditor
         private void GPIO_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Only this property name triggers rebinding. Other GPIO notifications are ignored.
-            if (e.PropertyName == "TSLTallyClient_Present")
+            if (e.PropertyName == "TSLTallyClients_Present")
             {
                 UpdateTSLTallyClientPresent();
             }

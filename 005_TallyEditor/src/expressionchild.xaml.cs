@@ -254,7 +254,7 @@ namespace TallyEditor
         private void Item_PropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
             // Only a change of BooleanValue needs the label redrawn.
-            if (e.PropertyName == nameof(ExpressionItem.BooleanValue))
+            if (e.PropertyName == nameof(IBooleanExpression.BooleanValue))
             {
                 UpdateBooleanValue();
             }
