@@ -147,7 +147,7 @@ namespace FenroRa
 
         #endregion
 
-        #region Users ("authdb.N": username, realname; requests create, remove, password)
+        #region Users ("authdb.N": username, realname, accesslevel; requests create, remove, password)
 
         private readonly ObservableCollection<AuthDBEntry> _AuthDB = new ObservableCollection<AuthDBEntry>();
         private readonly Dictionary<uint, string[]> AuthDBValues = new Dictionary<uint, string[]>();
@@ -167,8 +167,8 @@ namespace FenroRa
             {
                 if (Disposed) return;
                 if (!AuthDBValues.TryGetValue(Id, out string[] V))
-                    AuthDBValues[Id] = V = new string[4];
-                int Slot = Array.IndexOf(new[] { "username", "realname", "create", "remove" }, Name);
+                    AuthDBValues[Id] = V = new string[5];
+                int Slot = Array.IndexOf(new[] { "username", "realname", "create", "remove", "accesslevel" }, Name);
                 if (Slot < 0) return;
                 V[Slot] = Value?.ToString();
                 AuthDBEntry E = _AuthDB.FirstOrDefault(a => a.Id == Id);
@@ -181,6 +181,7 @@ namespace FenroRa
                 E.UserName = V[0] ?? "";
                 E.RealName = V[1] ?? "";
                 E.VirtualDelete = V[3] == "1";
+                E.AccessLevel = V[4] == null ? 0 : uint.Parse(V[4]);
             });
         }
 
