@@ -310,7 +310,7 @@ namespace FenroRa
                 int? i = Value as int?;
                 switch (Name)
                 {
-                    case "model": firmwareModel = s; break;
+                    case "model": firmwareModel = s?.ToUpper(); break;
                     case "serialnumber": firmwareSerialNumber = s; break;
                     case "firmwareversion": Set(ref _FirmwareVersion, s, "FirmwareVersion"); break;
                     case "pcb_serialnumber": Set(ref _btf1x_pcb_serialnumber, s, "btf1x_pcb_serialnumber"); break;
@@ -648,7 +648,7 @@ namespace FenroRa
                 this.Parent = Parent;
                 try
                 {
-                    Client = new BTF1x_ConnectionTCP(host, port, Parent.TelnetUsername, Parent.TelnetPassword, ProbeFinished, Parent.DetectionThread_DoLog);
+                    Client = new BTF1x_ConnectionTCP(host, port, Parent.___TelnetUsername, Parent.___TelnetPassword, ProbeFinished, Parent.DetectionThread_DoLog);
                 }
                 catch (Exception ex)
                 {
