@@ -153,17 +153,17 @@ namespace FenroRa
                     Attempt = Generation;
                 }
                 string Target = Host + ":" + Port + " (" + Protocol + ")";
-                string Error = Host == "" ? "No host set" : null;
-                if (Error == null)
+                string Status = "No host set";
+                if (Host != "")
                 {
                     try
                     {
                         Connect(Host, Port, Protocol, Attempt, Target);
-                        Error = "Connection closed by the server";
+                        Status = "Not connected to " + Target + ": connection closed by the server";
                     }
                     catch (Exception ex)
                     {
-                        Error = ex.Message;
+                        Status = "Not connected to " + Target + ": " + ex.Message;
                     }
                 }
                 lock (Sync)
@@ -173,7 +173,7 @@ namespace FenroRa
                     if (Attempt != Generation)
                         continue;
                 }
-                Report("Not connected to " + Target + ": " + Error, null);
+                Report(Status, null);
                 lock (Sync)
                 {
                     if (Attempt == Generation && !Disposed)
