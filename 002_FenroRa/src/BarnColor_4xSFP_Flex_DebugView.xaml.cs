@@ -1,5 +1,4 @@
-using System;
-using System.Globalization;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -38,24 +37,26 @@ namespace FenroRa
 
         private void Registers_SelectedItemChanged(object sender, DebugRegistersView.Register Register)
         {
-            if (Register == null) return;
-            RegisterIndex.Text = "0x" + Register.RealIndex.ToString("x4");
-            RegisterValue.Text = "0x" + Register.RealValue.ToString("x4");
+            Editor.SelectedItemChanged(Register);
+        }
+
+        private void Editor_Commit(object sender, KeyValuePair<ushort, ushort> e)
+        {
+            if (Chip.SelectedItem is int Unit)
+                _Item?.DebugSubmit("12150", Unit, e.Key, e.Value);
         }
 
         /// <summary>
-        /// A number as typed: decimal, or hexadecimal after "0x".
+        /// The number in the box, or null with the box named in red below when it is not one.
         /// </summary>
         private int? NumberFrom(TextBox Box, string What)
         {
-            string Text = Box.Text.Trim();
-            bool Hex = Text.StartsWith("0x", StringComparison.OrdinalIgnoreCase);
-            if (int.TryParse(Hex ? Text.Substring(2) : Text, Hex ? NumberStyles.HexNumber : NumberStyles.Integer, CultureInfo.InvariantCulture, out int Value))
+            if (int.TryParse(Box.Text, out int Value))
             {
                 InputError.Text = "";
                 return Value;
             }
-            InputError.Text = What + " must be a number (decimal, or hexadecimal after 0x)";
+            InputError.Text = What + " must be a whole number";
             return null;
         }
 
@@ -69,14 +70,6 @@ namespace FenroRa
         {
             int? Value = NumberFrom(MADIValue, "The MADI value");
             if (Value != null) _Item?.MADI_Request(Value.Value);
-        }
-
-        private void WriteRegister_Click(object sender, RoutedEventArgs e)
-        {
-            int? Index = NumberFrom(RegisterIndex, "The register");
-            int? Value = Index == null ? null : NumberFrom(RegisterValue, "The value");
-            if (Value != null && Chip.SelectedItem is int Unit)
-                _Item?.DebugSubmit("12150", Unit, Index.Value, Value.Value);
         }
     }
 }
