@@ -203,6 +203,11 @@ namespace FenroRa
             TrapsReceiver.Manager = manager;
             TrapsReceiver.RegistryKeyBase = RegistryKeyBase;
 
+            // The search scope of each interface is restored from the registry as the interfaces
+            // appear, which starts once emnema is enabled below.
+            NetworkSelectionUI.RegistryKeyBase = RegistryKeyBase;
+            NetworkSelectionUI.emnema = emnema;
+
             Selection.Manager = manager;
             Selection.RegistryKeyBase = RegistryKeyBase;
 
@@ -971,6 +976,7 @@ namespace FenroRa
 
                 Update_AA_MADI_Cards();
 
+                TheAlarmDeviceView.Item = Selection.SelectedItem as AlarmDevice;
                 if (Selection.SelectedItem is AlarmDevice)
                 {
                     TabAlarmDeviceView.Visibility = Visibility.Visible;
