@@ -11,15 +11,15 @@ namespace FenroRa
 {
     /// <summary>
     /// What BarnMini05 and BarnMini22 share: the telnet link (probe, keep-alive, identity), the
-    /// protected writes (serial number, PCB version) and the persistence of the connection
-    /// parameters. Each BarnMini has one device section, named like its EmNeMa model
+    /// protected writes (serial number, PCB version), the .bin firmware upload (section "upload",
+    /// as TelnetObjectBTF1x uploads) and the persistence of the connection parameters. Each BarnMini has one device section, named like its EmNeMa model
     /// ("BarnMini-05"), that carries model, pcb_serialnumber, pcb_version, firmwareversion and
     /// sysUptime as the BarnColor devices do.
     /// The section and key names of the BarnMini telnet protocol are inferred: nothing in the tree
     /// documents them, so they follow the member names the views use and the conventions of the
     /// BarnColor devices ("[section]", dotted lower-case keys, "prefix.N" for numbered entries).
     /// </summary>
-    public abstract class BarnMiniTelnetObject : TelnetObject, IFirmwareVersion
+    public abstract class BarnMiniTelnetObject : TelnetObject, IFirmwareVersion, FirmwareUpload.IFirmwareUpload
     {
         private const int TCPCONNECT_TIMEOUT = 5000;
         private const int KEEPALIVE_TIMEOUT = 3000;
@@ -99,7 +99,9 @@ namespace FenroRa
                 Invoke("[" + Section + "] " + Name, () =>
                 {
                     if (Disposed) return;
-                    if (Section == DeviceSection && (Name == "model" || Name == "pcb_serialnumber" || Name == "pcb_version" || Name == "firmwareversion" || Name == "sysUptime"))
+                    if (Section == "upload")
+                        ValueDeserializer_Upload(Name, Value);
+                    else if (Section == DeviceSection && (Name == "model" || Name == "pcb_serialnumber" || Name == "pcb_version" || Name == "firmwareversion" || Name == "sysUptime"))
                         ValueDeserializer_Device(Name, Value);
                     else
                         ValueDeserializer_BarnMini(Section, Name, Value);
@@ -161,6 +163,104 @@ namespace FenroRa
                 return true;
             }
             return Peers.Remove(Index);
+        }
+        #endregion
+
+        #region Firmware upload ("upload": state, log; written: name, size, data, done, cancel, as TelnetObjectBTF1x)
+        private int UploadDeviceState;
+        private bool WeUpload, UploadCancel;
+        private string _FirmwareUploadExecutionLog = "", _FirmwareUploadFileLog = "";
+        private const int UploadChunk = 4096;
+
+        /// <summary>
+        /// Our own upload shows as WeUpload; otherwise the unit's state: 0 idle, 1 another client
+        /// uploads, 2 executing the uploaded file.
+        /// </summary>
+        public FirmwareUpload.State FirmwareUploadState
+        {
+            get
+            {
+                if (WeUpload) return FirmwareUpload.State.WeUpload;
+                return UploadDeviceState == 1 ? FirmwareUpload.State.NotUsUpload : UploadDeviceState == 2 ? FirmwareUpload.State.Executing : FirmwareUpload.State.Idle;
+            }
+        }
+        public string FirmwareUploadExecutionLog => _FirmwareUploadExecutionLog;
+        public string FirmwareUploadFileLog => _FirmwareUploadFileLog;
+
+        /// <summary>
+        /// Runs on the dispatcher.
+        /// </summary>
+        private void ValueDeserializer_Upload(string Name, object Value)
+        {
+            if (Name == "state")
+            {
+                UploadDeviceState = (Value as int?) ?? 0;
+                NotifyPropertyChanged("FirmwareUploadState");
+            }
+            else if (Name == "log" && _FirmwareUploadExecutionLog != ((Value as string) ?? ""))
+            {
+                _FirmwareUploadExecutionLog = (Value as string) ?? "";
+                NotifyPropertyChanged("FirmwareUploadExecutionLog");
+            }
+        }
+
+        private void UploadLog(string Line)
+        {
+            Invoke("Firmware upload log", () =>
+            {
+                _FirmwareUploadFileLog += Line + "\n";
+                NotifyPropertyChanged("FirmwareUploadFileLog");
+            });
+        }
+
+        /// <summary>
+        /// Sends the .bin at once, outside the write queue, as hex in chunks of UploadChunk bytes,
+        /// each acknowledged before the next; "done" asks the unit to run it.
+        /// </summary>
+        public void FirmwareUploadFile(byte[] Content, string Filename)
+        {
+            if (WeUpload) return;
+            WeUpload = true;
+            UploadCancel = false;
+            _FirmwareUploadFileLog = "";
+            NotifyPropertyChanged("FirmwareUploadState");
+            Thread thread = new Thread(() =>
+            {
+                try
+                {
+                    UploadLog("Uploading " + System.IO.Path.GetFileName(Filename) + " (" + Content.Length.ToString() + " bytes)");
+                    new WriteQueueObjectTelnetGeneric("name", "upload", System.IO.Path.GetFileName(Filename), this, null).ExecuteDirect();
+                    new WriteQueueObjectTelnetGeneric("size", "upload", Content.Length, this, null).ExecuteDirect();
+                    for (int Offset = 0; Offset < Content.Length; Offset += UploadChunk)
+                    {
+                        if (UploadCancel)
+                        {
+                            new WriteQueueObjectTelnetGeneric("cancel", "upload", 1, this, null).ExecuteDirect();
+                            UploadLog("Cancelled");
+                            return;
+                        }
+                        string Hex = BitConverter.ToString(Content, Offset, Math.Min(UploadChunk, Content.Length - Offset)).Replace("-", "");
+                        new WriteQueueObjectTelnetGeneric("data", "upload", Hex, this, null).ExecuteDirect();
+                    }
+                    new WriteQueueObjectTelnetGeneric("done", "upload", 1, this, null).ExecuteDirect();
+                    UploadLog("Upload complete");
+                }
+                catch (Exception ex)
+                {
+                    UploadLog("Upload failed: " + ex.Message);
+                }
+                finally
+                {
+                    Invoke("Firmware upload done", () => { WeUpload = false; NotifyPropertyChanged("FirmwareUploadState"); });
+                }
+            });
+            thread.Name = "Firmware upload";
+            thread.Start();
+        }
+
+        public void FirmwareUploadCancel()
+        {
+            UploadCancel = true;
         }
         #endregion
 
@@ -424,140 +524,142 @@ namespace FenroRa
             }
         }
 
-        /// <summary>
-        /// The client for the probe and then the live link. It sends "[id]" on connect; the probe
-        /// succeeds when the reply to it follows model, pcb_serialnumber, pcb_version and
-        /// firmwareversion in the device section. Until Install every line is buffered, after it
-        /// lines go straight to the owner.
-        /// </summary>
-        public class BarnMiniConnectionTCP : TelnetClient
-        {
-            private readonly string DeviceSection;
-            private Action<BarnMiniConnectionTCP> OnCloseCallback;
-            private Action<BarnMiniConnectionTCP, Command> OnChangeCallback;
-            private readonly object BufferLock = new object();
-            private int BackBufferAckNak = 0;
-            private List<Command> BackBuffer = new List<Command>();
-            private bool InDeviceSection = false;
-            private bool ProbeDone = false;
-
-            public string ModelDetected { get; private set; }
-            public string PCBSerialNumberDetected { get; private set; }
-            public int? PCBVersionDetected { get; private set; }
-            public string FirmwareVersionDetected { get; private set; }
-
-            public BarnMiniConnectionTCP(IPAddress Host, ushort Port, string DeviceSection, Action<TelnetClient> ProbeFinished, Action<string> ProbeDoLog)
-                : base(Host, Port, ProbeFinished, ProbeDoLog)
-            {
-                this.DeviceSection = DeviceSection;
-                AcceptErrorsInFirstLine = true;
-            }
-
-            internal override void RaiseConnected()
-            {
-                try
-                {
-                    lock (BufferLock)
-                        BackBufferAckNak++;
-                    Client.Send(Encoding.ASCII.GetBytes("[id]\n"));
-                }
-                catch { }
-                base.RaiseConnected();
-            }
-
-            protected override void Queue(Command Item)
-            {
-                bool Finished = false;
-                Action<BarnMiniConnectionTCP, Command> Forward = null;
-                lock (BufferLock)
-                {
-                    if (BackBuffer == null)
-                        Forward = OnChangeCallback;
-                    else if (Item.Type == Command.CommandType.Ack || Item.Type == Command.CommandType.Nak)
-                    {
-                        if (BackBufferAckNak > 0 && --BackBufferAckNak == 0 && !ProbeDone
-                            && ModelDetected != null && PCBSerialNumberDetected != null && PCBVersionDetected != null && FirmwareVersionDetected != null)
-                        {
-                            Successfull = true;
-                            ProbeDone = true;
-                            Finished = true;
-                        }
-                    }
-                    else
-                    {
-                        BackBuffer.Add(Item);
-                        if (Item.Type == Command.CommandType.Section)
-                            InDeviceSection = Item.Name == DeviceSection;
-                        else if (!ProbeDone && InDeviceSection)
-                        {
-                            if (Item.Type == Command.CommandType.ValueString && Item.Name == "model")
-                                ModelDetected = Item.ValueString.ToUpper();
-                            else if (Item.Type == Command.CommandType.ValueString && Item.Name == "pcb_serialnumber")
-                                PCBSerialNumberDetected = Item.ValueString;
-                            else if (Item.Type == Command.CommandType.ValueInt && Item.Name == "pcb_version")
-                                PCBVersionDetected = Item.ValueInt;
-                            else if (Item.Type == Command.CommandType.ValueString && Item.Name == "firmwareversion")
-                                FirmwareVersionDetected = Item.ValueString;
-                        }
-                    }
-                }
-                // Outside the lock, so the finish handler may call Install.
-                if (Finished)
-                    RaiseProbeFinished();
-                try
-                {
-                    Forward?.Invoke(this, Item);
-                }
-                catch
-                {
-                    if (Debugger.IsAttached) Debugger.Break();
-                }
-            }
-
-            internal override void RaiseClose()
-            {
-                base.RaiseClose();
-                lock (BufferLock)
-                    OnCloseCallback?.Invoke(this);
-            }
-
-            /// <summary>
-            /// Hands the link to its owner and replays the buffered lines in arrival order; a link
-            /// already down is reported as closed instead.
-            /// </summary>
-            public void Install(Action<BarnMiniConnectionTCP> OnClose, Action<BarnMiniConnectionTCP, Command> OnChange)
-            {
-                Monitor.Enter(BufferLock);
-                OnCloseCallback = OnClose;
-                if (Client == null || !Client.Connected)
-                {
-                    Monitor.Exit(BufferLock);
-                    RaiseClose();
-                    return;
-                }
-                OnChangeCallback = OnChange;
-                try
-                {
-                    foreach (Command Buffered in BackBuffer)
-                        OnChange(this, Buffered);
-                    BackBuffer = null;
-                }
-                catch
-                {
-                    if (Debugger.IsAttached) Debugger.Break();
-                }
-                finally
-                {
-                    Monitor.Exit(BufferLock);
-                }
-            }
-        }
         #endregion
 
         protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);
             Disposed = true;
+        }
+    }
+
+    /// <summary>
+    /// The client for the probe and then the live link. It sends "[id]" on connect; the probe
+    /// succeeds when the reply to it follows model, pcb_serialnumber, pcb_version and
+    /// firmwareversion in the device section. Until Install every line is buffered, after it
+    /// lines go straight to the owner. It stands outside BarnMiniTelnetObject, whose interfaces
+    /// include one nested in a WPF control, so it loads without WPF.
+    /// </summary>
+    public class BarnMiniConnectionTCP : TelnetObject.TelnetClient
+    {
+        private readonly string DeviceSection;
+        private Action<BarnMiniConnectionTCP> OnCloseCallback;
+        private Action<BarnMiniConnectionTCP, Command> OnChangeCallback;
+        private readonly object BufferLock = new object();
+        private int BackBufferAckNak = 0;
+        private List<Command> BackBuffer = new List<Command>();
+        private bool InDeviceSection = false;
+        private bool ProbeDone = false;
+
+        public string ModelDetected { get; private set; }
+        public string PCBSerialNumberDetected { get; private set; }
+        public int? PCBVersionDetected { get; private set; }
+        public string FirmwareVersionDetected { get; private set; }
+
+        public BarnMiniConnectionTCP(IPAddress Host, ushort Port, string DeviceSection, Action<TelnetObject.TelnetClient> ProbeFinished, Action<string> ProbeDoLog)
+            : base(Host, Port, ProbeFinished, ProbeDoLog)
+        {
+            this.DeviceSection = DeviceSection;
+            AcceptErrorsInFirstLine = true;
+        }
+
+        internal override void RaiseConnected()
+        {
+            try
+            {
+                lock (BufferLock)
+                    BackBufferAckNak++;
+                Client.Send(Encoding.ASCII.GetBytes("[id]\n"));
+            }
+            catch { }
+            base.RaiseConnected();
+        }
+
+        protected override void Queue(Command Item)
+        {
+            bool Finished = false;
+            Action<BarnMiniConnectionTCP, Command> Forward = null;
+            lock (BufferLock)
+            {
+                if (BackBuffer == null)
+                    Forward = OnChangeCallback;
+                else if (Item.Type == Command.CommandType.Ack || Item.Type == Command.CommandType.Nak)
+                {
+                    if (BackBufferAckNak > 0 && --BackBufferAckNak == 0 && !ProbeDone
+                        && ModelDetected != null && PCBSerialNumberDetected != null && PCBVersionDetected != null && FirmwareVersionDetected != null)
+                    {
+                        Successfull = true;
+                        ProbeDone = true;
+                        Finished = true;
+                    }
+                }
+                else
+                {
+                    BackBuffer.Add(Item);
+                    if (Item.Type == Command.CommandType.Section)
+                        InDeviceSection = Item.Name == DeviceSection;
+                    else if (!ProbeDone && InDeviceSection)
+                    {
+                        if (Item.Type == Command.CommandType.ValueString && Item.Name == "model")
+                            ModelDetected = Item.ValueString.ToUpper();
+                        else if (Item.Type == Command.CommandType.ValueString && Item.Name == "pcb_serialnumber")
+                            PCBSerialNumberDetected = Item.ValueString;
+                        else if (Item.Type == Command.CommandType.ValueInt && Item.Name == "pcb_version")
+                            PCBVersionDetected = Item.ValueInt;
+                        else if (Item.Type == Command.CommandType.ValueString && Item.Name == "firmwareversion")
+                            FirmwareVersionDetected = Item.ValueString;
+                    }
+                }
+            }
+            // Outside the lock, so the finish handler may call Install.
+            if (Finished)
+                RaiseProbeFinished();
+            try
+            {
+                Forward?.Invoke(this, Item);
+            }
+            catch
+            {
+                if (Debugger.IsAttached) Debugger.Break();
+            }
+        }
+
+        internal override void RaiseClose()
+        {
+            base.RaiseClose();
+            lock (BufferLock)
+                OnCloseCallback?.Invoke(this);
+        }
+
+        /// <summary>
+        /// Hands the link to its owner and replays the buffered lines in arrival order; a link
+        /// already down is reported as closed instead.
+        /// </summary>
+        public void Install(Action<BarnMiniConnectionTCP> OnClose, Action<BarnMiniConnectionTCP, Command> OnChange)
+        {
+            Monitor.Enter(BufferLock);
+            OnCloseCallback = OnClose;
+            if (Client == null || !Client.Connected)
+            {
+                Monitor.Exit(BufferLock);
+                RaiseClose();
+                return;
+            }
+            OnChangeCallback = OnChange;
+            try
+            {
+                foreach (Command Buffered in BackBuffer)
+                    OnChange(this, Buffered);
+                BackBuffer = null;
+            }
+            catch
+            {
+                if (Debugger.IsAttached) Debugger.Break();
+            }
+            finally
+            {
+                Monitor.Exit(BufferLock);
+            }
         }
     }
 }
