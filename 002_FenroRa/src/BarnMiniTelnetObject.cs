@@ -12,9 +12,10 @@ namespace FenroRa
     /// <summary>
     /// What BarnMini05 and BarnMini22 share: the telnet link (probe, keep-alive, identity), the
     /// protected writes (serial number, PCB version), the .bin firmware upload (section "upload",
-    /// as TelnetObjectBTF1x uploads) and the persistence of the connection parameters. Each BarnMini has one device section, named like its EmNeMa model
-    /// ("BarnMini-05"), that carries model, pcb_serialnumber, pcb_version, firmwareversion and
-    /// sysUptime as the BarnColor devices do.
+    /// as TelnetObjectBTF1x uploads) and the persistence of the connection parameters. Each
+    /// BarnMini has one device section, named like its EmNeMa model ("BarnMini-05"), that carries
+    /// model, pcb_serialnumber, pcb_version, firmwareversion and sysUptime as the BarnColor devices
+    /// do.
     /// The section and key names of the BarnMini telnet protocol are inferred: nothing in the tree
     /// documents them, so they follow the member names the views use and the conventions of the
     /// BarnColor devices ("[section]", dotted lower-case keys, "prefix.N" for numbered entries).
@@ -350,15 +351,7 @@ namespace FenroRa
         }
         #endregion
 
-        #region Serialize
-        /// <summary>
-        /// The connection parameters and the serial number, as TelnetObject writes them.
-        /// </summary>
-        public override string Serialize()
-        {
-            return base.Serialize();
-        }
-
+        #region Deserialize
         /// <summary>
         /// Reads "name=value" lines as TelnetObject.Serialize writes them; unknown names are
         /// skipped, a line without '=' throws, "null" is no host.
