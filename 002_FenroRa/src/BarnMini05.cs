@@ -493,6 +493,16 @@ namespace FenroRa
         }
         #endregion
 
+        /// <summary>
+        /// Clients of the last connection go; the new one reports those it still has.
+        /// </summary>
+        internal override void DetectionThread_PurgeSections_SectionCacheLocked()
+        {
+            foreach (string Key in Sections.Keys.ToList())
+                if (Key.StartsWith("umdclient.") || Key.StartsWith("umdv50client.") || Key.StartsWith("pingclient.") || Key.StartsWith("tslclient."))
+                    DeleteSectionCache_SectionCacheLocked(Key);
+        }
+
         #region helpers
         private void Set<V>(ref V Field, V Value, string PropertyName)
         {

@@ -210,6 +210,17 @@ namespace FenroRa
         }
 
         /// <summary>
+        /// A withdrawn SFP property also leaves the section cache (on the receiving thread, as
+        /// the BarnColor devices do), so its next report counts as new.
+        /// </summary>
+        internal override void ValueDeserializer(string Section, string Name, object Value)
+        {
+            base.ValueDeserializer(Section, Name, Value);
+            if (Name == "remove" && Value is int && (int)Value == 1 && Section.StartsWith("port.") && Section.Contains(".SFP.diag."))
+                DeleteSectionCache_SectionCacheLocked(Section);
+        }
+
+        /// <summary>
         /// SFP properties of the last connection are withdrawn; the new one reports them again.
         /// </summary>
         internal override void DetectionThread_PurgeSections_SectionCacheLocked()
