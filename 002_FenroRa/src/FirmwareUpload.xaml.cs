@@ -192,7 +192,7 @@ namespace FenroRa
                 else
                 {
                     openFileDialog.Filter = "autorun.gpg|autorun.gpg|GPG signed files|*.gpg|All files (*.*)|*.*";
-                    if (VersionChecker.FirmwareDatabase.ContainsKey(__item.firmwareModel))
+                    if (VersionChecker.FirmwareDatabase.ContainsKey(__item.firmwareModel ?? ""))
                     {
                         openFileDialog.InitialDirectory = VersionChecker.FirmwareDatabase[__item.firmwareModel].TargetDirectory;
                         openFileDialog.FileName = "autorun.gpg";

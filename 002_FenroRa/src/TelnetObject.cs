@@ -1797,6 +1797,7 @@ namespace FenroRa
 			{
 				this.Data = Data;
 				this.Target = Target;
+				Description = "Load settings file";
 			}
 
 			protected override void Execute()

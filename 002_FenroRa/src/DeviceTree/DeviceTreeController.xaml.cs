@@ -130,6 +130,16 @@ namespace FenroRa.DeviceTree
         public DeviceTreeController()
         {
             InitializeComponent();
+            // The rows of the stored devices are made before the registry key is handed over,
+            // and the main window listens only after that; so the stored selection is taken up
+            // once the tree is shown.
+            Loaded += delegate
+            {
+                string Stored = RegistryKeyBase?.GetValue("SelectedDevice") as string;
+                foreach (KeyValuePair<TornetraDeviceContainer, ListBoxItem> Row in Rows)
+                    if (_SelectedTornetraDeviceContainer == null && Row.Key.Id?.ToString() == Stored)
+                        TheList.SelectedItem = Row.Value;
+            };
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
