@@ -136,9 +136,8 @@ namespace FenroRa.DeviceTree
             Loaded += delegate
             {
                 string Stored = RegistryKeyBase?.GetValue("SelectedDevice") as string;
-                foreach (KeyValuePair<TornetraDeviceContainer, ListBoxItem> Row in Rows)
-                    if (_SelectedTornetraDeviceContainer == null && Row.Key.Id?.ToString() == Stored)
-                        TheList.SelectedItem = Row.Value;
+                if (_SelectedTornetraDeviceContainer == null)
+                    TheList.SelectedItem = Rows.FirstOrDefault(Row => Row.Key.Id?.ToString() == Stored).Value;
             };
         }
 
