@@ -130,6 +130,15 @@ namespace FenroRa.DeviceTree
         public DeviceTreeController()
         {
             InitializeComponent();
+            // The rows of the stored devices are made before the registry key is handed over,
+            // and the main window listens only after that; so the stored selection is taken up
+            // once the tree is shown.
+            Loaded += delegate
+            {
+                string Stored = RegistryKeyBase?.GetValue("SelectedDevice") as string;
+                if (_SelectedTornetraDeviceContainer == null)
+                    TheList.SelectedItem = Rows.FirstOrDefault(Row => Row.Key.Id?.ToString() == Stored).Value;
+            };
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
