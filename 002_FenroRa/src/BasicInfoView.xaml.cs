@@ -1661,7 +1661,8 @@ namespace FenroRa
         /// </summary>
         private void UpdateNewVersion()
         {
-            if (_DeviceBaseItem is IFirmwareVersion)
+            // A unit not identified yet (a BTF1-x before its first probe) has no model to look up.
+            if (_DeviceBaseItem is IFirmwareVersion && _DeviceBaseItem.firmwareModel != null)
             {
                 if (VersionChecker.FirmwareDatabase.ContainsKey(_DeviceBaseItem.firmwareModel))
                 {
@@ -1730,6 +1731,17 @@ namespace FenroRa
                         else
                         {
                             SNMPConnectionStatus.Text = "Device offline";
+                        }
+                    }
+                    if (_TelnetItem != null)
+                    {
+                        if (_TelnetItem.CurrentProtocol != null)
+                        {
+                            TelnetConnectionStatus.Text = "Device online to host " + _TelnetItem.TelnetLastHost?.ToString() + " port " + _TelnetItem.TelnetLastPort.ToString();
+                        }
+                        else
+                        {
+                            TelnetConnectionStatus.Text = "Device offline";
                         }
                     }
                     break;

@@ -509,11 +509,13 @@ namespace FenroRa
         #region AA-MADI cards ("aamadi.0", "aamadi.1")
 
         private readonly Dictionary<string, Telnet_AA_MADI> AA_MADI_Cards = new Dictionary<string, Telnet_AA_MADI>();
-        AA_MADI.IAPI1 AA_MADI.IAPI1_Cards.AA_MADI_0 { get { return AA_MADI_Cards.TryGetValue("aamadi.0", out Telnet_AA_MADI C) ? C : null; } }
-        AA_MADI.IAPI1 AA_MADI.IAPI1_Cards.AA_MADI_1 { get { return AA_MADI_Cards.TryGetValue("aamadi.1", out Telnet_AA_MADI C) ? C : null; } }
+        AA_MADI.IAPI1 AA_MADI.IAPI1_Cards.AA_MADI_0 { get { return AA_MADI_Cards.TryGetValue("aamadi.0", out Telnet_AA_MADI C) && C.Linked ? C : null; } }
+        AA_MADI.IAPI1 AA_MADI.IAPI1_Cards.AA_MADI_1 { get { return AA_MADI_Cards.TryGetValue("aamadi.1", out Telnet_AA_MADI C) && C.Linked ? C : null; } }
 
         /// <summary>
-        /// A card appears with its first value ("AA_MADI_0" or "AA_MADI_1" is raised then).
+        /// A card is made with its first value and appears once it has named the matrix ports of
+        /// its four MADI links ("AA_MADI_0" or "AA_MADI_1" is raised then): the card's view reads
+        /// all four ports as it takes the card.
         /// </summary>
         private void ValueDeserializerAA_MADI(string Section, string Name, object Value)
         {
@@ -524,9 +526,11 @@ namespace FenroRa
                 {
                     if (Value == null) return;
                     AA_MADI_Cards[Section] = Card = new Telnet_AA_MADI(this, Section);
-                    NotifyPropertyChanged("AA_MADI_" + Section.Substring(7));
                 }
+                bool Linked = Card.Linked;
                 Card.FromDevice(Name, Value);
+                if (!Linked && Card.Linked)
+                    NotifyPropertyChanged("AA_MADI_" + Section.Substring(7));
             });
         }
 
@@ -542,6 +546,8 @@ namespace FenroRa
             eAPI1_ChannelCount _Output_ChannelCount_MADI1 = eAPI1_ChannelCount._64Ch, _Output_ChannelCount_MADI2 = eAPI1_ChannelCount._64Ch, _Output_ChannelCount_MADI3 = eAPI1_ChannelCount._64Ch, _Output_ChannelCount_MADI4 = eAPI1_ChannelCount._64Ch;
             byte[] _StatusArray = new byte[0];
             readonly ObservableDictionary<KeyValuePair<eAPI1_AudioBlock, uint>, KeyValuePair<eAPI1_AudioBlock, uint>> _Output_Channel_Routing = new ObservableDictionary<KeyValuePair<eAPI1_AudioBlock, uint>, KeyValuePair<eAPI1_AudioBlock, uint>>();
+
+            internal bool Linked { get { return MADI1 != null && MADI2 != null && MADI3 != null && MADI4 != null; } }
 
             internal Telnet_AA_MADI(TelnetObjectBTF1x Parent, string CardId)
             {

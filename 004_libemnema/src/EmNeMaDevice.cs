@@ -14,9 +14,12 @@ namespace libemnema
 		public class EventIPconfigArgs : EventArgs
 		{
 			public List<EmNeMaDeviceIPNetwork> IPConfig { get; private set; }
+			/// <summary>
+			/// A unit that has not answered yet (null) is passed on as an empty list.
+			/// </summary>
 			public EventIPconfigArgs(List<EmNeMaDeviceIPNetwork> ipconfig)
 			{
-				this.IPConfig = ipconfig;
+				this.IPConfig = ipconfig ?? new List<EmNeMaDeviceIPNetwork>();
 			}
 		}
 
@@ -25,7 +28,7 @@ namespace libemnema
 			public List<EmNeMaDeviceRoute> Routes { get; private set; }
 			public EventRoutesArgs(List<EmNeMaDeviceRoute> routes)
 			{
-				this.Routes = routes;
+				this.Routes = routes ?? new List<EmNeMaDeviceRoute>();
 			}
 		}
 
