@@ -134,11 +134,11 @@ namespace Helpers
     {
         /// <summary>
         /// The pair for key, as a ComboBox bound to the dictionary holds it; default when the key
-        /// is missing.
+        /// is missing or null (e.g. a GPIO LED mode the unit has not reported).
         /// </summary>
         public static KeyValuePair<TKey, TValue> GetEntry<TKey, TValue>(this IDictionary<TKey, TValue> Dictionary, TKey Key)
         {
-            return Dictionary.TryGetValue(Key, out TValue Value) ? new KeyValuePair<TKey, TValue>(Key, Value) : default;
+            return Key != null && Dictionary.TryGetValue(Key, out TValue Value) ? new KeyValuePair<TKey, TValue>(Key, Value) : default;
         }
 
         public static TValue GetValueByKeyOrNull<TKey, TValue>(this IDictionary<TKey, TValue> Dictionary, TKey Key) where TValue : class

@@ -455,6 +455,10 @@ namespace FenroRa
                 {
                     btnViewBootLog.IsChecked = false;
                 }
+                else
+                {
+                    ViewBootLog.Text = _Item.btf1x_debuglog_right_daughterboard;
+                }
                 Update_Firmware_BackGround();
             }
 

@@ -1339,10 +1339,14 @@ namespace FenroRa
 
                 FlashConfig_PCBSerial.Text = string_or_unknown(_Item.btf1x_pcb_serialnumber);
                 FlashConfig_PCBVersion.Text = version_to_string(_Item.btf1x_pcb_version);
-                btnViewBootLog.IsEnabled = _Item.btf1x_debuglog_right_daughterboard != null;
+                btnViewBootLog.IsEnabled = _Item.btf1x_debuglog_mainboard != null;
                 if (!btnViewBootLog.IsEnabled)
                 {
                     btnViewBootLog.IsChecked = false;
+                }
+                else
+                {
+                    ViewBootLog.Text = _Item.btf1x_debuglog_mainboard;
                 }
 
 

@@ -713,13 +713,17 @@ namespace FenroRa
             Invoke("[" + Section + "] " + Name, delegate ()
             {
                 if (Disposed) return;
-                if (_GS12eyeBuffers == null)
+                if (_GS12eyeBuffers == null || !_GS12eyeBuffers.ContainsKey(Id))
                 {
-                    _GS12eyeBuffers = new ObservableDictionary<int, GS12eye.GS12eyeBuffer>();
+                    // The eye view lists the buffers it is handed, so a new eye comes in a new
+                    // dictionary holding every eye so far.
+                    var Buffers = new ObservableDictionary<int, GS12eye.GS12eyeBuffer>();
+                    if (_GS12eyeBuffers != null)
+                        foreach (var Eye in _GS12eyeBuffers) Buffers[Eye.Key] = Eye.Value;
+                    Buffers[Id] = new GS12eye.GS12eyeBuffer(Name == "title" ? s : Section, () => SendDirect(Section, "refresh", 1));
+                    _GS12eyeBuffers = Buffers;
                     NotifyPropertyChanged("GS12eyeBuffers");
                 }
-                if (!_GS12eyeBuffers.ContainsKey(Id))
-                    _GS12eyeBuffers[Id] = new GS12eye.GS12eyeBuffer(Name == "title" ? s : Section, () => SendDirect(Section, "refresh", 1));
                 if (Name == "data")
                     _GS12eyeBuffers[Id].FeedData(s);
             });

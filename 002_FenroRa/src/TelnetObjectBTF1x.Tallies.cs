@@ -89,9 +89,22 @@ namespace FenroRa
                 else if (Parts[0] == "tslclient")
                 {
                     uint Client = uint.Parse(Parts[1]);
+                    bool ClientsChanged = false;
                     if (Parts.Length == 2)
                     {
-                        if (Name == "id") { TSLClientForce(Client); if (s == null) TSLTallyClients_ID.Remove(Client); else TSLTallyClients_ID[Client] = s; }
+                        if (Name == "id")
+                        {
+                            TSLClientForce(Client);
+                            ClientsChanged = TSLTallyClients_ID.ContainsKey(Client) != (s != null);
+                            if (s == null) TSLTallyClients_ID.Remove(Client);
+                            else
+                            {
+                                // A client's view reads its host and status as soon as it shows.
+                                if (!TSLTallyClients_Port_Host_Protocol.ContainsKey(Client)) TSLTallyClients_Port_Host_Protocol[Client] = "";
+                                if (!TSLTallyClients_Status.ContainsKey(Client)) TSLTallyClients_Status[Client] = "";
+                                TSLTallyClients_ID[Client] = s;
+                            }
+                        }
                         else if (Name == "porthostprotocol") { if (s == null) TSLTallyClients_Port_Host_Protocol.Remove(Client); else TSLTallyClients_Port_Host_Protocol[Client] = s; }
                         else if (Name == "status") { if (s == null) TSLTallyClients_Status.Remove(Client); else TSLTallyClients_Status[Client] = s; }
                         else if (Name == "scripttokens") Set(ref _TSLClients_ScriptTokens, s, "TSLTallyClients_ScriptSupportedTokens");
@@ -101,7 +114,11 @@ namespace FenroRa
                         TSLClientForce(Client);
                         (Parts[2] == "in" ? TSLClientIn : TSLClientOut)[Client].FromDevice(uint.Parse(Parts[3]), Name, Value);
                     }
+                    bool WasPresent = _TSLTallyClients_Present;
                     Set(ref _TSLTallyClients_Present, TSLTallyClients_ID.Count > 0, "TSLTallyClients_Present");
+                    // The main window makes a tab per client when this is raised, so a client that
+                    // comes or goes while others stay raises it too.
+                    if (ClientsChanged && WasPresent && _TSLTallyClients_Present) NotifyPropertyChanged("TSLTallyClients_Present");
                 }
                 Set(ref _GPIO_Present, GPI.State.Count + GPO.State.Count > 0, "GPIO_Present");
                 Set(ref _GPIO_LabelsPresent, GPI.Label.Count + GPO.Label.Count > 0, "GPIO_LabelsPresent");
@@ -170,7 +187,7 @@ namespace FenroRa
         #region TSL tally server
 
         public bool TSLTallyServer_Present { get { return _TSLTallyServer_Present; } }
-        public string TSLTallyServer_ScriptSupportedTokens { get { return _TSLServer_ScriptTokens; } }
+        public string TSLTallyServer_ScriptSupportedTokens { get { return _TSLServer_ScriptTokens ?? ""; } }
         public ObservableDictionary<uint, EGPIO_State> TSLTallyServer_InBound_State { get { return TSLServerIn.State; } }
         public ObservableDictionary<uint, string> TSLTallyServer_InBound_Label { get { return TSLServerIn.Label; } }
         public ObservableDictionary<uint, EGPIO_State> TSLTallyServer_OutBound_State { get { return TSLServerOut.State; } }
@@ -197,7 +214,7 @@ namespace FenroRa
         #region TSL tally clients
 
         public bool TSLTallyClients_Present { get { return _TSLTallyClients_Present; } }
-        public string TSLTallyClients_ScriptSupportedTokens { get { return _TSLClients_ScriptTokens; } }
+        public string TSLTallyClients_ScriptSupportedTokens { get { return _TSLClients_ScriptTokens ?? ""; } }
         public ObservableDictionary<uint, string> TSLTallyClients_ID { get; } = new ObservableDictionary<uint, string>();
         public ObservableDictionary<uint, ObservableDictionary<uint, EGPIO_State>> TSLTallyClients_InBound_State { get; } = new ObservableDictionary<uint, ObservableDictionary<uint, EGPIO_State>>();
         public ObservableDictionary<uint, ObservableDictionary<uint, string>> TSLTallyClients_InBound_Label { get; } = new ObservableDictionary<uint, ObservableDictionary<uint, string>>();
