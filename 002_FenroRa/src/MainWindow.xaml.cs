@@ -1303,10 +1303,11 @@ namespace FenroRa
             {
                 if (showdebug)
                 {
-                    // Called without clearing the combo box first, so a model change adds entries
-                    // after the ones already there.
+                    // The combo box is emptied first, as on selection, so a model change lists
+                    // the new board's entries only.
                     if (e.PropertyName == "btf1x_right_model")
                     {
+                        BTF41DebugRegisterSelectIc.Items.Clear();
                         Update_BTF41DebugRegisterSelectIc_Content(BTF1x);
                         if (BTF1x.btf1x_right_model == "SFP16v0")
                         {
