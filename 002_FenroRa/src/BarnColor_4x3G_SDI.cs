@@ -50,7 +50,7 @@ namespace FenroRa
         /// </summary>
         public void SerialNumber_Request(string Password, string SerialNumber, byte PcbVersion)
         {
-            RequestSetSerial(Password, SerialNumber + "," + PcbVersion.ToString(), "Set BarnColor 4x3G-SDI Serial Number");
+            RequestProtected("set_serial_number_", Password, SerialNumber + "," + PcbVersion.ToString(), "Set BarnColor 4x3G-SDI Serial Number");
         }
 
         public static BarnColor_4x3G_SDI Deserialize(TornetraDeviceManager Manager, string Input)

@@ -24,8 +24,10 @@ namespace FenroRa
     /// </summary>
     public class BarnMini05 : BarnMiniTelnetObject
     {
+        protected override string DeviceSection => "BarnMini-05";
+
         public BarnMini05(Dispatcher eventInvoker, bool ForceConnect, IPAddress ConnectToHost, ushort TelnetPort, IPAddress LastHost, ushort LastPort, string SerialNumber)
-            : base(eventInvoker, "BarnMini-05", ForceConnect, ConnectToHost, TelnetPort, LastHost, LastPort, SerialNumber)
+            : base(eventInvoker, ForceConnect, ConnectToHost, TelnetPort, LastHost, LastPort, SerialNumber)
         {
             DetectionThread_Request_Restart();
         }

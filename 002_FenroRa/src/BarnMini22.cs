@@ -21,8 +21,10 @@ namespace FenroRa
     /// </summary>
     public class BarnMini22 : BarnMiniTelnetObject, ISFP
     {
+        protected override string DeviceSection => "BarnMini-22";
+
         public BarnMini22(Dispatcher eventInvoker, bool ForceConnect, IPAddress ConnectToHost, ushort TelnetPort, IPAddress LastHost, ushort LastPort, string SerialNumber)
-            : base(eventInvoker, "BarnMini-22", ForceConnect, ConnectToHost, TelnetPort, LastHost, LastPort, SerialNumber)
+            : base(eventInvoker, ForceConnect, ConnectToHost, TelnetPort, LastHost, LastPort, SerialNumber)
         {
             MacomDebug.FillInRegisters(DebugReclocker_RX1_TX2, 23145);
             MacomDebug.FillInRegisters(DebugReclocker_RX2_TX1, 23145);
@@ -49,7 +51,7 @@ namespace FenroRa
         /// </summary>
         public void PCBVersion_Request(string Password, byte PCBVersion)
         {
-            RaiseWriteQueueAdd(new WriteQueueObjectBarnMiniSetProtected("set_pcb_version_", Password, (int)PCBVersion, this, "Set " + DeviceSection + " PCB Version"));
+            RequestProtected("set_pcb_version_", Password, (int)PCBVersion, "Set " + DeviceSection + " PCB Version");
         }
 
         #region debug

@@ -1,17 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Net;
-using System.Text;
 using System.Threading;
-using System.Timers;
 using System.Windows.Threading;
 
 namespace FenroRa
 {
     /// <summary>
-    /// What BarnMini05 and BarnMini22 share: the telnet link (probe, keep-alive, identity), the
-    /// protected writes (serial number, PCB version), the .bin firmware upload (section "upload",
+    /// What BarnMini05 and BarnMini22 share besides the telnet link (TelnetDeviceSectionObject:
+    /// probe, keep-alive, identity, protected writes): the .bin firmware upload (section "upload",
     /// as TelnetObjectBTF1x uploads) and the persistence of the connection parameters. Each
     /// BarnMini has one device section, named like its EmNeMa model ("BarnMini-05"), that carries
     /// model, pcb_serialnumber, pcb_version, firmwareversion and sysUptime as the BarnColor devices
@@ -20,47 +17,27 @@ namespace FenroRa
     /// documents them, so they follow the member names the views use and the conventions of the
     /// BarnColor devices ("[section]", dotted lower-case keys, "prefix.N" for numbered entries).
     /// </summary>
-    public abstract class BarnMiniTelnetObject : TelnetObject, IFirmwareVersion, FirmwareUpload.IFirmwareUpload
+    public abstract class BarnMiniTelnetObject : TelnetDeviceSectionObject, FirmwareUpload.IFirmwareUpload
     {
-        private const int TCPCONNECT_TIMEOUT = 5000;
-        private const int KEEPALIVE_TIMEOUT = 3000;
         internal const ushort DEFAULT_PORT = 23;
 
-        /// <summary>
-        /// The device section, e.g. "BarnMini-05": the probe waits for it and the keep-alive sends
-        /// it.
-        /// </summary>
-        internal readonly string DeviceSection;
-        protected bool Disposed;
-
-        protected BarnMiniTelnetObject(Dispatcher eventInvoker, string DeviceSection, bool ForceConnect, IPAddress ConnectToHost, ushort TelnetPort, IPAddress LastHost, ushort LastPort, string SerialNumber)
-            : base(eventInvoker, ForceConnect, ConnectToHost, TelnetPort, LastHost, LastPort, eNeedHardwareTypes.No)
+        protected BarnMiniTelnetObject(Dispatcher eventInvoker, bool ForceConnect, IPAddress ConnectToHost, ushort TelnetPort, IPAddress LastHost, ushort LastPort, string SerialNumber)
+            : base(eventInvoker, ForceConnect, ConnectToHost, TelnetPort, LastHost, LastPort)
         {
-            this.DeviceSection = DeviceSection;
             firmwareModel = DeviceSection.ToUpper();
             firmwareSerialNumber = SerialNumber;
         }
 
         #region identity
-        private string _FirmwareVersion = "";
-        public string FirmwareVersion => _FirmwareVersion;
         private int _PCBVersion;
         /// <summary>
         /// The board revision code the device reports as pcb_version; 0 while unknown.
         /// </summary>
         public int PCBVersion => _PCBVersion;
 
-        /// <summary>
-        /// Runs on the dispatcher. A null leaves the last identity in place; only the uptime is
-        /// cleared.
-        /// </summary>
-        private void ValueDeserializer_Device(string Name, object Value)
+        protected override void ValueDeserializer_Identity(string Name, object Value)
         {
-            if (Value == null)
-            {
-                if (Name == "sysUptime") sysUptime = null;
-            }
-            else if (Name == "model" && Value is string)
+            if (Name == "model" && Value is string)
                 firmwareModel = (Value as string).ToUpper();
             else if (Name == "pcb_serialnumber" && Value is string)
                 firmwareSerialNumber = Value as string;
@@ -70,49 +47,16 @@ namespace FenroRa
                 _PCBVersion = (int)Value;
                 NotifyPropertyChanged("PCBVersion");
             }
-            else if (Name == "firmwareversion" && Value is string)
-            {
-                if (_FirmwareVersion == (string)Value) return;
-                _FirmwareVersion = (string)Value;
-                NotifyPropertyChanged("FirmwareVersion");
-            }
-            else if (Name == "sysUptime" && Value is int)
-            {
-                // Seconds since boot, shown as the boot time; -1 means unknown.
-                int uptime = (int)Value;
-                if (uptime == -1) { sysUptime = null; return; }
-                DateTime Boot = DateTime.Now.Subtract(new TimeSpan(0, 0, uptime));
-                sysUptime = Boot.ToShortDateString() + " " + Boot.ToShortTimeString();
-            }
         }
         #endregion
 
         #region ValueDeserializer
-        /// <summary>
-        /// Identity keys of the device section are handled here; every other value goes to the
-        /// device's own deserializer, on the dispatcher. A value that fails to parse is dropped so
-        /// one bad line does not stop the stream.
-        /// </summary>
-        internal override void ValueDeserializer(string Section, string Name, object Value)
+        protected override void ValueDeserializer_Values(string Section, string Name, object Value)
         {
-            try
-            {
-                Invoke("[" + Section + "] " + Name, () =>
-                {
-                    if (Disposed) return;
-                    if (Section == "upload")
-                        ValueDeserializer_Upload(Name, Value);
-                    else if (Section == DeviceSection && (Name == "model" || Name == "pcb_serialnumber" || Name == "pcb_version" || Name == "firmwareversion" || Name == "sysUptime"))
-                        ValueDeserializer_Device(Name, Value);
-                    else
-                        ValueDeserializer_BarnMini(Section, Name, Value);
-                });
-            }
-            catch (Exception)
-            {
-                if (Debugger.IsAttached)
-                    Debugger.Break();
-            }
+            if (Section == "upload")
+                ValueDeserializer_Upload(Name, Value);
+            else
+                ValueDeserializer_BarnMini(Section, Name, Value);
         }
 
         /// <summary>
@@ -265,91 +209,14 @@ namespace FenroRa
         }
         #endregion
 
-        #region protected writes
         /// <summary>
         /// The serial number the device accepts only with its password, which is part of the key
         /// as with the BarnColor devices: "set_serial_number_&lt;password&gt;".
         /// </summary>
         public void SerialNumber_Request(string Password, string SerialNumber)
         {
-            RaiseWriteQueueAdd(new WriteQueueObjectBarnMiniSetProtected("set_serial_number_", Password, SerialNumber, this, "Set " + DeviceSection + " Serial Number"));
+            RequestProtected("set_serial_number_", Password, SerialNumber, "Set " + DeviceSection + " Serial Number");
         }
-
-        /// <summary>
-        /// A write to the device section whose key carries a password, e.g.
-        /// "set_serial_number_secret=\"A123\"".
-        /// </summary>
-        public class WriteQueueObjectBarnMiniSetProtected : WriteQueueObjectCommonParametersWrite
-        {
-            internal string KeyPrefix;
-            internal string Password;
-            internal object Value;
-            public override string Serialize()
-            {
-                return base.Serialize() + KeyPrefix + "\n" + Password + "\n" + Value.ToString() + "\n";
-            }
-            public WriteQueueObjectBarnMiniSetProtected(string KeyPrefix, string Password, object Value, BarnMiniTelnetObject Target, string Description)
-            {
-                this.KeyPrefix = KeyPrefix;
-                this.Password = Password;
-                this.Value = Value;
-                this.Target = Target;
-                this.Description = Description;
-            }
-            protected override void Execute()
-            {
-                BarnMiniTelnetObject T = (BarnMiniTelnetObject)Target;
-                ExecuteInit();
-                try
-                {
-                    // Two replies, one for the section line and one for the value line.
-                    lock (T.SectionCacheLock)
-                    {
-                        T.AckNakQueue_SectionCacheLocked(Execute_AckNakWaiter);
-                        T.AckNakQueue_SectionCacheLocked(Execute_AckNakWaiter);
-                        T.WriteClient_Send_SectionCacheLocked(T.DeviceSection, KeyPrefix + Password, Value);
-                    }
-                    ExecuteWaitAcksOrThrow(2);
-                }
-                finally
-                {
-                    ExecuteFinalize();
-                }
-            }
-        }
-
-        /// <summary>
-        /// Generic writes give the section back its device value; a protected write also drops
-        /// the keys its echo may have cached, as they carry the password.
-        /// </summary>
-        public override void RemoveQueueObject(WriteQueueObject reference)
-        {
-            eventInvoker.Invoke(() =>
-            {
-                reference.Delete();
-            });
-            if (reference is WriteQueueObjectTelnetGeneric telnet)
-            {
-                lock (SectionCacheLock)
-                {
-                    GetSectionForce(telnet.Section).RequestVirtualChange(telnet.Name, null, null, telnet);
-                }
-            }
-            else if (reference is WriteQueueObjectBarnMiniSetProtected protectedWrite)
-            {
-                lock (SectionCacheLock)
-                {
-                    GetSectionIfExists(DeviceSection)?.RemoveKeys(Name => Name.StartsWith(protectedWrite.KeyPrefix));
-                }
-                eventInvoker.Invoke(() =>
-                {
-                    RaiseWriteQueueRemove(reference);
-                });
-            }
-            else
-                base.RemoveQueueObject(reference);
-        }
-        #endregion
 
         #region Deserialize
         /// <summary>
@@ -381,278 +248,11 @@ namespace FenroRa
         }
         #endregion
 
-        #region Detection
-        internal override DetectionThread_Probe DetectionThread_SpawnProbe(TelnetObject Parent, IPAddress host, ushort port)
-            => new DetectionThread_Probe_BarnMini(Parent as BarnMiniTelnetObject, host, port);
-
         internal override void DetectionThread_PreInstallProbe(DetectionThread_Probe Probe)
         {
-            BarnMiniConnectionTCP Client = Probe.Client as BarnMiniConnectionTCP;
+            DeviceSectionConnectionTCP Client = Probe.Client as DeviceSectionConnectionTCP;
             firmwareModel = Client.ModelDetected;
             firmwareSerialNumber = Client.PCBSerialNumberDetected;
-        }
-
-        /// <summary>
-        /// Lets a device drop cached sections the new connection will report afresh; runs under
-        /// SectionCacheLock before the buffered dump is replayed.
-        /// </summary>
-        internal virtual void DetectionThread_PurgeSections_SectionCacheLocked()
-        {
-        }
-
-        internal override void DetectionThread_PostInstallProbe(DetectionThread_Probe Probe)
-        {
-            BarnMiniConnectionTCP Client = Probe.StealClient() as BarnMiniConnectionTCP;
-            lock (SectionCacheLock)
-            {
-                eventInvoker.Invoke(() =>
-                {
-                    WriteClient = Client;
-                    WriteBuffer_fill = 0;
-                });
-                DetectionThread_PurgeSections_SectionCacheLocked();
-            }
-            // Outside the lock: replaying the buffered dump goes through the deserializers.
-            Client.Install(ClientOnClose, ClientOnChange);
-            eventInvoker.Invoke(() =>
-            {
-                KeepAliveTimeout = new System.Timers.Timer(KEEPALIVE_TIMEOUT);
-                KeepAliveTimeout.AutoReset = true;
-                KeepAliveTimeout.Elapsed += KeepAliveTimeout_Elapsed;
-                KeepAliveTimeout_AckNakTracker = new AckNakWaiter(KeepAliveTimeout_AckNakCallback, KeepAliveTimeout_AckNakCallback, KeepAliveTimeout_AckNakCallback);
-                KeepAliveTimeout.Enabled = true;
-            });
-        }
-
-        private readonly object KeepAliveTimeout_Lock = new object();
-        private AckNakWaiter KeepAliveTimeout_AckNakTracker;
-        private int KeepAliveTimeout_AckNakPending = 0;
-        private void KeepAliveTimeout_AckNakCallback()
-        {
-            lock (KeepAliveTimeout_Lock)
-                KeepAliveTimeout_AckNakPending--;
-        }
-
-        /// <summary>
-        /// Every KEEPALIVE_TIMEOUT the bare device section is sent; a heartbeat still unanswered
-        /// when the next is due closes the link.
-        /// </summary>
-        private void KeepAliveTimeout_Elapsed(object sender, ElapsedEventArgs e)
-        {
-            if (sender != KeepAliveTimeout) return;
-            lock (KeepAliveTimeout_Lock)
-            {
-                if (KeepAliveTimeout_AckNakPending != 0)
-                {
-                    try { WriteClient.RaiseClose(); }
-                    catch { }
-                }
-            }
-            lock (SectionCacheLock)
-            {
-                AckNakQueue_SectionCacheLocked(KeepAliveTimeout_AckNakTracker);
-                lock (KeepAliveTimeout_Lock)
-                    KeepAliveTimeout_AckNakPending++;
-                try { WriteClient_SendRaw_SectionCacheLocked("[" + DeviceSection + "]\n"); }
-                catch { }
-            }
-        }
-
-        /// <summary>
-        /// One connection attempt; it ends through ProbeFinished when the client reports or the
-        /// connect timeout closes it.
-        /// </summary>
-        public class DetectionThread_Probe_BarnMini : DetectionThread_Probe
-        {
-            private BarnMiniTelnetObject Parent;
-            private System.Timers.Timer DetectionTimeOut;
-            public DetectionThread_Probe_BarnMini(BarnMiniTelnetObject Parent, IPAddress host, ushort port)
-            {
-                this.Parent = Parent;
-                try
-                {
-                    Client = new BarnMiniConnectionTCP(host, port, Parent.DeviceSection, ProbeFinished, Parent.DetectionThread_DoLog);
-                }
-                catch (Exception Ex)
-                {
-                    ThreadPool.QueueUserWorkItem(a =>
-                    {
-                        Parent.DetectionThread_DoLog("[" + host.ToString() + "]:" + port.ToString() + " " + Ex.Message);
-                        ProbeFinished(null);
-                    });
-                    return;
-                }
-                ThreadPool.QueueUserWorkItem(a =>
-                {
-                    try
-                    {
-                        Client.Start();
-                        DetectionTimeOut = new System.Timers.Timer(TCPCONNECT_TIMEOUT);
-                        DetectionTimeOut.AutoReset = false;
-                        DetectionTimeOut.Elapsed += (s, e) => Abort();
-                        DetectionTimeOut.Enabled = true;
-                    }
-                    catch { }
-                });
-            }
-
-            public override void Abort()
-            {
-                try { Client.Close(); }
-                catch { }
-            }
-
-            private void ProbeFinished(TelnetClient obj)
-            {
-                try
-                {
-                    DetectionTimeOut.Stop();
-                    DetectionTimeOut.Dispose();
-                    DetectionTimeOut = null;
-                }
-                catch { }
-                Successfull = obj != null && obj.Successfull;
-                Parent.DetectionThread_Finished(this);
-                Parent = null;
-            }
-        }
-
-        #endregion
-
-        protected override void Dispose(bool disposing)
-        {
-            base.Dispose(disposing);
-            Disposed = true;
-        }
-    }
-
-    /// <summary>
-    /// The client for the probe and then the live link. It sends "[id]" on connect; the probe
-    /// succeeds when the reply to it follows model, pcb_serialnumber, pcb_version and
-    /// firmwareversion in the device section. Until Install every line is buffered, after it
-    /// lines go straight to the owner. It stands outside BarnMiniTelnetObject, whose interfaces
-    /// include one nested in a WPF control, so it loads without WPF.
-    /// </summary>
-    public class BarnMiniConnectionTCP : TelnetObject.TelnetClient
-    {
-        private readonly string DeviceSection;
-        private Action<BarnMiniConnectionTCP> OnCloseCallback;
-        private Action<BarnMiniConnectionTCP, Command> OnChangeCallback;
-        private readonly object BufferLock = new object();
-        private int BackBufferAckNak = 0;
-        private List<Command> BackBuffer = new List<Command>();
-        private bool InDeviceSection = false;
-        private bool ProbeDone = false;
-
-        public string ModelDetected { get; private set; }
-        public string PCBSerialNumberDetected { get; private set; }
-        public int? PCBVersionDetected { get; private set; }
-        public string FirmwareVersionDetected { get; private set; }
-
-        public BarnMiniConnectionTCP(IPAddress Host, ushort Port, string DeviceSection, Action<TelnetObject.TelnetClient> ProbeFinished, Action<string> ProbeDoLog)
-            : base(Host, Port, ProbeFinished, ProbeDoLog)
-        {
-            this.DeviceSection = DeviceSection;
-            AcceptErrorsInFirstLine = true;
-        }
-
-        internal override void RaiseConnected()
-        {
-            try
-            {
-                lock (BufferLock)
-                    BackBufferAckNak++;
-                Client.Send(Encoding.ASCII.GetBytes("[id]\n"));
-            }
-            catch { }
-            base.RaiseConnected();
-        }
-
-        protected override void Queue(Command Item)
-        {
-            bool Finished = false;
-            Action<BarnMiniConnectionTCP, Command> Forward = null;
-            lock (BufferLock)
-            {
-                if (BackBuffer == null)
-                    Forward = OnChangeCallback;
-                else if (Item.Type == Command.CommandType.Ack || Item.Type == Command.CommandType.Nak)
-                {
-                    if (BackBufferAckNak > 0 && --BackBufferAckNak == 0 && !ProbeDone
-                        && ModelDetected != null && PCBSerialNumberDetected != null && PCBVersionDetected != null && FirmwareVersionDetected != null)
-                    {
-                        Successfull = true;
-                        ProbeDone = true;
-                        Finished = true;
-                    }
-                }
-                else
-                {
-                    BackBuffer.Add(Item);
-                    if (Item.Type == Command.CommandType.Section)
-                        InDeviceSection = Item.Name == DeviceSection;
-                    else if (!ProbeDone && InDeviceSection)
-                    {
-                        if (Item.Type == Command.CommandType.ValueString && Item.Name == "model")
-                            ModelDetected = Item.ValueString.ToUpper();
-                        else if (Item.Type == Command.CommandType.ValueString && Item.Name == "pcb_serialnumber")
-                            PCBSerialNumberDetected = Item.ValueString;
-                        else if (Item.Type == Command.CommandType.ValueInt && Item.Name == "pcb_version")
-                            PCBVersionDetected = Item.ValueInt;
-                        else if (Item.Type == Command.CommandType.ValueString && Item.Name == "firmwareversion")
-                            FirmwareVersionDetected = Item.ValueString;
-                    }
-                }
-            }
-            // Outside the lock, so the finish handler may call Install.
-            if (Finished)
-                RaiseProbeFinished();
-            try
-            {
-                Forward?.Invoke(this, Item);
-            }
-            catch
-            {
-                if (Debugger.IsAttached) Debugger.Break();
-            }
-        }
-
-        internal override void RaiseClose()
-        {
-            base.RaiseClose();
-            lock (BufferLock)
-                OnCloseCallback?.Invoke(this);
-        }
-
-        /// <summary>
-        /// Hands the link to its owner and replays the buffered lines in arrival order; a link
-        /// already down is reported as closed instead.
-        /// </summary>
-        public void Install(Action<BarnMiniConnectionTCP> OnClose, Action<BarnMiniConnectionTCP, Command> OnChange)
-        {
-            Monitor.Enter(BufferLock);
-            OnCloseCallback = OnClose;
-            if (Client == null || !Client.Connected)
-            {
-                Monitor.Exit(BufferLock);
-                RaiseClose();
-                return;
-            }
-            OnChangeCallback = OnChange;
-            try
-            {
-                foreach (Command Buffered in BackBuffer)
-                    OnChange(this, Buffered);
-                BackBuffer = null;
-            }
-            catch
-            {
-                if (Debugger.IsAttached) Debugger.Break();
-            }
-            finally
-            {
-                Monitor.Exit(BufferLock);
-            }
         }
     }
 }

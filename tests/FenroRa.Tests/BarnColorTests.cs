@@ -116,7 +116,7 @@ namespace FenroRa.Tests
 				dev.Set("BarnMini-11", "12341.1.6", 5);
 				var done = new ManualResetEvent(false);
 				// as BarnMini11's probe opens it, with its device section
-				var c = new TelnetCardObject.CardConnectionTCP("BarnMini-11", IPAddress.Loopback, (ushort)dev.Port, x => done.Set(), s => { });
+				var c = new DeviceSectionConnectionTCP("BarnMini-11", IPAddress.Loopback, (ushort)dev.Port, x => done.Set(), s => { });
 				c.Start();
 				Assert.True(done.WaitOne(5000));
 				Assert.True(c.Successfull);

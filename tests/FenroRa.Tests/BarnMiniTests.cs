@@ -27,9 +27,9 @@ namespace FenroRa.Tests
 		/// <summary>
 		/// As the probe of a discovered unit opens the link, with the device's section.
 		/// </summary>
-		static BarnMiniConnectionTCP Probe(TelnetDeviceStandIn dev, ManualResetEvent done)
+		static DeviceSectionConnectionTCP Probe(TelnetDeviceStandIn dev, ManualResetEvent done)
 		{
-			var c = new BarnMiniConnectionTCP(IPAddress.Loopback, (ushort)dev.Port, "BarnMini-05", x => done.Set(), x => { });
+			var c = new DeviceSectionConnectionTCP("BarnMini-05", IPAddress.Loopback, (ushort)dev.Port, x => done.Set(), x => { });
 			c.Start();
 			return c;
 		}
@@ -43,7 +43,7 @@ namespace FenroRa.Tests
 				var c = Probe(dev, done);
 				Assert.True(done.WaitOne(5000));
 				Assert.True(c.Successfull);
-				Assert.Equal(("BARNMINI-05", "SN05", 2, "1.2.3"), (c.ModelDetected, c.PCBSerialNumberDetected, c.PCBVersionDetected.Value, c.FirmwareVersionDetected));
+				Assert.Equal(("BARNMINI-05", "SN05", 2, "1.2.3"), (c.ModelDetected, c.PCBSerialNumberDetected, c.PCBVersionDetected.Value, c.firmwareversionDetected));
 				var replayed = new List<string>();
 				c.Install(x => { }, (x, Command) => replayed.Add(Command.Type + " " + Command.Name));
 				Assert.Equal(new[] { "Section BarnMini-05", "ValueString model", "ValueString pcb_serialnumber", "ValueInt pcb_version", "ValueString firmwareversion", "Section umdv50client.0", "ValueString host" }, replayed);
