@@ -59,23 +59,17 @@ namespace CaldaDor
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        public class InputPort : INotifyPropertyChanged, IDisposable
+        /// <summary>
+        /// What an input and an output share: the id, the name the device gives the port and the
+        /// name the user gives it.
+        /// </summary>
+        public abstract class NamedPort : INotifyPropertyChanged, IDisposable
         {
-            /// <summary>
-            /// Stands for "no source" wherever an output's source is shown or requested.
-            /// </summary>
-            public static readonly InputPort NoSourceInstance = new InputPort(0, "", "", null, null, null, null, null);
-
-            public InputPort(uint id, string name, string customname, HardwareTypeInstance extEqualizer, HardwareTypeInstance extReclocker, HardwareTypeInstance intEqualizer, HardwareTypeInstance intReclocker, HardwareTypeInstance analyzer)
+            protected NamedPort(uint id, string name, string customname)
             {
                 Id = id;
                 _Name = name ?? "";
                 _Customname = customname ?? "";
-                ExtEqualizer = extEqualizer;
-                ExtReclocker = extReclocker;
-                IntEqualizer = intEqualizer;
-                IntReclocker = intReclocker;
-                Analyzer = analyzer;
             }
 
             public uint Id { get; }
@@ -85,12 +79,6 @@ namespace CaldaDor
 
             private string _Customname;
             public virtual string Customname { get => _Customname; set { if (_Customname == value) { return; } _Customname = value; NotifyPropertyChanged("Customname"); } }
-
-            public HardwareTypeInstance ExtEqualizer { get; protected set; }
-            public HardwareTypeInstance ExtReclocker { get; protected set; }
-            public HardwareTypeInstance IntEqualizer { get; protected set; }
-            public HardwareTypeInstance IntReclocker { get; protected set; }
-            public HardwareTypeInstance Analyzer { get; protected set; }
 
             public event PropertyChangedEventHandler PropertyChanged;
             protected void NotifyPropertyChanged(string propertyName)
@@ -103,7 +91,33 @@ namespace CaldaDor
                 Dispose(true);
             }
 
-            protected virtual void Dispose(bool disposing)
+            protected abstract void Dispose(bool disposing);
+        }
+
+        public class InputPort : NamedPort
+        {
+            /// <summary>
+            /// Stands for "no source" wherever an output's source is shown or requested.
+            /// </summary>
+            public static readonly InputPort NoSourceInstance = new InputPort(0, "", "", null, null, null, null, null);
+
+            public InputPort(uint id, string name, string customname, HardwareTypeInstance extEqualizer, HardwareTypeInstance extReclocker, HardwareTypeInstance intEqualizer, HardwareTypeInstance intReclocker, HardwareTypeInstance analyzer)
+                : base(id, name, customname)
+            {
+                ExtEqualizer = extEqualizer;
+                ExtReclocker = extReclocker;
+                IntEqualizer = intEqualizer;
+                IntReclocker = intReclocker;
+                Analyzer = analyzer;
+            }
+
+            public HardwareTypeInstance ExtEqualizer { get; protected set; }
+            public HardwareTypeInstance ExtReclocker { get; protected set; }
+            public HardwareTypeInstance IntEqualizer { get; protected set; }
+            public HardwareTypeInstance IntReclocker { get; protected set; }
+            public HardwareTypeInstance Analyzer { get; protected set; }
+
+            protected override void Dispose(bool disposing)
             {
                 if (disposing)
                 {
@@ -116,13 +130,11 @@ namespace CaldaDor
             }
         }
 
-        public class OutputPort : INotifyPropertyChanged, IDisposable
+        public class OutputPort : NamedPort
         {
             public OutputPort(uint id, string name, string customname, HardwareTypeInstance intReclocker, HardwareTypeInstance intCableDriver, HardwareTypeInstance extReclocker, HardwareTypeInstance extCableDriver, ReadOnlyObservableCollection<InputPort> syncPorts, IMatrixSources matrixSources)
+                : base(id, name, customname)
             {
-                Id = id;
-                _Name = name ?? "";
-                _Customname = customname ?? "";
                 IntReclocker = intReclocker;
                 IntCableDriver = intCableDriver;
                 ExtReclocker = extReclocker;
@@ -130,14 +142,6 @@ namespace CaldaDor
                 SyncPorts = syncPorts;
                 MatrixSources = matrixSources;
             }
-
-            public uint Id { get; }
-
-            private string _Name;
-            public virtual string Name { get => _Name; protected set { if (_Name == value) { return; } _Name = value; NotifyPropertyChanged("Name"); } }
-
-            private string _Customname;
-            public virtual string Customname { get => _Customname; set { if (_Customname == value) { return; } _Customname = value; NotifyPropertyChanged("Customname"); } }
 
             public HardwareTypeInstance IntReclocker { get; protected set; }
             public HardwareTypeInstance IntCableDriver { get; protected set; }
@@ -179,18 +183,7 @@ namespace CaldaDor
             /// </summary>
             public virtual AutomaticChangeover AutomaticChangeover => null;
 
-            public event PropertyChangedEventHandler PropertyChanged;
-            protected void NotifyPropertyChanged(string propertyName)
-            {
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-            }
-
-            public void Dispose()
-            {
-                Dispose(true);
-            }
-
-            protected virtual void Dispose(bool disposing)
+            protected override void Dispose(bool disposing)
             {
                 if (disposing)
                 {
