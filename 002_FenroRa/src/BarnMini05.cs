@@ -312,7 +312,7 @@ namespace FenroRa
             internal static readonly string NoColors = string.Join(",", Enumerable.Repeat("0", 16));
             private readonly string[] _Xdata = Enumerable.Repeat(NoColors, 6).ToArray();
             private static readonly string[] XdataNames = new string[] { "xdata.left.lefttally", "xdata.left.text", "xdata.left.righttally", "xdata.right.lefttally", "xdata.right.text", "xdata.right.righttally" };
-            internal static readonly string[] XdataProperties = new string[] { "XdataLeftDisplayLeftTally", "XdataLeftDisplayText", "XdataLeftDisplayRightTally", "XdataRightDisplayLeftTally", "XdataRightDisplayText", "XdataRightDisplayRightTally" };
+            private static readonly string[] XdataProperties = new string[] { "XdataLeftDisplayLeftTally", "XdataLeftDisplayText", "XdataLeftDisplayRightTally", "XdataRightDisplayLeftTally", "XdataRightDisplayText", "XdataRightDisplayRightTally" };
 
             public ushort Port { get => _Port; set { if (value != _Port) Request("port", value); } }
             public eTransport Transport { get => _Transport; set { if (value != _Transport) Request("transport", (int)value); } }
@@ -331,8 +331,7 @@ namespace FenroRa
             public string XdataRightDisplayLeftTally { get => _Xdata[3]; set => XdataRequest(3, value); }
             public string XdataRightDisplayText { get => _Xdata[4]; set => XdataRequest(4, value); }
             public string XdataRightDisplayRightTally { get => _Xdata[5]; set => XdataRequest(5, value); }
-            internal string XdataValue(int i) => _Xdata[i];
-            internal void XdataRequest(int i, string Value)
+            private void XdataRequest(int i, string Value)
             {
                 CheckColors(Value);
                 if (Value != _Xdata[i]) Request(XdataNames[i], Value);
