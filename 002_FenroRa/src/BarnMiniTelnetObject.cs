@@ -12,7 +12,7 @@ namespace FenroRa
     /// as TelnetObjectBTF1x uploads) and the persistence of the connection parameters. Each
     /// BarnMini has one device section, named like its EmNeMa model ("BarnMini-05"), that carries
     /// model, pcb_serialnumber, pcb_version, firmwareversion and sysUptime as the BarnColor devices
-    /// do.
+    /// do, and hwaddr, the hardware address that pairs the unit with its discovery.
     /// The section and key names of the BarnMini telnet protocol are inferred: nothing in the tree
     /// documents them, so they follow the member names the views use and the conventions of the
     /// BarnColor devices ("[section]", dotted lower-case keys, "prefix.N" for numbered entries).
@@ -55,6 +55,8 @@ namespace FenroRa
         {
             if (Section == "upload")
                 ValueDeserializer_Upload(Name, Value);
+            else if (Section == DeviceSection && Name == "hwaddr" && Value is string)
+                HardwareAddressFromDevice((string)Value);
             else
                 ValueDeserializer_BarnMini(Section, Name, Value);
         }

@@ -47,7 +47,7 @@ namespace FenroRa
             public static readonly Oid Device_oid = new Oid(Enterprise);
 
             /// <summary>
-            /// The MIB-II system group.
+            /// The MIB-II system group, and the interfaces' hardware addresses.
             /// </summary>
             public static class mib2
             {
@@ -56,6 +56,10 @@ namespace FenroRa
                 public static readonly Oid sysContact_oid = MIB2("1.4.0");
                 public static readonly Oid sysName_oid = MIB2("1.5.0");
                 public static readonly Oid sysLocation_oid = MIB2("1.6.0");
+                /// <summary>
+                /// The ifTable column of the interfaces' hardware addresses (ifIndex added).
+                /// </summary>
+                public static readonly Oid ifPhysAddress_oid = MIB2("2.2.1.6");
             }
 
             /// <summary>
@@ -409,6 +413,8 @@ namespace FenroRa
                 SetMIBII(ref _sysContact, value.ToString(), "sysContact");
             else if (oid.Equals(Oids.mib2.sysLocation_oid))
                 SetMIBII(ref _sysLocation, value.ToString(), "sysLocation");
+            else if (Oids.mib2.ifPhysAddress_oid.IsRootOf(oid) && value is OctetString Address && Address.ToArray().Length > 0)
+                HardwareAddressFromDevice(BitConverter.ToString(Address.ToArray()));
         }
 
         void SetMIBII(ref string Field, string Value, string Name)
@@ -613,10 +619,10 @@ namespace FenroRa
 
         /// <summary>
         /// Asks the agent for the serial number and uptime and, if Full, walks the MIB-II system
-        /// group and the device's own tree; every value goes to SNMPValuesFromDevice. False when
+        /// group, the interfaces' hardware addresses and the device's own tree; every value goes to SNMPValuesFromDevice. False when
         /// the agent does not answer or answers without a serial number.
         /// </summary>
-        bool DetectionThread_Poll(IPEndPoint Agent, bool Full)
+        internal bool DetectionThread_Poll(IPEndPoint Agent, bool Full)
         {
             try
             {
@@ -636,6 +642,7 @@ namespace FenroRa
                     if (Full)
                     {
                         DetectionThread_Walk(Target, Oids.mib2.system_oid);
+                        DetectionThread_Walk(Target, Oids.mib2.ifPhysAddress_oid);
                         DetectionThread_Walk(Target, Oids.Device_oid);
                     }
                 }

@@ -329,6 +329,7 @@ namespace FenroRa
                     case "sysLocation": Set(ref _sysLocation, s ?? "", "sysLocation"); break;
                     case "sysUptime": sysUptime = UptimeToString(i); break;
                     case "swUptime": swUptime = UptimeToString(i); break;
+                    case "hwaddr": if (s != null) HardwareAddressFromDevice(s); break; // key inferred: the tree names none
                     case "lockdown": _MatrixSwitch.LockDownFromDevice(i); break;
                     case "lockdownmessage": _MatrixSwitch.LockDownMessageFromDevice(s); break;
                 }

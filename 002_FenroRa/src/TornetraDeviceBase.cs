@@ -112,6 +112,20 @@ namespace FenroRa
         /// </summary>
         public string PreCheckEmnemaDevice_Id { get { return _PreCheckEmnemaDevice_Id; } protected set { Set(ref _PreCheckEmnemaDevice_Id, value, "PreCheckEmnemaDevice_Id"); } }
 
+        /// <summary>
+        /// The first hardware address the unit reports (hex bytes separated by '-' or ':') is its
+        /// discovery id in EmNeMaDevice.ToString()'s form: PreCheckEmnemaDevice_Id, then
+        /// EmnemaDevice_Id. Later reports change nothing, so an id the container vetoed is not
+        /// taken on the next one.
+        /// </summary>
+        protected void HardwareAddressFromDevice(string Address)
+        {
+            if (PreCheckEmnemaDevice_Id != null) return;
+            string Id = Address.ToUpper().Replace(':', '-');
+            PreCheckEmnemaDevice_Id = Id;
+            EmnemaDevice_Id = Id;
+        }
+
         string _DetectionThread_LastLog;
         public string DetectionThread_LastLog { get { return _DetectionThread_LastLog; } }
 

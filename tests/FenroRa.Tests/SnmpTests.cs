@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Windows.Threading;
 using FenroRa.Stubs;
 using SnmpSharpNet;
@@ -43,6 +44,32 @@ namespace FenroRa.Tests
 				Assert.Equal(("SDI 3", "Camera"), (input.Name, input.Customname));
 				Assert.Same(input, device.OutputPorts.Single().Source);
 				Assert.Empty(queued);
+			}
+		}
+
+		[Fact]
+		public void TheFirstHardwareAddressTheAgentReportsIsTheUnitsDiscoveryId()
+		{
+			using (var agent = new SnmpAgentStandIn("private"))
+			using (var device = new SNMPObjectBTF1x(Dispatcher.CurrentDispatcher, ""))
+			{
+				lock (agent.Values)
+				{
+					agent.Values[Oids.firmware.SerialNumber_fixed_oid] = new OctetString("SN-1");
+					agent.Values[Oids.mib2.ifPhysAddress_oid + 1] = new OctetString(new byte[0]); // loopback
+					agent.Values[Oids.mib2.ifPhysAddress_oid + 2] = new OctetString(new byte[] { 0x00, 0x1a, 0x2b, 0x3c, 0x4d, 0x5e });
+					agent.Values[Oids.mib2.ifPhysAddress_oid + 3] = new OctetString(new byte[] { 2, 0, 0, 0, 0, 1 });
+				}
+				var changes = new List<string>();
+				device.PropertyChanged += (s, e) => changes.Add(e.PropertyName);
+
+				// as the detection thread polls a unit it found (it does not run under Mono: its log
+				// posts through Dispatcher.BeginInvoke)
+				Assert.True(device.DetectionThread_Poll(new IPEndPoint(IPAddress.Loopback, agent.Port), true));
+
+				Assert.Equal(("00-1A-2B-3C-4D-5E", "00-1A-2B-3C-4D-5E"), (device.PreCheckEmnemaDevice_Id, device.EmnemaDevice_Id));
+				// the container vetoes an id another one holds on the first of the two
+				Assert.Equal(new[] { "PreCheckEmnemaDevice_Id", "EmnemaDevice_Id" }, changes.Where(n => n.Contains("EmnemaDevice_Id")));
 			}
 		}
 
