@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Threading;
+using CaldaDor;
 using SnmpSharpNet;
 
 namespace FenroRa
@@ -19,7 +22,7 @@ namespace FenroRa
     /// Every change a view asks for is a queued SET (WriteQueueObjectSNMPSet); the values the
     /// agent answers with come back through SNMPValuesFromDevice.
     /// </summary>
-    public abstract class SNMPObject : TornetraDeviceBase, IWriteQueueDevice, IMIBII
+    public abstract class SNMPObject : TornetraDeviceBase, IWriteQueueDevice, IMIBII, ITrapsTargetList
     {
         /// <summary>
         /// Queue an SNMP SET of an OctetString / an Integer32 at Oid; Description names it in the
@@ -83,6 +86,14 @@ namespace FenroRa
                     public static readonly Oid IntEqualizerParameters_oid = Own("2.1.1.5");
                     public static readonly Oid IntReclockerParameters_oid = Own("2.1.1.6");
                     public static readonly Oid AnalyzerParameters_oid = Own("2.1.1.7");
+                    /// <summary>
+                    /// The module's type: a row of hardwareTypeTable; 1 is "None", no module.
+                    /// </summary>
+                    public static readonly Oid ExtEqualizerType_oid = Own("2.1.1.8");
+                    public static readonly Oid ExtReclockerType_oid = Own("2.1.1.9");
+                    public static readonly Oid IntEqualizerType_oid = Own("2.1.1.10");
+                    public static readonly Oid IntReclockerType_oid = Own("2.1.1.11");
+                    public static readonly Oid AnalyzerType_oid = Own("2.1.1.12");
                 }
                 public static class outputTable
                 {
@@ -101,7 +112,45 @@ namespace FenroRa
                     /// "status;mode;timeout;switchback;sbtimeout;masks", see SNMPAutomaticChangeover.
                     /// </summary>
                     public static readonly Oid AutoSourceParameters_oid = Own("2.2.1.9");
+                    public static readonly Oid IntReclockerType_oid = Own("2.2.1.10");
+                    public static readonly Oid IntCableDriverType_oid = Own("2.2.1.11");
+                    public static readonly Oid ExtReclockerType_oid = Own("2.2.1.12");
+                    public static readonly Oid ExtCableDriverType_oid = Own("2.2.1.13");
                 }
+            }
+
+            /// <summary>
+            /// One row per target the unit sends its traps to, as the telnet unit's
+            /// "trapstarget.N" sections: a cell is the column OID with the target's index added.
+            /// </summary>
+            public static class trapsTargetTable
+            {
+                internal static readonly Oid Entry = Own("3.1.1");
+                public static readonly Oid Host_oid = Own("3.1.1.1");
+                public static readonly Oid Port_oid = Own("3.1.1.2");
+                /// <summary>
+                /// The four masks are 1 (sent) or 0.
+                /// </summary>
+                public static readonly Oid MaskStatus_oid = Own("3.1.1.3");
+                public static readonly Oid MaskConfig_oid = Own("3.1.1.4");
+                public static readonly Oid MaskSFPDiag_oid = Own("3.1.1.5");
+                public static readonly Oid MaskEmnema_oid = Own("3.1.1.6");
+                /// <summary>
+                /// A RowStatus (RFC 2579): set to 4 (createAndGo) creates the row, to 6 (destroy)
+                /// removes it.
+                /// </summary>
+                public static readonly Oid Status_oid = Own("3.1.1.7");
+            }
+
+            /// <summary>
+            /// The types of the port modules, as the telnet unit's "hardware.N" sections: Name_oid
+            /// + id is a type's name; Parameter_oid + id + index is its parameter's specification,
+            /// "name;syntax" (the syntax as HardwareType.ParameterSpecification reads it).
+            /// </summary>
+            public static class hardwareTypeTable
+            {
+                public static readonly Oid Name_oid = Own("4.1.1.1");
+                public static readonly Oid Parameter_oid = Own("4.1.1.2");
             }
         }
 
@@ -409,6 +458,8 @@ namespace FenroRa
                 SetMIBII(ref _sysContact, value.ToString(), "sysContact");
             else if (oid.Equals(Oids.mib2.sysLocation_oid))
                 SetMIBII(ref _sysLocation, value.ToString(), "sysLocation");
+            else if (Oids.trapsTargetTable.Entry.IsRootOf(oid) && oid.Length == Oids.trapsTargetTable.Entry.Length + 2)
+                TrapsTargetFromDevice(oid, value);
         }
 
         void SetMIBII(ref string Field, string Value, string Name)
@@ -472,6 +523,92 @@ namespace FenroRa
                     _TrapsDiagnosticList = new SNMPTrapReceiver.TrapsDiagnosticList();
                 return (SNMPTrapReceiver.TrapsDiagnosticList)_TrapsDiagnosticList;
             }
+        }
+        #endregion
+
+        #region Trap targets (Oids.trapsTargetTable)
+        readonly ObservableCollection<TrapsTargetEntryBase> _TrapsTargetEntries = new ObservableCollection<TrapsTargetEntryBase>();
+        public ObservableCollection<TrapsTargetEntryBase> TrapsTargetEntries { get { return _TrapsTargetEntries; } }
+        public event EventHandler<StringEventArgs> TrapsTargetOnLog;
+        public void RequestAddTrapsTargetEntry(uint Index) { RequestTrapsTargetStatus("Create", Index, 4); }
+        public void RequestRemoveTrapsTargetEntry(uint Index) { RequestTrapsTargetStatus("Remove", Index, 6); }
+
+        /// <summary>
+        /// Sets the row's status (createAndGo, destroy); whether the agent took it goes to
+        /// TrapsTargetOnLog.
+        /// </summary>
+        void RequestTrapsTargetStatus(string What, uint Index, int Status)
+        {
+            string Description = What + " trap target " + Index;
+            RequestSet(Description, Oids.trapsTargetTable.Status_oid + Index, new Integer32(Status), (s, e) =>
+            {
+                string Error = ((WriteQueueObject)s).Error;
+                if ((e.PropertyName == "Error" && Error != null) || (e.PropertyName == "Deleted" && Error == null))
+                    Invoke(Description, () => TrapsTargetOnLog?.Invoke(this, new StringEventArgs(Description + ": " + (Error ?? "done"))));
+            });
+        }
+
+        /// <summary>
+        /// One target the unit sends its traps to. A setter queues a SET; the entry changes when
+        /// the agent reports the value.
+        /// </summary>
+        public class TrapsTargetEntry : TrapsTargetEntryBase
+        {
+            readonly SNMPObject Parent;
+            readonly uint _Index;
+            string _TargetHost = "";
+            int _TargetPort;
+            bool _MaskStatus, _MaskConfig, _MaskSFPDiag, _MaskEmnema;
+
+            internal TrapsTargetEntry(SNMPObject Parent, uint Index)
+            {
+                this.Parent = Parent;
+                _Index = Index;
+            }
+
+            public override event PropertyChangedEventHandler PropertyChanged;
+            public override uint Index { get { return _Index; } }
+            void Set(Oid Column, string What, int Value) { Parent.SetInteger("Set the " + What + " of trap target " + _Index, Column + _Index, Value); }
+            public override string TargetHost { get { return _TargetHost; } set { if (value != _TargetHost) Parent.SetString("Set the host of trap target " + _Index, Oids.trapsTargetTable.Host_oid + _Index, value ?? ""); } }
+            public override int TargetPort { get { return _TargetPort; } set { if (value != _TargetPort) Set(Oids.trapsTargetTable.Port_oid, "port", value); } }
+            public override bool MaskStatus { get { return _MaskStatus; } set { if (value != _MaskStatus) Set(Oids.trapsTargetTable.MaskStatus_oid, "status mask", value ? 1 : 0); } }
+            public override bool MaskConfig { get { return _MaskConfig; } set { if (value != _MaskConfig) Set(Oids.trapsTargetTable.MaskConfig_oid, "config mask", value ? 1 : 0); } }
+            public override bool MaskSFPDiag { get { return _MaskSFPDiag; } set { if (value != _MaskSFPDiag) Set(Oids.trapsTargetTable.MaskSFPDiag_oid, "SFP diagnostics mask", value ? 1 : 0); } }
+            public override bool MaskEmnema { get { return _MaskEmnema; } set { if (value != _MaskEmnema) Set(Oids.trapsTargetTable.MaskEmnema_oid, "EmNeMa mask", value ? 1 : 0); } }
+
+            internal void FromDevice(Oid Column, AsnType Value)
+            {
+                string Name;
+                bool On = Value.ToString() != "0";
+                if (Column.Equals(Oids.trapsTargetTable.Host_oid)) { _TargetHost = Value.ToString(); Name = "TargetHost"; }
+                else if (Column.Equals(Oids.trapsTargetTable.Port_oid)) { _TargetPort = int.Parse(Value.ToString()); Name = "TargetPort"; }
+                else if (Column.Equals(Oids.trapsTargetTable.MaskStatus_oid)) { _MaskStatus = On; Name = "MaskStatus"; }
+                else if (Column.Equals(Oids.trapsTargetTable.MaskConfig_oid)) { _MaskConfig = On; Name = "MaskConfig"; }
+                else if (Column.Equals(Oids.trapsTargetTable.MaskSFPDiag_oid)) { _MaskSFPDiag = On; Name = "MaskSFPDiag"; }
+                else if (Column.Equals(Oids.trapsTargetTable.MaskEmnema_oid)) { _MaskEmnema = On; Name = "MaskEmnema"; }
+                else return;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(Name));
+            }
+        }
+
+        /// <summary>
+        /// A target is listed from the first value of its row and dropped when its status is
+        /// reported as destroy (6).
+        /// </summary>
+        void TrapsTargetFromDevice(Oid oid, AsnType Value)
+        {
+            uint[] Arcs = oid.ToArray();
+            uint Index = Arcs[Arcs.Length - 1];
+            Oid Column = new Oid(Arcs.Take(Arcs.Length - 1).ToArray());
+            TrapsTargetEntry E = _TrapsTargetEntries.Cast<TrapsTargetEntry>().FirstOrDefault(t => t.Index == Index);
+            if (Column.Equals(Oids.trapsTargetTable.Status_oid) && Value.ToString() == "6")
+            {
+                if (E != null) _TrapsTargetEntries.Remove(E);
+                return;
+            }
+            if (E == null)
+                _TrapsTargetEntries.Add(E = new TrapsTargetEntry(this, Index));
+            E.FromDevice(Column, Value);
         }
         #endregion
 

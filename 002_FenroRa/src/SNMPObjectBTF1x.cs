@@ -13,7 +13,8 @@ namespace FenroRa
     /// <summary>
     /// A BTF1 unit with firmware older than 0.1, which the program reaches over SNMP: besides what
     /// every SNMPObject has, its routing matrix and ports, read from the input and output tables
-    /// of SNMPObject.Oids.matrix and set through the write queue by the SNMP ports.
+    /// of SNMPObject.Oids.matrix and set through the write queue by the SNMP ports, and the types
+    /// of their modules, read from Oids.hardwareTypeTable.
     /// </summary>
     public class SNMPObjectBTF1x : SNMPObject, IMatrixAvailable, IInputPorts, IOutputPorts
     {
@@ -64,20 +65,30 @@ namespace FenroRa
         {
             { Oids.matrix.inputTable.Name_oid, (m, id, v) => m.InputPortForce(id).SetName(v.ToString()) },
             { Oids.matrix.inputTable.NameUser_oid, (m, id, v) => m.InputPortForce(id).SetCustomName(v.ToString()) },
-            { Oids.matrix.inputTable.ExtEqualizerParameters_oid, (m, id, v) => m.Module(m.InputPortForce(id).ExtEqualizer, v, "HaveInputExtEq") },
-            { Oids.matrix.inputTable.ExtReclockerParameters_oid, (m, id, v) => m.Module(m.InputPortForce(id).ExtReclocker, v, "HaveInputExtRc") },
-            { Oids.matrix.inputTable.IntEqualizerParameters_oid, (m, id, v) => m.Module(m.InputPortForce(id).IntEqualizer, v, "HaveInputIntEq") },
-            { Oids.matrix.inputTable.IntReclockerParameters_oid, (m, id, v) => m.Module(m.InputPortForce(id).IntReclocker, v, "HaveInputIntRc") },
-            { Oids.matrix.inputTable.AnalyzerParameters_oid, (m, id, v) => m.Module(m.InputPortForce(id).Analyzer, v, "HaveInputAnalyzer") },
+            { Oids.matrix.inputTable.ExtEqualizerParameters_oid, (m, id, v) => m.Module(m.InputPortForce(id).ExtEqualizer, v) },
+            { Oids.matrix.inputTable.ExtEqualizerType_oid, (m, id, v) => m.ModuleType(m.InputPortForce(id).ExtEqualizer, v, "HaveInputExtEq", m.InputPortForce(id).ResetExtEqualizer) },
+            { Oids.matrix.inputTable.ExtReclockerParameters_oid, (m, id, v) => m.Module(m.InputPortForce(id).ExtReclocker, v) },
+            { Oids.matrix.inputTable.ExtReclockerType_oid, (m, id, v) => m.ModuleType(m.InputPortForce(id).ExtReclocker, v, "HaveInputExtRc") },
+            { Oids.matrix.inputTable.IntEqualizerParameters_oid, (m, id, v) => m.Module(m.InputPortForce(id).IntEqualizer, v) },
+            { Oids.matrix.inputTable.IntEqualizerType_oid, (m, id, v) => m.ModuleType(m.InputPortForce(id).IntEqualizer, v, "HaveInputIntEq") },
+            { Oids.matrix.inputTable.IntReclockerParameters_oid, (m, id, v) => m.Module(m.InputPortForce(id).IntReclocker, v) },
+            { Oids.matrix.inputTable.IntReclockerType_oid, (m, id, v) => m.ModuleType(m.InputPortForce(id).IntReclocker, v, "HaveInputIntRc") },
+            { Oids.matrix.inputTable.AnalyzerParameters_oid, (m, id, v) => m.Module(m.InputPortForce(id).Analyzer, v) },
+            { Oids.matrix.inputTable.AnalyzerType_oid, (m, id, v) => m.ModuleType(m.InputPortForce(id).Analyzer, v, "HaveInputAnalyzer") },
             { Oids.matrix.outputTable.Name_oid, (m, id, v) => m.OutputPortForce(id).SetName(v.ToString()) },
             { Oids.matrix.outputTable.NameUser_oid, (m, id, v) => m.OutputPortForce(id).SetCustomName(v.ToString()) },
             { Oids.matrix.outputTable.InputPort_oid, (m, id, v) => m.OutputPortForce(id).SetSourceFromSNMP(m.InputPortOrNull(v)) },
             { Oids.matrix.outputTable.SyncSelection_oid, (m, id, v) => { m.OutputPortForce(id).SetSyncSelectionFromSNMP(m.InputPortOrNull(v)); m.Have("HaveOutputSyncSource"); } },
-            { Oids.matrix.outputTable.IntReclockerParameters_oid, (m, id, v) => m.Module(m.OutputPortForce(id).IntReclocker, v, "HaveOutputIntRc") },
-            { Oids.matrix.outputTable.IntCableDriverParameters_oid, (m, id, v) => m.Module(m.OutputPortForce(id).IntCableDriver, v, "HaveOutputIntCD") },
-            { Oids.matrix.outputTable.ExtReclockerParameters_oid, (m, id, v) => m.Module(m.OutputPortForce(id).ExtReclocker, v, "HaveOutputExtRc") },
-            { Oids.matrix.outputTable.ExtCableDriverParameters_oid, (m, id, v) => m.Module(m.OutputPortForce(id).ExtCableDriver, v, "HaveOutputExtCD") },
+            { Oids.matrix.outputTable.IntReclockerParameters_oid, (m, id, v) => m.Module(m.OutputPortForce(id).IntReclocker, v) },
+            { Oids.matrix.outputTable.IntReclockerType_oid, (m, id, v) => m.ModuleType(m.OutputPortForce(id).IntReclocker, v, "HaveOutputIntRc") },
+            { Oids.matrix.outputTable.IntCableDriverParameters_oid, (m, id, v) => m.Module(m.OutputPortForce(id).IntCableDriver, v) },
+            { Oids.matrix.outputTable.IntCableDriverType_oid, (m, id, v) => m.ModuleType(m.OutputPortForce(id).IntCableDriver, v, "HaveOutputIntCD") },
+            { Oids.matrix.outputTable.ExtReclockerParameters_oid, (m, id, v) => m.Module(m.OutputPortForce(id).ExtReclocker, v) },
+            { Oids.matrix.outputTable.ExtReclockerType_oid, (m, id, v) => m.ModuleType(m.OutputPortForce(id).ExtReclocker, v, "HaveOutputExtRc") },
+            { Oids.matrix.outputTable.ExtCableDriverParameters_oid, (m, id, v) => m.Module(m.OutputPortForce(id).ExtCableDriver, v) },
+            { Oids.matrix.outputTable.ExtCableDriverType_oid, (m, id, v) => m.ModuleType(m.OutputPortForce(id).ExtCableDriver, v, "HaveOutputExtCD", m.OutputPortForce(id).ResetExtCableDriver) },
             { Oids.matrix.outputTable.AutoSourceParameters_oid, (m, id, v) => { m.OutputPortForce(id).SetAutoSourceParametersFromSNMP(v.ToString()); m.Have("HaveAutomaticChangeover"); } },
+            { Oids.hardwareTypeTable.Name_oid, (m, id, v) => m.HardwareTypeForce(id).Name = v.ToString() },
         };
 
         protected override void ValueFromDevice(Oid oid, AsnType value)
@@ -86,6 +97,11 @@ namespace FenroRa
             uint[] Arcs = oid.ToArray();
             if (Arcs.Length > 1 && Columns.TryGetValue(new Oid(Arcs.Take(Arcs.Length - 1).ToArray()), out Action<SNMPMatrix, uint, AsnType> Apply))
                 Apply(_MatrixSwitch, Arcs[Arcs.Length - 1], value);
+            else if (Arcs.Length > 2 && Oids.hardwareTypeTable.Parameter_oid.Equals(new Oid(Arcs.Take(Arcs.Length - 2).ToArray())))
+            {
+                string[] Specification = value.ToString().Split(new char[] { ';' }, 2);
+                _MatrixSwitch.HardwareTypeForce(Arcs[Arcs.Length - 2]).SetParameterSpecification(Arcs[Arcs.Length - 1], Specification[0], (Specification.Length > 1) ? Specification[1] : "");
+            }
         }
         #endregion
 
@@ -122,11 +138,24 @@ namespace FenroRa
         {
             readonly SNMPObjectBTF1x Parent;
             readonly HardwareType None = new HardwareType(1, "None");
+            readonly Dictionary<uint, HardwareType> HardwareTypes = new Dictionary<uint, HardwareType>();
             readonly HashSet<string> Haves = new HashSet<string>();
 
             public SNMPMatrix(SNMPObjectBTF1x Parent)
             {
                 this.Parent = Parent;
+                HardwareTypes[None.Id] = None;
+            }
+
+            /// <summary>
+            /// The type with this id, made empty on first use; the hardware type table fills in its
+            /// name and parameters (as TelnetObject.HardwareTypeForce).
+            /// </summary>
+            internal HardwareType HardwareTypeForce(uint id)
+            {
+                if (!HardwareTypes.TryGetValue(id, out HardwareType Type))
+                    HardwareTypes[id] = Type = new HardwareType(id);
+                return Type;
             }
 
             internal InputPortSNMP InputPortForce(uint id)
@@ -160,10 +189,27 @@ namespace FenroRa
                 return (id == 0) ? null : InputPortForce(id);
             }
 
-            internal void Module(HardwareTypeInstance Module, AsnType Value, string HaveName)
+            internal void Module(HardwareTypeInstance Module, AsnType Value)
             {
                 (Module as HardwareTypeInstanceSNMP)?.ValueFromSNMP(Value.ToString());
-                Have(HaveName);
+            }
+
+            static bool IsModule(HardwareType Type) { return Type != null && Type.Id != 1; }
+
+            /// <summary>
+            /// A module's type from its type column: as on the telnet unit, a module is there when
+            /// its type is not 1 ("None"), which raises its Have flag. A pluggable module that is
+            /// taken out (Reset given) leaves a fresh "None" instance, so its parameters go too.
+            /// </summary>
+            internal void ModuleType(HardwareTypeInstance Module, AsnType Value, string HaveName, Action Reset = null)
+            {
+                HardwareType Type = HardwareTypeForce(uint.Parse(Value.ToString()));
+                if (Reset != null && !IsModule(Type) && IsModule(Module.HardwareType))
+                    Reset();
+                else
+                    Module.HardwareType = Type;
+                if (IsModule(Type))
+                    Have(HaveName);
             }
 
             internal bool Has(string HaveName)

@@ -1,8 +1,9 @@
 // Stand-in for a device's SNMP agent (stubs/, tests only; not the device's firmware).
 // It listens on 127.0.0.1 (UDP, a free port) and answers SNMPv2c GET, GETNEXT and SET from its
 // own table of values: GET and GETNEXT with any community; SET only with its write community (a
-// request with another one gets no answer, as an agent drops it) and only for an OID it holds
-// (else error noCreation). A SET's answer carries the values as stored.
+// request with another one gets no answer, as an agent drops it) and only for an OID it holds or a
+// new row of a column it holds, which creates that cell (else error noCreation). A SET's answer
+// carries the values as stored.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -71,7 +72,7 @@ namespace FenroRa.Stubs
 				{
 					if (request.Community.ToString() != WriteCommunity)
 						return null;
-					int missing = request.Pdu.VbList.TakeWhile(vb => Values.ContainsKey(vb.Oid)).Count();
+					int missing = request.Pdu.VbList.TakeWhile(vb => Values.Keys.Any(k => Column(k).Equals(Column(vb.Oid)))).Count();
 					if (missing < request.Pdu.VbList.Count)
 					{
 						answer.ErrorStatus = NoCreation;
@@ -95,6 +96,15 @@ namespace FenroRa.Stubs
 				}
 			}
 			return answer;
+		}
+
+		/// <summary>
+		/// The cell's OID without its row index (the last arc).
+		/// </summary>
+		static Oid Column(Oid cell)
+		{
+			uint[] arcs = cell.ToArray();
+			return new Oid(arcs.Take(arcs.Length - 1).ToArray());
 		}
 
 		public void Dispose()

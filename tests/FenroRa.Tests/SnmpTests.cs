@@ -83,5 +83,90 @@ namespace FenroRa.Tests
 				Assert.Single(removed);
 			}
 		}
+
+		/// <summary>
+		/// Hands the device every value the agent holds, in order, as the poll's walk of the device
+		/// tree does.
+		/// </summary>
+		static void Walk(SnmpAgentStandIn agent, SNMPObject device)
+		{
+			lock (agent.Values)
+				foreach (var cell in agent.Values.ToList())
+					device.SNMPValuesFromDevice(cell.Key, cell.Value);
+		}
+
+		[Fact]
+		public void TheAgentsTrapTargetsAreListedAndAddAndRemoveAreSetOnTheAgent()
+		{
+			using (var agent = new SnmpAgentStandIn("private"))
+			using (var device = new SNMPObjectBTF1x(Dispatcher.CurrentDispatcher, "SNMPForceConnect=True\nSNMPHost=127.0.0.1\nSNMPPort=" + agent.Port + "\n"))
+			{
+				lock (agent.Values)
+				{
+					agent.Values[Oids.trapsTargetTable.Host_oid + 1] = new OctetString("trapsink");
+					agent.Values[Oids.trapsTargetTable.Port_oid + 1] = new Integer32(162);
+					agent.Values[Oids.trapsTargetTable.MaskConfig_oid + 1] = new Integer32(1);
+					agent.Values[Oids.trapsTargetTable.MaskStatus_oid + 1] = new Integer32(0);
+					agent.Values[Oids.trapsTargetTable.Status_oid + 1] = new Integer32(1);
+				}
+				var queued = new List<WriteQueueObject>();
+				var log = new List<string>();
+				device.WriteQueueAdd += (s, e) => queued.Add(e.obj);
+				device.TrapsTargetOnLog += (s, e) => log.Add(e.String);
+				Walk(agent, device);
+				var entry = device.TrapsTargetEntries.Single();
+				Assert.Equal((1u, "trapsink", 162, true, false), (entry.Index, entry.TargetHost, entry.TargetPort, entry.MaskConfig, entry.MaskStatus));
+
+				// an edit is a queued SET: the entry changes when the agent reports it back
+				entry.TargetPort = 1162;
+				Assert.Equal(162, entry.TargetPort);
+				queued.Last().RunSync(true);
+				Assert.Equal(1162, entry.TargetPort);
+
+				device.RequestAddTrapsTargetEntry(2);
+				queued.Last().RunSync(true);
+				lock (agent.Values)
+					Assert.Equal("4", agent.Values[Oids.trapsTargetTable.Status_oid + 2].ToString());
+				Assert.Equal(new uint[] { 1, 2 }, device.TrapsTargetEntries.Select(e => e.Index));
+
+				device.RequestRemoveTrapsTargetEntry(1);
+				queued.Last().RunSync(true);
+				Assert.Equal(2u, device.TrapsTargetEntries.Single().Index);
+				Assert.Equal(new[] { "Create trap target 2: done", "Remove trap target 1: done" }, log);
+			}
+		}
+
+		[Fact]
+		public void AModuleGetsItsTypeFromTheAgentsTypeTableAndItsEditsAreSet()
+		{
+			using (var agent = new SnmpAgentStandIn("private"))
+			using (var device = new SNMPObjectBTF1x(Dispatcher.CurrentDispatcher, "SNMPForceConnect=True\nSNMPHost=127.0.0.1\nSNMPPort=" + agent.Port + "\n"))
+			{
+				Oid parameters = Oids.matrix.inputTable.ExtEqualizerParameters_oid + 1;
+				lock (agent.Values)
+				{
+					agent.Values[Oids.matrix.inputTable.Name_oid + 1] = new OctetString("SDI 1");
+					agent.Values[parameters] = new OctetString("6");
+					agent.Values[Oids.matrix.inputTable.ExtEqualizerType_oid + 1] = new Integer32(7);
+					agent.Values[Oids.matrix.inputTable.IntEqualizerType_oid + 1] = new Integer32(1);
+					agent.Values[Oids.hardwareTypeTable.Name_oid + 7] = new OctetString("Equalizer");
+					agent.Values[Oids.hardwareTypeTable.Parameter_oid + 7 + 0] = new OctetString("Gain;wI;min=0;max=20");
+				}
+				var queued = new List<WriteQueueObject>();
+				device.WriteQueueAdd += (s, e) => queued.Add(e.obj);
+				Walk(agent, device);
+
+				InputPort input = device.InputPorts.Single();
+				var spec = input.ExtEqualizer.HardwareType.ParameterSpecifications[0];
+				Assert.Equal(("Equalizer", "Gain", "wI;min=0;max=20", "6"), (input.ExtEqualizer.HardwareType.Name, spec.Name, spec.Syntax, input.ExtEqualizer.Value));
+				Assert.Equal((true, false), (device.HaveInputExtEq, device.HaveInputIntEq));
+
+				// an edit as HardwareTypeInstanceView makes it
+				input.ExtEqualizer.Parameters[0] = "12";
+				queued.Single().RunSync(true);
+				lock (agent.Values)
+					Assert.Equal("12", agent.Values[parameters].ToString());
+			}
+		}
 	}
 }
