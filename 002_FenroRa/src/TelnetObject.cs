@@ -1676,6 +1676,104 @@ namespace FenroRa
 		}
 		#endregion
 
+		#region Firmware upload ("upload": state, log; written: name, size, data, done, cancel), for the devices that are a FirmwareUpload.IFirmwareUpload
+		private int UploadDeviceState;
+		private bool WeUpload, UploadCancel;
+		private string _FirmwareUploadExecutionLog = "", _FirmwareUploadFileLog = "";
+		private const int UploadChunk = 4096;
+
+		/// <summary>
+		/// Our own upload shows as WeUpload; otherwise the unit's state: 0 idle, 1 another client
+		/// uploads, 2 executing the uploaded file.
+		/// </summary>
+		public FirmwareUpload.State FirmwareUploadState
+		{
+			get
+			{
+				if (WeUpload) return FirmwareUpload.State.WeUpload;
+				return UploadDeviceState == 1 ? FirmwareUpload.State.NotUsUpload : UploadDeviceState == 2 ? FirmwareUpload.State.Executing : FirmwareUpload.State.Idle;
+			}
+		}
+		public string FirmwareUploadExecutionLog => _FirmwareUploadExecutionLog;
+		public string FirmwareUploadFileLog => _FirmwareUploadFileLog;
+
+		/// <summary>
+		/// Runs on the dispatcher.
+		/// </summary>
+		internal void ValueDeserializer_Upload(string Name, object Value)
+		{
+			if (Name == "state")
+			{
+				UploadDeviceState = (Value as int?) ?? 0;
+				NotifyPropertyChanged("FirmwareUploadState");
+			}
+			else if (Name == "log" && _FirmwareUploadExecutionLog != ((Value as string) ?? ""))
+			{
+				_FirmwareUploadExecutionLog = (Value as string) ?? "";
+				NotifyPropertyChanged("FirmwareUploadExecutionLog");
+			}
+		}
+
+		private void UploadLog(string Line)
+		{
+			Invoke("Firmware upload log", () =>
+			{
+				_FirmwareUploadFileLog += Line + "\n";
+				NotifyPropertyChanged("FirmwareUploadFileLog");
+			});
+		}
+
+		/// <summary>
+		/// Sends the .bin at once, outside the write queue, as hex in chunks of UploadChunk bytes,
+		/// each acknowledged before the next; "done" asks the unit to run it.
+		/// </summary>
+		public void FirmwareUploadFile(byte[] Content, string Filename)
+		{
+			if (WeUpload) return;
+			WeUpload = true;
+			UploadCancel = false;
+			_FirmwareUploadFileLog = "";
+			NotifyPropertyChanged("FirmwareUploadState");
+			Thread thread = new Thread(() =>
+			{
+				try
+				{
+					UploadLog("Uploading " + System.IO.Path.GetFileName(Filename) + " (" + Content.Length.ToString() + " bytes)");
+					new WriteQueueObjectTelnetGeneric("name", "upload", System.IO.Path.GetFileName(Filename), this, null).ExecuteDirect();
+					new WriteQueueObjectTelnetGeneric("size", "upload", Content.Length, this, null).ExecuteDirect();
+					for (int Offset = 0; Offset < Content.Length; Offset += UploadChunk)
+					{
+						if (UploadCancel)
+						{
+							new WriteQueueObjectTelnetGeneric("cancel", "upload", 1, this, null).ExecuteDirect();
+							UploadLog("Cancelled");
+							return;
+						}
+						string Hex = BitConverter.ToString(Content, Offset, Math.Min(UploadChunk, Content.Length - Offset)).Replace("-", "");
+						new WriteQueueObjectTelnetGeneric("data", "upload", Hex, this, null).ExecuteDirect();
+					}
+					new WriteQueueObjectTelnetGeneric("done", "upload", 1, this, null).ExecuteDirect();
+					UploadLog("Upload complete");
+				}
+				catch (Exception ex)
+				{
+					UploadLog("Upload failed: " + ex.Message);
+				}
+				finally
+				{
+					Invoke("Firmware upload done", () => { WeUpload = false; NotifyPropertyChanged("FirmwareUploadState"); });
+				}
+			});
+			thread.Name = "Firmware upload";
+			thread.Start();
+		}
+
+		public void FirmwareUploadCancel()
+		{
+			UploadCancel = true;
+		}
+		#endregion
+
 		#region Escape string parser
 		/// <summary>
 		/// Bytes 10, 34 and 92 become \n, \" and \\. Bytes 32 to 127 are written as they are; all

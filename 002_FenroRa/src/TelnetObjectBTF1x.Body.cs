@@ -278,7 +278,7 @@ namespace FenroRa
                 else if (Section.StartsWith("authdb.")) ValueDeserializerAuthDB(Section, Name, Value);
                 else if (Section.StartsWith("trapstarget.")) ValueDeserializerTrapsTarget(Section, Name, Value);
                 else if (Section == "firmware") ValueDeserializerFirmware(Name, Value);
-                else if (Section == "upload") ValueDeserializerUpload(Name, Value);
+                else if (Section == "upload") Invoke("[upload] " + Name, () => { if (!Disposed) ValueDeserializer_Upload(Name, Value); });
                 else if (Section == "emnema") ValueDeserializerEmNeMa(Name, Value);
                 else if (Section == "logo") ValueDeserializerLogo(Name, Value);
                 else if (Section == "debuginfo") ValueDeserializerDebugInfo(Name, Value);
