@@ -211,14 +211,7 @@ namespace FenroRa
             }
             // Outside the lock: replaying the buffered dump goes through the deserializers.
             Client.Install(ClientOnClose, ClientOnChange);
-            eventInvoker.Invoke(() =>
-            {
-                KeepAliveTimeout = new System.Timers.Timer(KEEPALIVE_TIMEOUT);
-                KeepAliveTimeout.AutoReset = true;
-                KeepAliveTimeout.Elapsed += KeepAliveTimeout_Elapsed;
-                KeepAliveTimeout_AckNakTracker = new AckNakWaiter(KeepAliveTimeout_AckNakCallback, KeepAliveTimeout_AckNakCallback, KeepAliveTimeout_AckNakCallback);
-                KeepAliveTimeout.Enabled = true;
-            });
+            eventInvoker.Invoke(() => KeepAliveStart(DeviceSection, KEEPALIVE_TIMEOUT));
         }
 
         /// <summary>
@@ -287,39 +280,6 @@ namespace FenroRa
         }
         #endregion
 
-        #region KeepAliveTimeout
-        private readonly object KeepAliveTimeout_Lock = new();
-        private AckNakWaiter KeepAliveTimeout_AckNakTracker;
-        private int KeepAliveTimeout_AckNakPending = 0;
-        private void KeepAliveTimeout_AckNakCallback()
-        {
-            lock (KeepAliveTimeout_Lock)
-                KeepAliveTimeout_AckNakPending--;
-        }
-
-        /// <summary>
-        /// Every KEEPALIVE_TIMEOUT (3000 ms) the bare device section header is sent; when the
-        /// previous one is still unanswered the connection is closed.
-        /// </summary>
-        private void KeepAliveTimeout_Elapsed(object sender, ElapsedEventArgs e)
-        {
-            if (sender != KeepAliveTimeout) return;
-            lock (KeepAliveTimeout_Lock)
-                if (KeepAliveTimeout_AckNakPending != 0)
-                {
-                    try { WriteClient.RaiseClose(); }
-                    catch { }
-                }
-            lock (SectionCacheLock)
-            {
-                AckNakQueue_SectionCacheLocked(KeepAliveTimeout_AckNakTracker);
-                lock (KeepAliveTimeout_Lock)
-                    KeepAliveTimeout_AckNakPending++;
-                try { WriteClient_SendRaw_SectionCacheLocked("[" + DeviceSection + "]\n"); }
-                catch { }
-            }
-        }
-        #endregion
     }
 
     /// <summary>

@@ -530,6 +530,52 @@ namespace FenroRa
 		}
 
 		internal System.Timers.Timer KeepAliveTimeout;
+
+		#region Keep-alive of the devices that answer their bare device section header
+		private readonly object KeepAlive_Lock = new object();
+		private AckNakWaiter KeepAlive_AckNakTracker;
+		private int KeepAlive_AckNakPending = 0;
+		private string KeepAlive_Header;
+
+		/// <summary>
+		/// On the dispatcher, once the link is installed: every Milliseconds the bare "[Section]"
+		/// header is sent; when the previous one is still unanswered the connection is closed.
+		/// </summary>
+		internal void KeepAliveStart(string Section, int Milliseconds)
+		{
+			KeepAlive_Header = "[" + Section + "]\n";
+			KeepAliveTimeout = new System.Timers.Timer(Milliseconds);
+			KeepAliveTimeout.AutoReset = true;
+			KeepAliveTimeout.Elapsed += KeepAlive_Elapsed;
+			KeepAlive_AckNakTracker = new AckNakWaiter(KeepAlive_AckNakCallback, KeepAlive_AckNakCallback, KeepAlive_AckNakCallback);
+			KeepAliveTimeout.Enabled = true;
+		}
+
+		private void KeepAlive_AckNakCallback()
+		{
+			lock (KeepAlive_Lock)
+				KeepAlive_AckNakPending--;
+		}
+
+		private void KeepAlive_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+		{
+			if (sender != KeepAliveTimeout) return;
+			lock (KeepAlive_Lock)
+				if (KeepAlive_AckNakPending != 0)
+				{
+					try { WriteClient.RaiseClose(); }
+					catch { }
+				}
+			lock (SectionCacheLock)
+			{
+				AckNakQueue_SectionCacheLocked(KeepAlive_AckNakTracker);
+				lock (KeepAlive_Lock)
+					KeepAlive_AckNakPending++;
+				try { WriteClient_SendRaw_SectionCacheLocked(KeepAlive_Header); }
+				catch { }
+			}
+		}
+		#endregion
 		internal TelnetClient WriteClient = null;
 		internal virtual void WriteClient_Send_SectionCacheLocked(string Section, string Name, object Value)
 		{

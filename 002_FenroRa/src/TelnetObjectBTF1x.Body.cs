@@ -625,14 +625,7 @@ namespace FenroRa
                 foreach (DelayedCommand C in Delayed)
                     ValueDeserializer(C.Section, C.Name, C.Value);
             }
-            eventInvoker.Invoke((Action)delegate
-            {
-                KeepAliveTimeout = new System.Timers.Timer(KEEPALIVE_TIMEOUT);
-                KeepAliveTimeout.AutoReset = true;
-                KeepAliveTimeout.Elapsed += KeepAliveTimeout_Elapsed;
-                KeepAliveTimeout_Elapsed_AckNakTracker = new AckNakWaiter(KeepAliveTimeout_Elapsed_AckNakCallback, KeepAliveTimeout_Elapsed_AckNakCallback, KeepAliveTimeout_Elapsed_AckNakCallback);
-                KeepAliveTimeout.Enabled = true;
-            });
+            eventInvoker.Invoke((Action)delegate { KeepAliveStart(DeviceSection, KEEPALIVE_TIMEOUT); });
         }
 
         /// <summary>
@@ -855,50 +848,6 @@ namespace FenroRa
                 {
                     BackBuffer = null;
                     Monitor.Exit(BufferLock);
-                }
-            }
-        }
-
-        private void KeepAliveTimeout_Elapsed_AckNakCallback()
-        {
-            lock (KeepAliveTimeout_Elapsed_Lock)
-                KeepAliveTimeout_Elapsed_AckNakPending--;
-        }
-        private readonly object KeepAliveTimeout_Elapsed_Lock = new object();
-        private AckNakWaiter KeepAliveTimeout_Elapsed_AckNakTracker;
-        private int KeepAliveTimeout_Elapsed_AckNakPending = 0;
-
-        /// <summary>
-        /// Every KEEPALIVE_TIMEOUT the bare "[btf1x]" header goes out; if the previous one is
-        /// still unanswered, the connection is closed.
-        /// </summary>
-        private void KeepAliveTimeout_Elapsed(object sender, ElapsedEventArgs e)
-        {
-            if (sender != KeepAliveTimeout) return;
-            lock (KeepAliveTimeout_Elapsed_Lock)
-            {
-                if (KeepAliveTimeout_Elapsed_AckNakPending != 0)
-                {
-                    try
-                    {
-                        WriteClient.RaiseClose();
-                    }
-                    catch
-                    {
-                    }
-                }
-            }
-            lock (SectionCacheLock)
-            {
-                AckNakQueue_SectionCacheLocked(KeepAliveTimeout_Elapsed_AckNakTracker);
-                lock (KeepAliveTimeout_Elapsed_Lock)
-                    KeepAliveTimeout_Elapsed_AckNakPending++;
-                try
-                {
-                    WriteClient_SendRaw_SectionCacheLocked(Encoding.ASCII.GetBytes("[" + DeviceSection + "]\n"));
-                }
-                catch
-                {
                 }
             }
         }
