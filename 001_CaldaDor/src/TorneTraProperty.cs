@@ -105,6 +105,7 @@ namespace CaldaDor
                 }
                 Enums = NewEnums;
                 NotifyPropertyChanged("ValueFormat");
+                NotifyPropertyChanged("ValueType");
             }
         }
 

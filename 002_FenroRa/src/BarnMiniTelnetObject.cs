@@ -66,11 +66,6 @@ namespace FenroRa
         /// </summary>
         internal abstract void ValueDeserializer_BarnMini(string Section, string Name, object Value);
 
-        public override string LookupVariableName(string Section, string Name, object Value)
-        {
-            return "[" + Section + "] " + Name;
-        }
-
         /// <summary>
         /// The number after the last dot of a name such as "gpo.3" or "umdclient.12".
         /// </summary>

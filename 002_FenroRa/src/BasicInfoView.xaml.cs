@@ -1304,7 +1304,7 @@ namespace FenroRa
                             IPAddress ownip = null;
                             try
                             {
-                                ownip = IPAddress.Parse(TelnetForceHost.Text);
+                                ownip = IPAddress.Parse((_BarnColor4xEthPoEItem != null || _BarnColor4x3GSDIItem != null || _BarnColor4xSFPItem != null ? BarnColor4xHost : _BarnMini11Item != null ? BarnMini11Host : TelnetForceHost).Text);
                             }
                             catch { }
                             if (ownip == null && _TelnetItem.TelnetHost == null)

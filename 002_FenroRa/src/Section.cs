@@ -11,8 +11,9 @@ namespace FenroRa
     /// The values of one "[section]" of a telnet device: what the device last reported, and the
     /// writes still pending for it. The deserializer hears a name only when what it should show
     /// changes: a pending write shows its value until it leaves, then the device's value shows
-    /// again. Callers hold the device's SectionCacheLock; queue add and remove are raised on the
-    /// dispatcher. A section left with no values and no pending writes reports itself empty.
+    /// again. Callers hold the device's SectionCacheLock; queue add and remove, and the deletion of
+    /// a replaced write, run on the dispatcher. A section left with no values and no pending writes
+    /// reports itself empty.
     /// </summary>
     internal class Section<T> : IDisposable where T : WriteQueueObject
     {
@@ -90,7 +91,7 @@ namespace FenroRa
                 ValueDeserializer(SectionName, Name, Value);
                 if (Old != null && Old != Add)
                 {
-                    Old.Delete();
+                    Raise(Item => Item.Delete(), Old);
                     Raise(RaiseRemove, Old);
                 }
             }

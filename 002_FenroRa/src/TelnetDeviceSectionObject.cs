@@ -100,6 +100,11 @@ namespace FenroRa
         protected abstract void ValueDeserializer_Values(string Section, string Name, object Value);
         #endregion
 
+        public override string LookupVariableName(string Section, string Name, object Value)
+        {
+            return "[" + Section + "] " + Name;
+        }
+
         #region protected writes
         /// <summary>
         /// Queues KeyPrefix + Password = Value in the device section: the device accepts the value

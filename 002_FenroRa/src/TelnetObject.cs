@@ -2025,7 +2025,6 @@ namespace FenroRa
 						ItemValue newItem = new ItemValue(newSec, j);
 						foreach (Include k in j.GetIncludedInList())
 							newItem.AddToIncludedIn(TargetIncludes[(string)k.Label]);
-						newSec.Items.Add(newItem);
 					}
 					Target.Sections.Add(i.Key, newSec);
 					newSec.UpdateIncluded();

@@ -106,6 +106,7 @@ namespace FenroRa
             internal void InputPortSetExtReclocker(InputPort Port, HardwareType Type) { Port.ExtReclocker.HardwareType = Type; HaveInputExtRc |= IsModule(Type); }
             internal void OutputPortSetExtReclocker(OutputPort Port, HardwareType Type) { Port.ExtReclocker.HardwareType = Type; if (IsModule(Type)) Have("HaveOutputExtRc"); }
             internal void OutputPortSetExtCableDriver(OutputPort Port, HardwareType Type) { Port.ExtCableDriver.HardwareType = Type; if (IsModule(Type)) Have("HaveOutputExtCD"); }
+            internal void HaveModuleExtEqualizer() { HaveInputExtEq = true; }
 
             internal void LockDownFromDevice(int? Level)
             {
@@ -301,6 +302,7 @@ namespace FenroRa
                 ExtEqualizer?.Dispose();
                 ExtEqualizer = Module;
                 NotifyPropertyChanged("ExtEqualizer");
+                ParentPort.RealParent._MatrixSwitch.HaveModuleExtEqualizer();
             }
 
             public ObservableCollection<DebugRegistersView.Register> debug_GS12341()
@@ -384,6 +386,7 @@ namespace FenroRa
                 ExtCableDriver?.Dispose();
                 ExtCableDriver = Module;
                 NotifyPropertyChanged("ExtCableDriver");
+                ParentPort.RealParent._MatrixSwitch.Have("HaveOutputExtCD");
                 // The MADI cards follow the cable driver of their ports.
                 ParentPort.NotifyPropertyChanged("OutputPort");
             }

@@ -83,6 +83,14 @@ namespace FenroRa.Tests
 		}
 
 		[Fact]
+		public void AMessageIsLaidOutAsTSLUMDv31()
+		{
+			// header 0x80 + address, control byte (tally 1 in bit 0, brightness 3), 16 characters space padded
+			Assert.Equal(new byte[] { 0x83, 0x31, (byte)'C', (byte)'a', (byte)'m', (byte)' ', (byte)'4', 32, 32, 32, 32, 32, 32, 32, 32, 32, 32, 32 },
+				TSLTallyEndPoint.Message(3, EGPIO_State.Set, "Cam 4"));
+		}
+
+		[Fact]
 		public void SettingsTalliesAndLabelsSurviveSerializeAndDeserialize()
 		{
 			ushort Port = FreePort();
