@@ -188,7 +188,7 @@ namespace FenroRa
 
         #region detection
         internal override DetectionThread_Probe DetectionThread_SpawnProbe(TelnetObject Parent, IPAddress host, ushort port)
-            => new DetectionThread_Probe_DeviceSection(Parent as TelnetDeviceSectionObject, host, port);
+            => new DetectionThread_Probe_DeviceSection(Parent, (Parent as TelnetDeviceSectionObject).DeviceSection, host, port);
 
         /// <summary>
         /// Lets a device drop cached sections the new connection will report afresh; runs under
@@ -221,18 +221,19 @@ namespace FenroRa
 
         /// <summary>
         /// One detection attempt against one host and port; it ends through ProbeFinished when
-        /// the connection reports a result or the timeout closes it.
+        /// the connection reports a result or the timeout closes it. TelnetObjectBTF1x probes
+        /// through it too, logging in with its user.
         /// </summary>
         public class DetectionThread_Probe_DeviceSection : DetectionThread_Probe
         {
-            private TelnetDeviceSectionObject Parent;
+            private TelnetObject Parent;
             private System.Timers.Timer DetectionTimeOut;
-            public DetectionThread_Probe_DeviceSection(TelnetDeviceSectionObject Parent, IPAddress host, ushort port)
+            public DetectionThread_Probe_DeviceSection(TelnetObject Parent, string DeviceSection, IPAddress host, ushort port, string Username = null, string Password = null)
             {
                 this.Parent = Parent;
                 try
                 {
-                    Client = new DeviceSectionConnectionTCP(Parent.DeviceSection, host, port, ProbeFinished, Parent.DetectionThread_DoLog);
+                    Client = new DeviceSectionConnectionTCP(DeviceSection, host, port, ProbeFinished, Parent.DetectionThread_DoLog, Username, Password);
                 }
                 catch (Exception Ex)
                 {
@@ -288,15 +289,16 @@ namespace FenroRa
     }
 
     /// <summary>
-    /// The client of the probe and then of the live link of a TelnetDeviceSectionObject. Until
-    /// Install, what arrives is buffered and read for the identity, which only counts after the
-    /// device section header; after Install it goes straight to the change callback. It stands
+    /// The client of the probe and then of the live link of a TelnetDeviceSectionObject or a
+    /// TelnetObjectBTF1x. Until Install, what arrives is buffered and read for the identity,
+    /// which only counts after the device section header; after Install it goes straight to the
+    /// change callback. It stands
     /// outside the device classes, some of whose interfaces are nested in WPF controls, so it
     /// loads without WPF.
     /// </summary>
     public class DeviceSectionConnectionTCP : TelnetObject.TelnetClient
     {
-        private readonly string DeviceSection;
+        private readonly string DeviceSection, Username, Password;
         private Action<DeviceSectionConnectionTCP> OnCloseCallback;
         private Action<DeviceSectionConnectionTCP, Command> OnChangeCallback;
         private readonly object BufferLock = new();
@@ -306,14 +308,17 @@ namespace FenroRa
         private bool ProbeDone = false;
 
         public string ModelDetected { get; private set; }
+        public string SerialNumberDetected { get; private set; }
         public string PCBSerialNumberDetected { get; private set; }
         public int? PCBVersionDetected { get; private set; }
         public string firmwareversionDetected { get; private set; }
 
-        public DeviceSectionConnectionTCP(string DeviceSection, IPAddress Host, ushort Port, Action<TelnetObject.TelnetClient> ProbeFinished, Action<string> ProbeDoLog)
+        public DeviceSectionConnectionTCP(string DeviceSection, IPAddress Host, ushort Port, Action<TelnetObject.TelnetClient> ProbeFinished, Action<string> ProbeDoLog, string Username = null, string Password = null)
             : base(Host, Port, ProbeFinished, ProbeDoLog)
         {
             this.DeviceSection = DeviceSection;
+            this.Username = Username;
+            this.Password = Password;
             AcceptErrorsInFirstLine = true;
         }
 
@@ -324,22 +329,31 @@ namespace FenroRa
         }
 
         /// <summary>
-        /// Asks for the identity with "[id]" and counts the one ACK or NAK that answers it.
+        /// Logs in first when a username is given, then asks for the identity with "[id]", and
+        /// counts the ACK or NAK that answers each line sent.
         /// </summary>
         internal override void RaiseConnected()
         {
             try
             {
-                BackBufferAckNak++;
-                Client.Send(Encoding.ASCII.GetBytes("[id]\n"));
+                string Request = "[id]\n";
+                int Lines = 1;
+                if (!string.IsNullOrEmpty(Username))
+                {
+                    Request = "[login]\nusername=\"" + TelnetObject.EscapeString(Username) + "\"\npassword=\"" + TelnetObject.EscapeString(Password ?? "") + "\"\n" + Request;
+                    Lines += 3;
+                }
+                lock (BufferLock)
+                    BackBufferAckNak += Lines;
+                Client.Send(Encoding.ASCII.GetBytes(Request));
             }
             catch { }
             base.RaiseConnected();
         }
 
         /// <summary>
-        /// When the answer to "[id]" arrives, the probe succeeds only if model, serial number,
-        /// PCB version and firmware version have all been seen. BufferLock is released before
+        /// When the answer to the last line ("[id]") arrives, the probe succeeds only if model,
+        /// serial number, PCB version and firmware version have all been seen. BufferLock is released before
         /// RaiseProbeFinished, so the finish handler may call Install.
         /// </summary>
         protected override void Queue(Command Item)
@@ -368,6 +382,8 @@ namespace FenroRa
                     else if (!InDeviceSection) { }
                     else if (Item.Type == Command.CommandType.ValueString && Item.Name == "model")
                         ModelDetected = Item.ValueString.ToUpper();
+                    else if (Item.Type == Command.CommandType.ValueString && Item.Name == "serialnumber")
+                        SerialNumberDetected = Item.ValueString;
                     else if (Item.Type == Command.CommandType.ValueString && Item.Name == "pcb_serialnumber")
                         PCBSerialNumberDetected = Item.ValueString;
                     else if (Item.Type == Command.CommandType.ValueInt && Item.Name == "pcb_version")

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
-using System.Timers;
 using System.Windows.Threading;
 
 namespace FenroRa
@@ -18,7 +17,6 @@ namespace FenroRa
     /// </summary>
     public partial class TelnetObjectBTF1x
     {
-        private const int TCPCONNECT_TIMEOUT = 5000;
         private const int KEEPALIVE_TIMEOUT = 3000;
         internal const string DeviceSection = "btf1x";
 
@@ -578,14 +576,19 @@ namespace FenroRa
 
         #region Detection
 
+        /// <summary>
+        /// Probed as the device section units are: it is a BTF1-x when model, pcb_serialnumber,
+        /// pcb_version and firmwareversion came after "[btf1x]"; it logs in first when a username
+        /// is set.
+        /// </summary>
         internal override DetectionThread_Probe DetectionThread_SpawnProbe(TelnetObject Parent, IPAddress host, ushort port)
         {
-            return new DetectionThread_ProbeBTF1x(Parent as TelnetObjectBTF1x, host, port);
+            return new TelnetDeviceSectionObject.DetectionThread_Probe_DeviceSection(Parent, DeviceSection, host, port, (Parent as TelnetObjectBTF1x).___TelnetUsername, (Parent as TelnetObjectBTF1x).___TelnetPassword);
         }
 
         internal override void DetectionThread_PreInstallProbe(DetectionThread_Probe Probe)
         {
-            BTF1x_ConnectionTCP Client = (Probe as DetectionThread_ProbeBTF1x).Client as BTF1x_ConnectionTCP;
+            DeviceSectionConnectionTCP Client = Probe.Client as DeviceSectionConnectionTCP;
             firmwareModel = Client.ModelDetected;
             firmwareSerialNumber = Client.SerialNumberDetected ?? Client.PCBSerialNumberDetected;
         }
@@ -597,7 +600,7 @@ namespace FenroRa
         /// </summary>
         internal override void DetectionThread_PostInstallProbe(DetectionThread_Probe Probe)
         {
-            BTF1x_ConnectionTCP Client = (Probe as DetectionThread_ProbeBTF1x).StealClient() as BTF1x_ConnectionTCP;
+            DeviceSectionConnectionTCP Client = Probe.StealClient() as DeviceSectionConnectionTCP;
             lock (SectionCacheLock)
             {
                 AllPortsAvailable = false;
@@ -626,230 +629,6 @@ namespace FenroRa
                     ValueDeserializer(C.Section, C.Name, C.Value);
             }
             eventInvoker.Invoke((Action)delegate { KeepAliveStart(DeviceSection, KEEPALIVE_TIMEOUT); });
-        }
-
-        /// <summary>
-        /// One connection attempt, aborted after TCPCONNECT_TIMEOUT; it always reports back
-        /// through DetectionThread_Finished.
-        /// </summary>
-        public class DetectionThread_ProbeBTF1x : DetectionThread_Probe
-        {
-            TelnetObjectBTF1x Parent;
-            System.Timers.Timer DetectionTimeOut;
-
-            public DetectionThread_ProbeBTF1x(TelnetObjectBTF1x Parent, IPAddress host, ushort port)
-            {
-                this.Parent = Parent;
-                try
-                {
-                    Client = new BTF1x_ConnectionTCP(host, port, Parent.___TelnetUsername, Parent.___TelnetPassword, ProbeFinished, Parent.DetectionThread_DoLog);
-                }
-                catch (Exception ex)
-                {
-                    // Reported from the pool, so the caller is never called back from inside this
-                    // constructor.
-                    ThreadPool.QueueUserWorkItem((a) =>
-                    {
-                        Parent.DetectionThread_DoLog("[" + host.ToString() + "]:" + port.ToString() + " " + ex.Message);
-                        ProbeFinished(null);
-                    });
-                    return;
-                }
-                ThreadPool.QueueUserWorkItem(Helper);
-            }
-
-            private void Helper(object state)
-            {
-                try
-                {
-                    DetectionTimeOut = new System.Timers.Timer(TCPCONNECT_TIMEOUT);
-                    DetectionTimeOut.AutoReset = false;
-                    DetectionTimeOut.Elapsed += (s, e) => Abort();
-                    DetectionTimeOut.Enabled = true;
-                    Client.Start();
-                }
-                catch
-                {
-                }
-            }
-
-            public override void Abort()
-            {
-                try
-                {
-                    Client.Close();
-                }
-                catch
-                {
-                }
-            }
-
-            private void ProbeFinished(TelnetClient obj)
-            {
-                try
-                {
-                    DetectionTimeOut.Stop();
-                    DetectionTimeOut.Dispose();
-                    DetectionTimeOut = null;
-                }
-                catch
-                {
-                }
-                Successfull = obj != null && (obj as BTF1x_ConnectionTCP).Successfull;
-                Parent.DetectionThread_Finished(this);
-                Parent = null;
-            }
-        }
-
-        /// <summary>
-        /// The connection of a probe and then of the unit. On connect it logs in (when a username
-        /// is set) and asks "[id]"; it is a BTF1-x when model, pcb_serialnumber, pcb_version and
-        /// firmwareversion came after "[btf1x]" before the last ACK. Everything but ACK/NAK is
-        /// kept and replayed into the unit on Install.
-        /// </summary>
-        public class BTF1x_ConnectionTCP : TelnetClient, IDisposable
-        {
-            readonly string Username, Password;
-
-            public BTF1x_ConnectionTCP(IPAddress Host, ushort Port, string Username, string Password, Action<TelnetClient> ProbeFinished, Action<string> ProbeDoLog)
-                : base(Host, Port, ProbeFinished, ProbeDoLog)
-            {
-                AcceptErrorsInFirstLine = true;
-                this.Username = Username;
-                this.Password = Password;
-            }
-
-            protected override void Dispose(bool disposing)
-            {
-                base.Dispose(disposing);
-                OnChangeCallback = null;
-            }
-
-            public string ModelDetected { get; internal set; }
-            public string SerialNumberDetected { get; internal set; }
-            public string PCBSerialNumberDetected { get; internal set; }
-            public bool PCBVersionDetected { get; internal set; }
-            public string firmwareversionDetected { get; internal set; }
-
-            internal override void RaiseConnected()
-            {
-                try
-                {
-                    string Request = "[id]\n";
-                    int Lines = 1;
-                    if (!string.IsNullOrEmpty(Username))
-                    {
-                        Request = "[login]\nusername=\"" + EscapeString(Username) + "\"\npassword=\"" + EscapeString(Password ?? "") + "\"\n" + Request;
-                        Lines += 3;
-                    }
-                    lock (BufferLock)
-                        BackBufferAckNak += Lines;
-                    Client.Send(Encoding.ASCII.GetBytes(Request));
-                }
-                catch { }
-                base.RaiseConnected();
-            }
-
-            private readonly object BufferLock = new object();
-            private List<Command> BackBuffer = new List<Command>();
-            private bool ProbeSection = false;
-            private int BackBufferAckNak = 0;
-            private bool ProbeDone = false;
-
-            protected override void Queue(Command Item)
-            {
-                bool Finished = false;
-                lock (BufferLock)
-                {
-                    if (BackBuffer == null)
-                    {
-                        try
-                        {
-                            OnChangeCallback?.Invoke(this, Item);
-                        }
-                        catch
-                        {
-                            if (Debugger.IsAttached) Debugger.Break();
-                        }
-                        return;
-                    }
-                    if (Item.Type == Command.CommandType.Ack || Item.Type == Command.CommandType.Nak)
-                    {
-                        if (BackBufferAckNak > 0 && --BackBufferAckNak == 0 && !ProbeDone
-                            && ModelDetected != null && PCBSerialNumberDetected != null && PCBVersionDetected && firmwareversionDetected != null)
-                        {
-                            Successfull = true;
-                            ProbeDone = Finished = true;
-                        }
-                    }
-                    else
-                    {
-                        BackBuffer.Add(Item);
-                        if (Item.Type == Command.CommandType.Section)
-                            ProbeSection = Item.Name == DeviceSection;
-                        else if (ProbeSection && !ProbeDone)
-                        {
-                            if (Item.Type == Command.CommandType.ValueString && Item.Name == "model") ModelDetected = Item.ValueString.ToUpper();
-                            else if (Item.Type == Command.CommandType.ValueString && Item.Name == "serialnumber") SerialNumberDetected = Item.ValueString;
-                            else if (Item.Type == Command.CommandType.ValueString && Item.Name == "pcb_serialnumber") PCBSerialNumberDetected = Item.ValueString;
-                            else if (Item.Type == Command.CommandType.ValueInt && Item.Name == "pcb_version") PCBVersionDetected = true;
-                            else if (Item.Type == Command.CommandType.ValueString && Item.Name == "firmwareversion") firmwareversionDetected = Item.ValueString;
-                        }
-                    }
-                }
-                // Outside the lock, so the finish handler never runs while BufferLock is held.
-                if (Finished)
-                    RaiseProbeFinished();
-            }
-
-            internal override void RaiseClose()
-            {
-                try
-                {
-                    base.RaiseClose();
-                    lock (BufferLock)
-                        OnCloseCallback?.Invoke(this);
-                }
-                catch
-                {
-                    if (Debugger.IsAttached) Debugger.Break();
-                }
-            }
-
-            private Action<BTF1x_ConnectionTCP> OnCloseCallback;
-            private Action<BTF1x_ConnectionTCP, Command> OnChangeCallback;
-
-            /// <summary>
-            /// Hands the connection to the unit: the kept lines are replayed in arrival order
-            /// while BufferLock keeps new lines from overtaking them. A connection already lost
-            /// reports its close.
-            /// </summary>
-            public void Install(Action<BTF1x_ConnectionTCP> OnClose, Action<BTF1x_ConnectionTCP, Command> OnChange)
-            {
-                Monitor.Enter(BufferLock);
-                OnCloseCallback = OnClose;
-                if ((Client == null) || (!Client.Connected))
-                {
-                    Monitor.Exit(BufferLock);
-                    RaiseClose();
-                    return;
-                }
-                OnChangeCallback = OnChange;
-                try
-                {
-                    foreach (Command ci in BackBuffer)
-                        OnChange(this, ci);
-                }
-                catch
-                {
-                    if (Debugger.IsAttached) Debugger.Break();
-                }
-                finally
-                {
-                    BackBuffer = null;
-                    Monitor.Exit(BufferLock);
-                }
-            }
         }
 
         #endregion
