@@ -410,6 +410,7 @@ namespace CaldaDor {
         Parent.MatrixView.Children.Remove(Elem);
         Elem.MouseEnter           -=  Element_MouseEnter;
         Elem.MouseLeave           -=  Element_MouseLeave;
+        Elem       .Child           =   null;
         Elem       .Tag             =   null;
         InputPortsUI  .Remove(p);
         Parent.MatrixView.Children.Remove(Elem);
