@@ -336,6 +336,8 @@ namespace CaldaDor
         /// </summary>
         private void TextBox_CommitText(bool Commit)
         {
+            if (Item == null)
+                return;
             switch (Item.ValueType)
             {
                 default:
