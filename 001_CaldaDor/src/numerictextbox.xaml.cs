@@ -115,6 +115,11 @@ namespace CaldaDor
 				// fires for it.
 				if (value2 == _Value)
 				{
+					if (this.NTBTextBox.Text != this._Value.ToString())
+					{
+						this.NTBTextBox.Text = this._Value.ToString();
+						this.NTBTextBox.CaretIndex = this.NTBTextBox.Text.Count();
+					}
 					return;
 				}
 
@@ -274,6 +279,7 @@ namespace CaldaDor
 					// Restoring the last parsable text raises TextChanged again, and that pass
 					// takes the else branch and sets Value from the restored text.
 					NTBTextBox.Text = PreviousOK;
+					return;
 
 				}
 				else
