@@ -407,8 +407,13 @@ namespace FenroRa
             }
           }
           break;
-        case NotifyCollectionChangedAction.Remove:
         case NotifyCollectionChangedAction.Reset:
+          foreach (TelnetInputPort_Tracker tracker in Inputs.Values)
+          {
+            tracker.SetPort(null, null);
+          }
+          break;
+        case NotifyCollectionChangedAction.Remove:
           foreach (object item in e.OldItems)
           {
             TelnetObjectBTF1x.TelnetInputPort Port = item as TelnetObjectBTF1x.TelnetInputPort;
@@ -440,8 +445,13 @@ namespace FenroRa
             }
           }
           break;
-        case NotifyCollectionChangedAction.Remove:
         case NotifyCollectionChangedAction.Reset:
+          foreach (TelnetOutputPort_Tracker tracker in Outputs.Values)
+          {
+            tracker.SetPort(null, null);
+          }
+          break;
+        case NotifyCollectionChangedAction.Remove:
           foreach (object item in e.OldItems)
           {
             TelnetObjectBTF1x.TelnetOutputPort Port = item as TelnetObjectBTF1x.TelnetOutputPort;
@@ -994,8 +1004,21 @@ namespace FenroRa
             Diag_Added(DE);
           }
           break;
-        case NotifyCollectionChangedAction.Remove:
         case NotifyCollectionChangedAction.Reset:
+          prop_MCU_temp = null;
+          foreach (RC_tracker rc in CDs.Values.Concat(EQs.Values))
+          {
+            rc.prop_Init = null;
+            rc.prop_CommErr = null;
+          }
+          prop_U129_Init = null;
+          prop_U129_CommErr = null;
+          prop_U128_Init = null;
+          prop_U128_CommErr = null;
+          prop_U22_Init = null;
+          prop_U22_CommErr = null;
+          break;
+        case NotifyCollectionChangedAction.Remove:
           foreach (object item in e.OldItems)
           {
             DiagnosticsEntry DE = item as DiagnosticsEntry;
