@@ -1572,15 +1572,18 @@ namespace FenroRa
 		{
 			DetectionThread_ProbeBarnColor_4xEthPoE DetectionProbe = Probe as DetectionThread_ProbeBarnColor_4xEthPoE;
 			BarnColor_4xEthPoe_ConnectionTCP Client = DetectionProbe.StealClient() as BarnColor_4xEthPoe_ConnectionTCP;
-			lock (SectionCacheLock)
+			// WriteClient is swapped on the dispatcher thread, and the partly filled write
+			// buffer is discarded with it.
+			eventInvoker.Invoke(delegate ()
 			{
-				// WriteClient is swapped on the dispatcher thread, and the partly filled write
-				// buffer is discarded with it.
-				eventInvoker.Invoke(delegate ()
+				lock (SectionCacheLock)
 				{
 					WriteClient = Client;
 					WriteBuffer_fill = 0;
-				});
+				}
+			});
+			lock (SectionCacheLock)
+			{
 				foreach (var S in Sections.ToList())
 				{
 					string[] split = S.Key.Split(SplitterCharsDot);
@@ -1600,7 +1603,7 @@ namespace FenroRa
 							strDiagId += SectionName[i];
 						}
 						UInt32 DiagId = UInt32.Parse(strDiagId);
-						eventInvoker.Invoke(delegate ()
+						eventInvoker.BeginInvoke((Action)delegate ()
 						{
 							if (DiagnosticsLookup.ContainsKey(DiagId))
 							{
