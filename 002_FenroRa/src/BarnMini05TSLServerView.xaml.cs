@@ -332,6 +332,9 @@ namespace FenroRa
             // Rows are filled in the dictionary's enumeration order, not in key order.
             int pos = 0;
 
+            foreach (TextBlock entry in TCPClientListEntries)
+                entry.Text = "";
+
             foreach (KeyValuePair<Int32, System.Net.IPEndPoint> val in Clients)
             {
                 TCPClientListEntries[pos].Text = "[" + val.Value.Address.ToString() + "]:" + val.Value.Port.ToString();
@@ -372,6 +375,9 @@ namespace FenroRa
             }
 
             int pos = 0;
+
+            foreach (TextBlock entry in UDPClientListEntries)
+                entry.Text = "";
 
             foreach (KeyValuePair<Int32, System.Net.IPEndPoint> val in Clients)
             {
