@@ -201,12 +201,14 @@ namespace FenroRa
 
             // update all entries
             int i = 0;
-            // If there are fewer clients than existing rows, the extra rows are not cleared.
+            // If there are fewer clients than existing rows, the extra rows are cleared.
             foreach (var client in Clients)
             {
                 TCPClientListEntries[i].Text = "[" + client.Value.Address.ToString() + "]:" + client.Value.Port.ToString();
                 i++;
             }
+            for (; i < TCPClientListEntries.Count; i++)
+                TCPClientListEntries[i].Text = "";
         }
 
         /// <summary>
@@ -240,6 +242,8 @@ namespace FenroRa
                 UDPClientListEntries[i].Text = "[" + client.Value.Address.ToString() + "]:" + client.Value.Port.ToString();
                 i++;
             }
+            for (; i < UDPClientListEntries.Count; i++)
+                UDPClientListEntries[i].Text = "";
         }
 
         private bool IgnoreChanges = false;
