@@ -926,7 +926,7 @@ namespace FenroRa
                 {
                     IgnoreItem = true;
 
-                    BarnColor4xHost.Text = value.TelnetHost.ToString();
+                    BarnColor4xHost.Text = (value.TelnetHost != null) ? value.TelnetHost.ToString() : "";
                     BarnColor4xPort.Text = value.TelnetPort.ToString();
                     BarnColor4xDetectionStatus.Text = value.DetectionThread_LastLog;
                     BarnColor4x_pcb_serialnumber.Text = value.BarnColor4x3EthPoE_pcb_serialnumber;
@@ -974,7 +974,7 @@ namespace FenroRa
                 {
                     IgnoreItem = true;
 
-                    BarnColor4xHost.Text = value.TelnetHost.ToString();
+                    BarnColor4xHost.Text = (value.TelnetHost != null) ? value.TelnetHost.ToString() : "";
                     BarnColor4xPort.Text = value.TelnetPort.ToString();
                     BarnColor4xDetectionStatus.Text = value.DetectionThread_LastLog;
                     BarnColor4x_pcb_serialnumber.Text = value.BarnColor4x3GSDI_pcb_serialnumber;
@@ -1022,7 +1022,7 @@ namespace FenroRa
                 {
                     IgnoreItem = true;
 
-                    BarnColor4xHost.Text = value.TelnetHost.ToString();
+                    BarnColor4xHost.Text = (value.TelnetHost != null) ? value.TelnetHost.ToString() : "";
                     BarnColor4xPort.Text = value.TelnetPort.ToString();
                     BarnColor4xDetectionStatus.Text = value.DetectionThread_LastLog;
                     BarnColor4x_pcb_serialnumber.Text = value.BarnColor_4xSFP_Flex_pcb_serialnumber;
@@ -1132,9 +1132,9 @@ namespace FenroRa
         #region BarnMini11
         internal BarnMini11 _BarnMini11Item;
         /// <summary>
-        /// Unlike the Color 4x setters, _BarnMini11Item is assigned before the boxes are filled and
-        /// IgnoreItem is not raised. The fill can therefore reach BarnMini11_Commit and send the
-        /// loaded values back.
+        /// Unlike the Color 4x setters, _BarnMini11Item is assigned before the boxes are filled.
+        /// IgnoreItem is raised while host and port are filled, so the fill does not reach
+        /// BarnMini11_Commit.
         /// </summary>
         private BarnMini11 BarnMini11Item
         {
@@ -1150,9 +1150,11 @@ namespace FenroRa
                 if (value != null)
                 {
                     _BarnMini11Item = value;
+                    IgnoreItem = true;
 
-                    BarnMini11Host.Text = value.TelnetHost.ToString();
+                    BarnMini11Host.Text = (value.TelnetHost != null) ? value.TelnetHost.ToString() : "";
                     BarnMini11Port.Text = value.TelnetPort.ToString();
+                    IgnoreItem = false;
                     BarnMini11DetectionStatus.Text = value.DetectionThread_LastLog;
                     BarnMini11_pcb_serialnumber.Text = value.BarnMini11_pcb_serialnumber;
                     BarnMini11_pcb_version.Text = value.BarnMini11_pcb_version;
