@@ -124,8 +124,11 @@ namespace FenroRa
             // Create Cancellation Token
             //
             DownloadCancelToken = new System.Threading.CancellationTokenSource();
+            System.Threading.CancellationTokenSource downloadToken = DownloadCancelToken;
+            INetworkConfig downloadTornetra = RealTornetraDevice;
+            libemnema.EmNeMaDevice downloadEmnema = RealEmnema;
 
-            new System.Threading.Thread(() => DownloadThread(RealTornetraDevice, RealEmnema, DownloadCancelToken)) { Name = "Download EmNeMa Configuration" }.Start();
+            new System.Threading.Thread(() => DownloadThread(downloadTornetra, downloadEmnema, downloadToken)) { Name = "Download EmNeMa Configuration" }.Start();
         }
 
         private void AppendLogSafe(string text)
@@ -500,8 +503,11 @@ namespace FenroRa
             // Create Cancellation Token
             //
             UploadCancelToken = new System.Threading.CancellationTokenSource();
+            System.Threading.CancellationTokenSource uploadToken = UploadCancelToken;
+            INetworkConfig uploadTornetra = RealTornetraDevice;
+            libemnema.EmNeMaDevice uploadEmnema = RealEmnema;
 
-            new System.Threading.Thread(() => UploadThread(RealTornetraDevice, RealEmnema, Config, UploadCancelToken)) { Name = "Upload EmNeMa Configuration" }.Start();
+            new System.Threading.Thread(() => UploadThread(uploadTornetra, uploadEmnema, Config, uploadToken)) { Name = "Upload EmNeMa Configuration" }.Start();
         }
 
         
