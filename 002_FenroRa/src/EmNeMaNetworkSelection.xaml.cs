@@ -83,8 +83,9 @@ namespace FenroRa
                     Grid1.Columns.Remove(entry.Value.ControllerColumn);
                 }
                 // Dropping the columns for the old library keeps stale entries out of Columns. The
-                // per-scope InterfaceEnabled dictionaries are not cleared here.
+                // per-scope InterfaceEnabled dictionaries are cleared as well.
                 Columns.Clear();
+                foreach (EmNeMaNetworkScope scope in Scopes) scope.InterfaceEnabled.Clear();
                 __emnema = value;
                 // With no library attached, the grid is left without adapter columns and no events
                 // are hooked.
