@@ -148,6 +148,8 @@ namespace FenroRa
             if (disposing)
             {
                 openFileDialog = null;
+                if (__itemFirmwareUpload != null)
+                    __itemFirmwareUpload.PropertyChanged -= Item_PropertyChanged;
                 __itemFirmwareUpload=null;
             }
         }
