@@ -530,12 +530,16 @@ namespace FenroRa
 		{
 			// Each added or replaced entry triggers a refresh, which re-reads the status from the
 			// dictionary by key.
+			if (e.NewItems == null)
+				return;
 			foreach (KeyValuePair<uint, uint> Changed in e.NewItems)
 				GPIO_GPO_OneShot_Status_Changed( Changed.Key );
 		}
 
 		void GPO_Function_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
 		{
+			if (e.NewItems == null)
+				return;
 			foreach (KeyValuePair<uint, string> Changed in e.NewItems)
 				GPIO_GPO_Function_Changed( Changed.Key );
 		}
@@ -698,6 +702,7 @@ namespace FenroRa
 						}
 					}
 
+					IgnoreChanges = true;
 					UILED.SelectedItem = UILedModes.GetEntry(value.GPIOLED);
 
 					_GPIOs.GPIO_GPI_Label.CollectionChanged += GPIO_GPI_Label_CollectionChanged;
