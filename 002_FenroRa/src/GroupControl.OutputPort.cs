@@ -118,6 +118,7 @@ namespace FenroRa
                 if (this._Customname != value)
                 {
                   SetString.Invoke("Set the label for output port " + Name, NameUser_oid, value);
+                  this._Customname = value;
                 }
                 base.Customname = value;
             }
@@ -269,16 +270,15 @@ namespace FenroRa
 
             /// <summary>
             /// Sends all the settings as one string. Example: mode 1, timeout 5, switch-back on,
-            /// switch-back timeout 10, two inputs gives "0;1;5;1;10;12-10-00-01". The mask arrays
-            /// must not be null here, so nothing may be sent before the masks have arrived from the
-            /// device.
+            /// switch-back timeout 10, two inputs gives "0;1;5;1;10;12-10-00-01". A mask that has
+            /// not arrived from the device is sent as an empty mask.
             /// </summary>
             private void RequestParentSNMP()
             {
 
                 string MaskString = "";
 
-                foreach (EEnabled b in InputsEnabled)
+                foreach (EEnabled b in InputsEnabled ?? new EEnabled[0])
                 {
                     switch (b)
                     {
@@ -297,7 +297,7 @@ namespace FenroRa
                 }
                 MaskString += '-';
 
-                foreach (bool b in InputsLOS)
+                foreach (bool b in InputsLOS ?? new bool[0])
                 {
                     if (b)
                     {
@@ -311,7 +311,7 @@ namespace FenroRa
 
                 MaskString += '-';
 
-                foreach (bool b in InputsAnalyzerLock)
+                foreach (bool b in InputsAnalyzerLock ?? new bool[0])
                 {
                     if (b)
                     {
@@ -324,7 +324,7 @@ namespace FenroRa
                 }
                 MaskString += '-';
 
-                foreach (bool b in InputsAnalyzerErrors)
+                foreach (bool b in InputsAnalyzerErrors ?? new bool[0])
                 {
                     if (b)
                     {

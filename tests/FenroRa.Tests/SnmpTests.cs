@@ -115,6 +115,10 @@ namespace FenroRa.Tests
 				label.RunSync(true);
 				Assert.Contains("error status 11", label.Error);
 				Assert.Single(removed);
+
+				// changed back before the unit reports the new label: the old one is sent again
+				output.Customname = "";
+				Assert.NotSame(label, queued.Last());
 			}
 		}
 
