@@ -67,6 +67,7 @@ namespace FenroRa
                 // The label is sent only when it differs from _Customname, but the base value is
                 // always updated.
                 if (_Customname != value) SetString("Set the label for input port " + Name, NameUser_oid, value);
+                _Customname = value;
                 base.Customname = value;
             }
         }
