@@ -355,7 +355,7 @@ namespace FenroRa
 				// A four-bit raw field from bit 7 to bit 4, values 0 to 15.
 				new DebugRegistersView.SubRegister(regDriver1, "Drv1_Swing_Adj", 7, 4, DebugRegistersView.eProtection.RW);
 				new DebugRegistersView.SubRegister(regDriver1, "Reserved", 2, DebugRegistersView.eProtection.RW, DebugRegistersView.SubRegister.eVisualizeHint.Boolean);
-				new DebugRegistersView.SubRegister(regDriver1, "Swing1", 2, 2, DebugRegistersView.eProtection.RW, new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<uint, string>>()
+				new DebugRegistersView.SubRegister(regDriver1, "Swing1", 3, 3, DebugRegistersView.eProtection.RW, new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<uint, string>>()
 				{
 					new System.Collections.Generic.KeyValuePair<uint, string>(0, "800mVpp output swing"),
 					new System.Collections.Generic.KeyValuePair<uint, string>(1, "400mVpp output swing"),
