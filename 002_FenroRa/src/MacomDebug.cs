@@ -228,18 +228,18 @@ namespace FenroRa
             // masks out that lane.
             for (int j = 0; j <= (Model == 21048 ? 5 : (Model == 21036 ? 5 : (Model == 21024 ? 2 : 0))); j++)
             {
-                var RAIntStatusMask = new Register(Registers, $"mask alarm({j.ToString()})", (UInt16)(0x60 + j), eProtection.RO);
-                new SubRegister(RAIntStatusMask, $"lane({(j * 8).ToString()})", 0, 0, eProtection.RO, new() { new(0x00, "include this lane"), new(0x01, "mask out this lane") });
-                new SubRegister(RAIntStatusMask, $"lane({(j * 8 + 1).ToString()})", 1, 1, eProtection.RO, new() { new(0x00, "include this lane"), new(0x01, "mask out this lane") });
+                var RAIntStatusMask = new Register(Registers, $"mask alarm({j.ToString()})", (UInt16)(0x60 + j), eProtection.RW);
+                new SubRegister(RAIntStatusMask, $"lane({(j * 8).ToString()})", 0, 0, eProtection.RW, new() { new(0x00, "include this lane"), new(0x01, "mask out this lane") });
+                new SubRegister(RAIntStatusMask, $"lane({(j * 8 + 1).ToString()})", 1, 1, eProtection.RW, new() { new(0x00, "include this lane"), new(0x01, "mask out this lane") });
 
-                new SubRegister(RAIntStatusMask, $"lane({(j * 8 + 2).ToString()})", 2, 2, eProtection.RO, new() { new(0x00, "include this lane"), new(0x01, "mask out this lane") });
-                new SubRegister(RAIntStatusMask, $"lane({(j * 8 + 3).ToString()})", 3, 3, eProtection.RO, new() { new(0x00, "include this lane"), new(0x01, "mask out this lane") });
+                new SubRegister(RAIntStatusMask, $"lane({(j * 8 + 2).ToString()})", 2, 2, eProtection.RW, new() { new(0x00, "include this lane"), new(0x01, "mask out this lane") });
+                new SubRegister(RAIntStatusMask, $"lane({(j * 8 + 3).ToString()})", 3, 3, eProtection.RW, new() { new(0x00, "include this lane"), new(0x01, "mask out this lane") });
 
-                new SubRegister(RAIntStatusMask, $"lane({(j * 8 + 4).ToString()})", 4, 4, eProtection.RO, new() { new(0x00, "include this lane"), new(0x01, "mask out this lane") });
-                new SubRegister(RAIntStatusMask, $"lane({(j * 8 + 5).ToString()})", 5, 5, eProtection.RO, new() { new(0x00, "include this lane"), new(0x01, "mask out this lane") });
+                new SubRegister(RAIntStatusMask, $"lane({(j * 8 + 4).ToString()})", 4, 4, eProtection.RW, new() { new(0x00, "include this lane"), new(0x01, "mask out this lane") });
+                new SubRegister(RAIntStatusMask, $"lane({(j * 8 + 5).ToString()})", 5, 5, eProtection.RW, new() { new(0x00, "include this lane"), new(0x01, "mask out this lane") });
 
-                new SubRegister(RAIntStatusMask, $"lane({(j * 8 + 6).ToString()})", 6, 6, eProtection.RO, new() { new(0x00, "include this lane"), new(0x01, "mask out this lane") });
-                new SubRegister(RAIntStatusMask, $"lane({(j * 8 + 7).ToString()})", 7, 7, eProtection.RO, new() { new(0x00, "include this lane"), new(0x01, "mask out this lane") });
+                new SubRegister(RAIntStatusMask, $"lane({(j * 8 + 6).ToString()})", 6, 6, eProtection.RW, new() { new(0x00, "include this lane"), new(0x01, "mask out this lane") });
+                new SubRegister(RAIntStatusMask, $"lane({(j * 8 + 7).ToString()})", 7, 7, eProtection.RW, new() { new(0x00, "include this lane"), new(0x01, "mask out this lane") });
             }
             // The CDR block starts at 0x200, which is address 00h on page 02h under the page and
             // address split noted above.
@@ -550,7 +550,7 @@ namespace FenroRa
             // The codes that are listed depend on the model. Codes that are not listed for a model
             // have no help text, and 0x3F (111111b) powers down the lane on every model.
             var AuxChannelSel = new Register(Registers, "hs_aux_chsel", 0x211F, eProtection.RW);
-            if (Model == 21024)
+            if (Model == 21048)
             {
                 // The code-to-output mapping is not in order. For example, code 0x04 selects
                 // output 28, while code 0x0C selects output 4.
@@ -608,7 +608,7 @@ namespace FenroRa
             }
             else if (Model == 21036)
             {
-                // This list contains only a subset of the 21024 codes, with the same
+                // This list contains only a subset of the 21048 codes, with the same
                 // code-to-output mapping for those that remain.
                 new SubRegister(AuxChannelSel, "chsel", 5, 0, eProtection.RW, new() {
             new(0x00,"000000b: Select switch core output 0"),
@@ -649,7 +649,7 @@ namespace FenroRa
             new(0x2F,"101111b: Select switch core output 23"),
             new(0x3F,"111111b: Power down auxiliary lane") });
             }
-            else if (Model == 21048)
+            else if (Model == 21024)
             {
                 // This list keeps only the codes for outputs 0-23 and drops every code that maps
                 // to output 24 or above.
