@@ -118,7 +118,7 @@ namespace FenroRa
 
             col1 -= view.Columns[0].ActualWidth;
 
-            view.Columns[1].Width = col1;
+            view.Columns[1].Width = Math.Max(0, col1);
         }
 
 
