@@ -561,7 +561,7 @@ namespace FenroRa
                 buttons = 140;
             if (BiggestGPO >= 56)
                 buttons = 160;
-            GPOUI.Height = 30 + (BiggestGPO * 50) + scripts + buttons;
+            GPOUI.Height = Math.Max(0, 30 + (BiggestGPO * 50) + scripts + buttons);
             GPOLineSegment2.Point = new Point(GPOLineSegment2.Point.X, 28 + (BiggestGPO * 50) + scripts + buttons);
             GPOLineSegment3.Point = new Point(GPOLineSegment3.Point.X, 28 + (BiggestGPO * 50) + scripts + buttons);
             // Edit buttons stack 20 apart, starting 50 below the top of the last row.
@@ -590,6 +590,8 @@ namespace FenroRa
             }
             _Matrix = Matrix;
             _InputPorts = inputPorts;
+            if (this.ClientID != ClientID)
+                this.GPIOs = null;
             this.ClientID = ClientID;
             this.GPIOs = GPIOs;
         }
