@@ -81,8 +81,9 @@ namespace FenroRa
                 {
                     // Commit is enabled only if both the load and ApplyDefaultLoad finish without
                     // throwing.
-                    Data = TelnetDataObject.LoadFileData(File.ReadAllBytes(openFileDialog.FileName));
-                    Data.ApplyDefaultLoad();
+                    TelnetLoadSave loaded = TelnetDataObject.LoadFileData(File.ReadAllBytes(openFileDialog.FileName));
+                    loaded.ApplyDefaultLoad();
+                    Data = loaded;
 
                     CommitButton.IsEnabled = true;
                 }
