@@ -418,8 +418,7 @@ namespace FenroRa
 
             /// <summary>
             /// Applies one saved setting to the cached fields directly and sends nothing to the
-            /// card. Clock range and clock source are not handled here, so loading them throws the
-            /// unknown-parameter error.
+            /// card. A name that is not handled here is ignored.
             /// </summary>
             public void ValueDeserializer(string Name, object Value)
             {
@@ -431,7 +430,21 @@ namespace FenroRa
                 {
                     try
                     {
-                        if (Name == "output_clock.0")
+                        if (Name == "clockrange")
+                        {
+                            if (Value is int?)
+                                this._ClockRange = (eAPI1_ClockRange)(((int?)Value).Value);
+                            else
+                                throw new Exception("DeserializeConfiguration: Inconsistent current value for " + Name + ".");
+                        }
+                        else if (Name == "clocksource")
+                        {
+                            if (Value is int?)
+                                this._ClockSource = (eAPI1_ClockSource)(((int?)Value).Value);
+                            else
+                                throw new Exception("DeserializeConfiguration: Inconsistent current value for " + Name + ".");
+                        }
+                        else if (Name == "output_clock.0")
                         {
                                 // The value must be a boxed int; a long, a string or null is
                                 // rejected. The cast to eAPI1_Clock does not check the range, so
