@@ -51,10 +51,10 @@ namespace FenroRa
           if (partsB.Count() <= i)
             return 0;
           else
-            return 1;
+            return partsB.Skip(i).All(p => p == "0") ? 0 : -1;
         }
         if(partsB.Count() <= i)
-          return -1;
+          return partsA.Skip(i).All(p => p == "0") ? 0 : 1;
         int valueA, valueB;
         if(int.TryParse(partsA[i],out valueA) && int.TryParse(partsB[i], out valueB))
         {
