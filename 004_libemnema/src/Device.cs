@@ -181,10 +181,10 @@ namespace libemnema {
 				if (!IPv4_NameServers[i].Equals(IPAddress.Any)) IPv4_NameServers[i].GetAddressBytes().CopyTo(data, offset + i * 4);
 			offset += 12;
 
-			// A null search entry throws here; strings longer than 64 bytes overrun into the next
+			// A null search entry is written as empty; strings longer than 64 bytes overrun into the next
 			// slot or field.
 			for (int i = 0; i < LIBEMNEMA_ENGINE_0_SEARCH_COUNT; ++i)
-				Encoding.ASCII.GetBytes(IPv4_NameSearches[i]).CopyTo(data, offset + i * (LIBEMNEMA_ENGINE_0_SEARCH_LENGTH + 1));
+				Encoding.ASCII.GetBytes(IPv4_NameSearches[i] ?? "").CopyTo(data, offset + i * (LIBEMNEMA_ENGINE_0_SEARCH_LENGTH + 1));
 			offset += LIBEMNEMA_ENGINE_0_SEARCH_COUNT * (LIBEMNEMA_ENGINE_0_SEARCH_LENGTH + 1);
 
 			for (int i = 0; i < LIBEMNEMA_ENGINE_0_ADDR_COUNT; ++i)
@@ -203,7 +203,7 @@ namespace libemnema {
 			offset += LIBEMNEMA_ENGINE_0_NS_COUNT * 16;
 
 			for (int i = 0; i < LIBEMNEMA_ENGINE_0_SEARCH_COUNT; ++i)
-				Encoding.ASCII.GetBytes(IPv6_NameSearches[i]).CopyTo(data, offset + i * (LIBEMNEMA_ENGINE_0_SEARCH_LENGTH + 1));
+				Encoding.ASCII.GetBytes(IPv6_NameSearches[i] ?? "").CopyTo(data, offset + i * (LIBEMNEMA_ENGINE_0_SEARCH_LENGTH + 1));
 			offset += LIBEMNEMA_ENGINE_0_SEARCH_COUNT * (LIBEMNEMA_ENGINE_0_SEARCH_LENGTH + 1);
 
 			data[offset++] = (byte)IPv4_Mode;
