@@ -150,9 +150,12 @@ namespace libemnema
                 Thread.Sleep(500);
                 Action df = new Action(() =>
                 {
-                    if (DeviceListLookup.ContainsKey(key))
+                    lock (DeviceList)
                     {
-                        DeviceListLookup.Remove(key);
+                        if (DeviceListLookup.ContainsKey(key))
+                        {
+                            DeviceListLookup.Remove(key);
+                        }
                     }
                     lock (DeviceList)
                     {
@@ -210,9 +213,11 @@ namespace libemnema
         /// </summary>
         public void client_ipconfig_0(byte[] addr, byte entrycount, byte[] entrydata)
         {
-            if (!(DeviceListLookup.ContainsKey(BitConverter.ToString(addr)))) return;
-
-            var Device = DeviceListLookup[BitConverter.ToString(addr)];
+            EmNeMaDevice Device;
+            lock (DeviceList)
+            {
+                if (!DeviceListLookup.TryGetValue(BitConverter.ToString(addr), out Device)) return;
+            }
 
             try
             {
@@ -431,10 +436,10 @@ namespace libemnema
                         removed = true;
                         break;
                     }
-                    // Cleared so the next scan has to set it again.
-                    kvp.Value.refreshhit = false;
                 }
             } while (removed);
+            // Cleared so the next scan has to set it again.
+            foreach (var kvp in NicStatusList) kvp.Value.refreshhit = false;
         }
         #endregion
         #region OnTimerElapsed
@@ -535,6 +540,8 @@ namespace libemnema
             }
             catch (Exception e)
             {
+                if (Monitor.IsEntered(NicStatusList)) Monitor.Exit(NicStatusList);
+                Monitor.Exit(timerlock);
                 List<string> logfile=new List<string>();
                 logfile.Add("Crash detected:");
                 logfile.Add( e.Message);
