@@ -378,22 +378,26 @@ namespace libemnema
 				// Lock order here is DeviceList, then NicStatusList, both taken one after the
 				// other and never nested.
 				Monitor.Enter(this.NicStatusList);
-
-				this.rejoin -= timersec;
-				if (this.rejoin <= 0)
+				try
 				{
-					this.rejoin = rejoinsec;
-					foreach (var n in this.NicStatusList)
+					this.rejoin -= timersec;
+					if (this.rejoin <= 0)
 					{
-						JoinMulticastGroups_ipv4(n.Value.nif);
-						JoinMulticastGroups_ipv6(n.Value.nif);
+						this.rejoin = rejoinsec;
+						foreach (var n in this.NicStatusList)
+						{
+							JoinMulticastGroups_ipv4(n.Value.nif);
+							JoinMulticastGroups_ipv6(n.Value.nif);
+						}
 					}
+
+					RefreshInterfaces_NicStatusList_Locked();
+					SendPing_NicStatusList_Locked();
 				}
-
-				RefreshInterfaces_NicStatusList_Locked();
-				SendPing_NicStatusList_Locked();
-
-				Monitor.Exit(this.NicStatusList);
+				finally
+				{
+					Monitor.Exit(this.NicStatusList);
+				}
 
 				// Ageing works on a copy so that Online changes, which run through the invoker,
 				// never happen while DeviceList is locked.
@@ -425,12 +429,11 @@ namespace libemnema
 					else
 						d.Age--;
 				}
-				Monitor.Exit(this.timerlock);
 			}
 			catch (Exception e)
 			{
 				// An unhandled failure in a tick is written to a crash log in the user's documents
-				// folder. In this path the timer lock is not released.
+				// folder. The timer lock is released afterwards.
 				List<string> exceptionstr = new List<string> { "Crash detected:", 
 					e.Message,
 					"Source:",
@@ -440,6 +443,10 @@ namespace libemnema
 				File.WriteAllLines(Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + Path.DirectorySeparatorChar + "BranoDexCrashLog.txt",
 					exceptionstr);
 				Debugger.Break();
+			}
+			finally
+			{
+				Monitor.Exit(this.timerlock);
 			}
 		}
 
