@@ -185,9 +185,9 @@ namespace TallyEditor
 					}
 					BooleanValue = SelectedPort.ExtEqualizer.SignalDetected == CaldaDor.HardwareTypeInstance.ESignalDetected.HasSignal;
 				}
-				else StatusLabel.Content = "unknown";
+				else { StatusLabel.Content = "unknown"; BooleanValue = false; }
 			}
-			else StatusLabel.Content = "unknown";
+			else { StatusLabel.Content = "unknown"; BooleanValue = false; }
 
 		}
 
