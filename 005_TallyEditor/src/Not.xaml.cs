@@ -155,6 +155,7 @@ namespace TallyEditor
             // Takes whatever ChildUI1 already holds, since its "Child" notification may have fired
             // before the subscription.
             UpdateChild1();
+            UpdateBooleanValue();
         }
 
         void ChildUI1_PropertyChanged(object sender, PropertyChangedEventArgs e)
