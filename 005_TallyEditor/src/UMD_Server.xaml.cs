@@ -175,6 +175,7 @@ namespace TallyEditor
             if (this.IgnoreChanges == false)
             {
                 this._DisplayValue = (UInt32)((ComboBoxItem)this.CB1.SelectedItem).Tag;
+                this.NotifyPropertyChanged("Expression");
             }
         }
 
