@@ -1089,13 +1089,16 @@ namespace FenroRa
 
             BarnColor_4xSFP_Flex_SDIConnectionTCP Client = P.StealClient() as BarnColor_4xSFP_Flex_SDIConnectionTCP;
 
-            lock (SectionCacheLock)
+            eventInvoker.Invoke(() =>
             {
-                eventInvoker.Invoke(() =>
+                lock (SectionCacheLock)
                 {
                     WriteClient = Client;
                     WriteBuffer_fill = 0;
-                });
+                }
+            });
+            lock (SectionCacheLock)
+            {
                 bool Have_BarnColor4xSFP_Section = Sections.ContainsKey("BarnColor4xSFP");
 
                 // remove old SFP modules
@@ -1123,14 +1126,14 @@ namespace FenroRa
                             DiagSection += Key[i];
                         }
                         uint DiagId = uint.Parse(DiagSection);
-                        eventInvoker.Invoke(() =>
+                        eventInvoker.BeginInvoke((Action)(() =>
                         {
                             if (DiagnosticsLookup.ContainsKey(DiagId))
                             {
                                 _Diagnostics.Remove(DiagnosticsLookup[DiagId]);
                                 DiagnosticsLookup.Remove(DiagId);
                             }
-                        });
+                        }));
                         DeleteSectionCache_SectionCacheLocked(Key);
                     }
                 }

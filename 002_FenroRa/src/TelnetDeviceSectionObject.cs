@@ -205,13 +205,16 @@ namespace FenroRa
         internal override void DetectionThread_PostInstallProbe(DetectionThread_Probe Probe)
         {
             var Client = Probe.StealClient() as DeviceSectionConnectionTCP;
-            lock (SectionCacheLock)
+            eventInvoker.Invoke(() =>
             {
-                eventInvoker.Invoke(() =>
+                lock (SectionCacheLock)
                 {
                     WriteClient = Client;
                     WriteBuffer_fill = 0;
-                });
+                }
+            });
+            lock (SectionCacheLock)
+            {
                 DetectionThread_PurgeSections_SectionCacheLocked();
             }
             // Outside the lock: replaying the buffered dump goes through the deserializers.

@@ -601,14 +601,17 @@ namespace FenroRa
         internal override void DetectionThread_PostInstallProbe(DetectionThread_Probe Probe)
         {
             DeviceSectionConnectionTCP Client = Probe.StealClient() as DeviceSectionConnectionTCP;
-            lock (SectionCacheLock)
+            eventInvoker.Invoke((Action)delegate
             {
-                AllPortsAvailable = false;
-                eventInvoker.Invoke((Action)delegate
+                lock (SectionCacheLock)
                 {
                     WriteClient = Client;
                     WriteBuffer_fill = 0;
-                });
+                }
+            });
+            lock (SectionCacheLock)
+            {
+                AllPortsAvailable = false;
                 foreach (var S in Sections.ToList())
                 {
                     string[] split = S.Key.Split(SplitterCharsDot);
