@@ -66,10 +66,10 @@ namespace libemnema
 					{
 						InvokeWhenNeeded(() =>
 						{
-							if (this.DeviceListLookup.ContainsKey(key))
-								this.DeviceListLookup.Remove(key);
 							lock (this.DeviceList)
 							{
+								if (this.DeviceListLookup.ContainsKey(key))
+									this.DeviceListLookup.Remove(key);
 								if (this.DeviceList.Contains(Device))
 									this.DeviceList.Remove(Device);
 							}
@@ -106,14 +106,27 @@ namespace libemnema
 			});
 		}
 		/// <summary>
+		/// Replies are handled on the socket threads while the invoker thread adds and removes
+		/// devices under the DeviceList lock, so the lookup is read under that lock as well.
+		/// </summary>
+		EmNeMaDevice FindDevice(byte[] addr)
+		{
+			lock (this.DeviceList)
+			{
+				this.DeviceListLookup.TryGetValue(BitConverter.ToString(addr), out EmNeMaDevice deving);
+				return deving;
+			}
+		}
+
+		/// <summary>
 		/// Each IP config entry is 34 bytes; entrycount entries are parsed and sorted. Any parse
 		/// failure drops the whole reply.
 		/// </summary>
 		public void OnClientIPConfig(byte[] addr, byte entrycount, byte[] entrydata)
 		{
-			if (!this.DeviceListLookup.ContainsKey(BitConverter.ToString(addr)))
+			var deving = FindDevice(addr);
+			if (deving == null)
 				return;
-			var deving = this.DeviceListLookup[BitConverter.ToString(addr)];
 			try
 			{
 				List<EmNeMaDeviceIPNetwork> newlist = new List<EmNeMaDeviceIPNetwork>();
@@ -129,9 +142,9 @@ namespace libemnema
 		/// </summary>
 		public void OnClientRoute(byte[] addr, byte entrycount, byte[] entrydata)
 		{
-			if (!this.DeviceListLookup.ContainsKey(BitConverter.ToString(addr)))
+			var deving = FindDevice(addr);
+			if (deving == null)
 				return;
-			var deving = this.DeviceListLookup[BitConverter.ToString(addr)];
 			try
 			{
 				List<EmNeMaDeviceRoute> newlist = new List<EmNeMaDeviceRoute>();
@@ -154,11 +167,11 @@ namespace libemnema
 			{
 				if ((data.Length != 684) && (data.Length != (684+1)))
 					return;
-				if (!this.DeviceListLookup.ContainsKey(BitConverter.ToString(addr)))
+				var deving = FindDevice(addr);
+				if (deving == null)
 					return;
 				try
 				{
-					var deving = this.DeviceListLookup[BitConverter.ToString(addr)];
 					deving.InvokeDeviceConfig(new EmNeMaDeviceConfig(data));
 				}
 				catch (Exception) { }
@@ -168,11 +181,11 @@ namespace libemnema
 			{
 				if ((data.Length != 1004) && (data.Length != (1004+1)))
 					return;
-				if (!this.DeviceListLookup.ContainsKey(BitConverter.ToString(addr)))
+				var deving = FindDevice(addr);
+				if (deving == null)
 					return;
 				try
 				{
-					var deving = this.DeviceListLookup[BitConverter.ToString(addr)];
 					deving.InvokeDeviceConfig(new EmNeMaDeviceConfigV1(data));
 				}
 				catch (Exception) { }
@@ -181,26 +194,25 @@ namespace libemnema
 
 		public void OnClientResolvConf(byte[] addr, string config)
 		{
-			if (!this.DeviceListLookup.ContainsKey(BitConverter.ToString(addr)))
+			var deving = FindDevice(addr);
+			if (deving == null)
 				return;
-			var deving = this.DeviceListLookup[BitConverter.ToString(addr)];
 			deving.InvokeDeviceResolvConf(config);
 		}
 
 		public void OnClientLog(byte[] addr, uint serial, string source, string channel, string message)
 		{
-			if (!this.DeviceListLookup.ContainsKey(BitConverter.ToString(addr)))
+			var deving = FindDevice(addr);
+			if (deving == null)
 				return;
-
-			var deving = this.DeviceListLookup[BitConverter.ToString(addr)];
 			deving.Log(serial, source, channel, message);
 		}
 
 		public void OnClientUploadConfigResult(byte[] addr, byte code)
 		{
-			if (!this.DeviceListLookup.ContainsKey(BitConverter.ToString(addr)))
+			var deving = FindDevice(addr);
+			if (deving == null)
 				return;
-			var deving = this.DeviceListLookup[BitConverter.ToString(addr)];
 			// A cast to an enum never throws, so undefined codes pass through as raw values.
 			EmNeMaDevice.UploadResultCode parsed = EmNeMaDevice.UploadResultCode.UnknownError;
 			try
