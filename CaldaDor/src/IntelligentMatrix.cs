@@ -1394,28 +1394,28 @@ namespace CaldaDor {
       var yMax = 0.0;
       var xMax = 0.0;
       var PixelOffset = 3;
-      var Hight       = 0.0;
-      var Width       = 0.0;
-      var Width2      = 0.0;
+      var GroupExtent = 0.0;
+      var LabelEdge   = 0.0;
+      var HeaderExtent = 0.0;
 
       #region Input header generation (inorder to know where the input channels can be place)
-      // First pass: measure everything. Hight is the widest group box, Width becomes the left edge
-      // of the label column, and Width2 becomes the total header width.
+      // First pass: measure everything. GroupExtent is the widest group box, LabelEdge becomes the
+      // left edge of the label column, and HeaderExtent becomes the total header width.
       foreach (KeyValuePair<string, InputGroup> Kvp in InputGroups) {
         Kvp.Value.UI.Measure(new Size(10000, 10000));
-        Hight                      =   Math.Max(Hight, Kvp.Value.UI.DesiredSize.Width);
+        GroupExtent                =   Math.Max(GroupExtent, Kvp.Value.UI.DesiredSize.Width);
         for (var Row = 0 ; Row < Kvp.Value.RowCount ; Row++) {
           InputChannelWrapper Channel = Kvp.Value.GetPortAt(Row);
           if (Channel != null) {
             Channel.UI1.Measure(new Size(10000, 10000));
-            Width                   =   Math.Max(Width, Channel.UI1.DesiredSize.Width  );
+            LabelEdge               =   Math.Max(LabelEdge, Channel.UI1.DesiredSize.Width  );
             Channel.UI2.Measure(new Size(10000, 10000));
-            Width2                  =   Math.Max(Width2, Channel.UI2.DesiredSize.Width  );
+            HeaderExtent            =   Math.Max(HeaderExtent, Channel.UI2.DesiredSize.Width  );
           }
         }
       }
-      Width                   +=  Hight;
-      Width2                  +=  Width;
+      LabelEdge               +=  GroupExtent;
+      HeaderExtent            +=  LabelEdge;
       #endregion
 
       #region Update Input channel pisitions
@@ -1432,8 +1432,8 @@ namespace CaldaDor {
           if (Channel != null) {
             Canvas.SetTop (Channel.UI1,  (double) PixelOffset);
             Canvas.SetTop (Channel.UI2,  (double) PixelOffset);
-            Canvas.SetLeft(Channel.UI1,  Hight);
-            Canvas.SetLeft(Channel.UI2,  Width);
+            Canvas.SetLeft(Channel.UI1,  GroupExtent);
+            Canvas.SetLeft(Channel.UI2,  LabelEdge);
             PixelOffset += 15;
             Size        += 15;
           } else {
@@ -1448,7 +1448,7 @@ namespace CaldaDor {
         yMax                     =  Start + Size;
         PixelOffset             += 10;
       }
-      InputHeader.Width         =  Width2;
+      InputHeader.Width         =  HeaderExtent;
       MatrixView.Height         =  yMax +  5;
       #endregion
 
@@ -1458,25 +1458,25 @@ namespace CaldaDor {
         // rows are placed, because each crosspoint box takes its top from its input's UI1.
         PixelOffset = 3;
         {
-          Hight       = 0;
-          Width       = 0;
-          Width2      = 0;
+          GroupExtent = 0;
+          LabelEdge   = 0;
+          HeaderExtent = 0;
           {
             foreach (KeyValuePair<string, OutputGroup> Kvp in OutputGroups) {
               Kvp.Value.UI.Measure(new Size(10000, 10000));
-              Hight              =  Math.Max(Hight, Kvp.Value.UI.DesiredSize.Height);
+              GroupExtent        =  Math.Max(GroupExtent, Kvp.Value.UI.DesiredSize.Height);
               for (var Row = 0 ; Row < Kvp.Value.RowCount ; Row++) {
                 OutputChannelWrapper Channel = Kvp.Value.GetPortAt(Row);
                 if (Channel != null) {
                   Channel.UI1.Measure(new Size(10000,10000));
-                  Width          =  Math.Max(Width, Channel.UI1.DesiredSize.Height);
+                  LabelEdge      =  Math.Max(LabelEdge, Channel.UI1.DesiredSize.Height);
                   Channel.UI2.Measure(new Size(10000, 10000));
-                  Width2         =  Math.Max(Width2, Channel.UI2.DesiredSize.Height);
+                  HeaderExtent   =  Math.Max(HeaderExtent, Channel.UI2.DesiredSize.Height);
                 }
               }
             }
-            Width               +=  Hight;
-            Width2              +=  Width;
+            LabelEdge           +=  GroupExtent;
+            HeaderExtent        +=  LabelEdge;
             
             #endregion
 
@@ -1490,8 +1490,8 @@ namespace CaldaDor {
                 if (Channel != null) {
                   // The labels are bottom-aligned, because the top is set to the column height
                   // minus the label height.
-                  Canvas.SetTop(Channel.UI1  , Width  - Channel.UI1.DesiredSize.Height);
-                  Canvas.SetTop(Channel.UI2  , Width2 - Channel.UI2.DesiredSize.Height);
+                  Canvas.SetTop(Channel.UI1  , LabelEdge  - Channel.UI1.DesiredSize.Height);
+                  Canvas.SetTop(Channel.UI2  , HeaderExtent - Channel.UI2.DesiredSize.Height);
                   Canvas.SetLeft(Channel.UI1 , PixelOffset);
                   Canvas.SetLeft(Channel.UI2 , PixelOffset);
 
@@ -1516,7 +1516,7 @@ namespace CaldaDor {
               xMax               =  Start + Size;
               PixelOffset       +=  10;
             }
-            OutputHeader.Height     =   Width2;
+            OutputHeader.Height     =   HeaderExtent;
             MatrixView  .Width      =   xMax +  5;
           }
         }

@@ -1236,12 +1236,12 @@ namespace FenroRa
                     default: throw new System.ArgumentException("Uknown tag ID in SourceChannel_cb");
                 }
                 eAPI1_AudioBlock dstBlock = (eAPI1_AudioBlock)kvpSelf.Key;
-                uint dstDhannel = (uint)kvpSelf.Value;
+                uint dstChannel = (uint)kvpSelf.Value;
                 // The block item Tag holds the eAPI1_AudioBlock value as an int.
                 eAPI1_AudioBlock srcBlock = (eAPI1_AudioBlock)(((ComboBoxItem)cbBlock.SelectedItem).Tag);
                 KeyValuePair<int, string> kvpSrc = (KeyValuePair<int, string>)cb.SelectedItem;
                 uint srcChannel = (uint)kvpSrc.Key;
-                __Item.Output_Channel_SetSource(dstBlock, dstDhannel, srcBlock, srcChannel);
+                __Item.Output_Channel_SetSource(dstBlock, dstChannel, srcBlock, srcChannel);
             }
         }
 

@@ -242,14 +242,14 @@ namespace FenroRa
             col1.ElementStyle = (Style)this.FindResource("StyleCheckBoxCells");
             Grid1.Columns.Add(col1);
             Columns.Add(e.NIF.Id, new nifColumn(tb1, col1));
-            List<IPAddress> anis = new List<IPAddress>();
+            List<IPAddress> uniqueAddresses = new List<IPAddress>();
             foreach (UnicastIPAddressInformation info in e.NIF.GetIPProperties().UnicastAddresses)
             {
                 // An adapter can report the same address more than once; it is registered only
                 // once.
-                if (!anis.Contains(info.Address)) anis.Add(info.Address);
+                if (!uniqueAddresses.Contains(info.Address)) uniqueAddresses.Add(info.Address);
             }
-            IPAddressEntry.RegisterAndUpdateIPAddresses(e.NIF, anis);
+            IPAddressEntry.RegisterAndUpdateIPAddresses(e.NIF, uniqueAddresses);
         }
         public void SetInterfaceSearchScope(LibEmNeMa.InterfaceSearchMask mask, NetworkInterface nif, bool value)
         {

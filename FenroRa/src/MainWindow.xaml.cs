@@ -595,7 +595,7 @@ namespace FenroRa
 
                 if (Selection.SelectedItem is IFirmwareStatus)
                 {
-                    FirmewareUpgradeUI.Item = (IFirmwareStatus)Selection.SelectedItem;
+                    FirmwareUpgradeUI.Item = (IFirmwareStatus)Selection.SelectedItem;
                     TabFirmwareUpgrade.Visibility = Visibility.Visible;
                 }
                 else
@@ -605,7 +605,7 @@ namespace FenroRa
                         Tabs.SelectedItem = TabBasicInfo;
                     }
                     TabFirmwareUpgrade.Visibility = Visibility.Collapsed;
-                    FirmewareUpgradeUI.Item = null;
+                    FirmwareUpgradeUI.Item = null;
                 }
 
                 if (Selection.SelectedItem is IDiagnostics)

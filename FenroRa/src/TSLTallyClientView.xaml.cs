@@ -900,11 +900,11 @@ namespace FenroRa
             UIEditor.Visibility = Visibility.Collapsed;
         }
         /// <summary>
-        /// Despite the names, To is the lowest and From the highest outbound index included; e.g.
-        /// (8, 15) edits OutBound.9 to 16. Only rows present in the state dictionary get an editor
+        /// First is the lowest and Last the highest outbound index included; e.g. (8, 15) edits
+        /// OutBound.9 to 16. Only rows present in the state dictionary get an editor
         /// item, in dictionary order.
         /// </summary>
-        private void GPOEditScriptButtonx_Click(int To, int From)
+        private void GPOEditScriptButtonx_Click(int First, int Last)
         {
             int priority = 0;
             // The tool box is filled without being cleared first; it is emptied when leaving via
@@ -915,7 +915,7 @@ namespace FenroRa
                 ToolBox.Children.Add(child);
             }
             foreach (KeyValuePair<uint, EGPIO_State> GPIO in _GPIOs.TSLTallyClients_OutBound_State[ClientID])
-                if ((GPIO.Key >= To) && (GPIO.Key <= From))
+                if ((GPIO.Key >= First) && (GPIO.Key <= Last))
                 {
                     ExpressionContainer bc = new ExpressionContainer();
                     TSLTallyClientOutBound b = new TSLTallyClientOutBound(_GPIOs, ClientID, GPIO.Key, _Matrix, _InputPorts);

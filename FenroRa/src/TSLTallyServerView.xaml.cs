@@ -888,10 +888,10 @@ namespace FenroRa
         }
 
         /// <summary>
-        /// Opens the editor for the outbound keys from To to From, both inclusive. Only keys
+        /// Opens the editor for the outbound keys from First to Last, both inclusive. Only keys
         /// present in the state collection get an entry, in that collection's enumeration order.
         /// </summary>
-        private void GPOEditScriptButtonx_Click(int To, int From)
+        private void GPOEditScriptButtonx_Click(int First, int Last)
         {
             int Index = 0;
 
@@ -905,7 +905,7 @@ namespace FenroRa
 
             foreach (var a in _GPIOs.TSLTallyServer_OutBound_State)
             {
-                if (a.Key >= To && a.Key <= From)
+                if (a.Key >= First && a.Key <= Last)
                 {
                     ExpressionContainer Container = new ExpressionContainer();
                     var V = new TSLTallyServerOutBound(_GPIOs, a.Key, _Matrix, _InputPorts);

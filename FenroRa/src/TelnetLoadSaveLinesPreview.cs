@@ -150,7 +150,7 @@ namespace FenroRa
             StyleNeverIncluded.Setters.Add(new Setter(TextBlock.TextDecorationsProperty, TextDecorations.Strikethrough));
         }
 
-        public object Convert(object value, Type targeTtype, object parameter, System.Globalization.CultureInfo culture)
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // With neither CanInclude flag the line can never be sent, so it shows dark gray and
             // struck through. Otherwise either Included flag shows green, and anything else shows

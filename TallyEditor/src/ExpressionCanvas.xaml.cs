@@ -92,7 +92,7 @@ namespace TallyEditor
 
         private void Move(Point TargetPosition, ExpressionContainer E)
         {
-            int Modicum = 1;
+            int SearchDistance = 1;
 
             // A UIElement can have only one parent. A block nested in an expression slot, or shown
             // on another ExpressionCanvas, is detached there before it is added here.
@@ -126,15 +126,15 @@ namespace TallyEditor
             // target, along the axes only and never diagonally, and takes the first free spot.
             while (true)
             {
-                if (TestAndMove(Children, E, TargetPosition.X + Modicum, TargetPosition.Y))
+                if (TestAndMove(Children, E, TargetPosition.X + SearchDistance, TargetPosition.Y))
                     return;
-                if (TestAndMove(Children, E, TargetPosition.X - Modicum, TargetPosition.Y))
+                if (TestAndMove(Children, E, TargetPosition.X - SearchDistance, TargetPosition.Y))
                     return;
-                if (TestAndMove(Children, E, TargetPosition.X, TargetPosition.Y + Modicum))
+                if (TestAndMove(Children, E, TargetPosition.X, TargetPosition.Y + SearchDistance))
                     return;
-                if (TestAndMove(Children, E, TargetPosition.X, TargetPosition.Y - Modicum))
+                if (TestAndMove(Children, E, TargetPosition.X, TargetPosition.Y - SearchDistance))
                     return;
-                Modicum++;
+                SearchDistance++;
             }
         }
 

@@ -88,21 +88,21 @@ namespace libemnema
 		{
 			InvokeWhenNeeded(() =>
 			{
-				EmNeMaDevice deving;
+				EmNeMaDevice device;
 				if (this.DeviceListLookup.ContainsKey(BitConverter.ToString(addr)))
 				{
-					deving = this.DeviceListLookup[BitConverter.ToString(addr)];
-					deving.InvokeBasicInfoUpdated(c, f, d, r, major, minor, patch, label);
+					device = this.DeviceListLookup[BitConverter.ToString(addr)];
+					device.InvokeBasicInfoUpdated(c, f, d, r, major, minor, patch, label);
 				}
 				else
 				{
-					deving = new EmNeMaDevice(this, addr, c, f, d, r, major, minor, patch, label);
+					device = new EmNeMaDevice(this, addr, c, f, d, r, major, minor, patch, label);
 					lock (this.DeviceList)
 					{
-						this.DeviceList.Add(deving);
+						this.DeviceList.Add(device);
 					}
 				}
-				deving.Online = true;
+				device.Online = true;
 			});
 		}
 		/// <summary>
@@ -113,8 +113,8 @@ namespace libemnema
 		{
 			lock (this.DeviceList)
 			{
-				this.DeviceListLookup.TryGetValue(BitConverter.ToString(addr), out EmNeMaDevice deving);
-				return deving;
+				this.DeviceListLookup.TryGetValue(BitConverter.ToString(addr), out EmNeMaDevice device);
+				return device;
 			}
 		}
 
@@ -124,8 +124,8 @@ namespace libemnema
 		/// </summary>
 		public void OnClientIPConfig(byte[] addr, byte entrycount, byte[] entrydata)
 		{
-			var deving = FindDevice(addr);
-			if (deving == null)
+			var device = FindDevice(addr);
+			if (device == null)
 				return;
 			try
 			{
@@ -133,7 +133,7 @@ namespace libemnema
 				for (int i = 0; i < entrycount; i++)
 					newlist.Add(new EmNeMaDeviceIPNetwork(entrydata.Skip(i * 34).Take(34).ToArray()));
 				newlist.Sort();
-				deving.InvokeDeviceIPConfig(newlist);
+				device.InvokeDeviceIPConfig(newlist);
 			}
 			catch (Exception) { }
 		}
@@ -142,8 +142,8 @@ namespace libemnema
 		/// </summary>
 		public void OnClientRoute(byte[] addr, byte entrycount, byte[] entrydata)
 		{
-			var deving = FindDevice(addr);
-			if (deving == null)
+			var device = FindDevice(addr);
+			if (device == null)
 				return;
 			try
 			{
@@ -151,7 +151,7 @@ namespace libemnema
 				for (int i = 0; i < entrycount; i++)
 					newlist.Add(new EmNeMaDeviceRoute(entrydata.Skip(i * 70).Take(70).ToArray()));
 				newlist.Sort();
-				deving.InvokeDeviceRoutes(newlist);
+				device.InvokeDeviceRoutes(newlist);
 			}
 			catch (Exception) { }
 		}
@@ -167,12 +167,12 @@ namespace libemnema
 			{
 				if ((data.Length != 684) && (data.Length != (684+1)))
 					return;
-				var deving = FindDevice(addr);
-				if (deving == null)
+				var device = FindDevice(addr);
+				if (device == null)
 					return;
 				try
 				{
-					deving.InvokeDeviceConfig(new EmNeMaDeviceConfig(data));
+					device.InvokeDeviceConfig(new EmNeMaDeviceConfig(data));
 				}
 				catch (Exception) { }
 			}
@@ -181,12 +181,12 @@ namespace libemnema
 			{
 				if ((data.Length != 1004) && (data.Length != (1004+1)))
 					return;
-				var deving = FindDevice(addr);
-				if (deving == null)
+				var device = FindDevice(addr);
+				if (device == null)
 					return;
 				try
 				{
-					deving.InvokeDeviceConfig(new EmNeMaDeviceConfigV1(data));
+					device.InvokeDeviceConfig(new EmNeMaDeviceConfigV1(data));
 				}
 				catch (Exception) { }
 			}
@@ -194,24 +194,24 @@ namespace libemnema
 
 		public void OnClientResolvConf(byte[] addr, string config)
 		{
-			var deving = FindDevice(addr);
-			if (deving == null)
+			var device = FindDevice(addr);
+			if (device == null)
 				return;
-			deving.InvokeDeviceResolvConf(config);
+			device.InvokeDeviceResolvConf(config);
 		}
 
 		public void OnClientLog(byte[] addr, uint serial, string source, string channel, string message)
 		{
-			var deving = FindDevice(addr);
-			if (deving == null)
+			var device = FindDevice(addr);
+			if (device == null)
 				return;
-			deving.Log(serial, source, channel, message);
+			device.Log(serial, source, channel, message);
 		}
 
 		public void OnClientUploadConfigResult(byte[] addr, byte code)
 		{
-			var deving = FindDevice(addr);
-			if (deving == null)
+			var device = FindDevice(addr);
+			if (device == null)
 				return;
 			// A cast to an enum never throws, so undefined codes pass through as raw values.
 			EmNeMaDevice.UploadResultCode parsed = EmNeMaDevice.UploadResultCode.UnknownError;
@@ -220,7 +220,7 @@ namespace libemnema
 				parsed = (EmNeMaDevice.UploadResultCode)code;
 			}
 			catch { }
-			deving.InvokeDeviceUploadResult(parsed);
+			device.InvokeDeviceUploadResult(parsed);
 		}
 
 		#endregion

@@ -212,11 +212,11 @@ namespace libemnema
 					serial |= ((uint)buffer[15]) << 8;
 					serial |= ((uint)buffer[16]);
 
-					int approxinday;
-					int approxindata;
-					if ((approxinday = buffer.MemChr(17, 0, 16)) < 0)
+					int sourceLength;
+					int channelLength;
+					if ((sourceLength = buffer.MemChr(17, 0, 16)) < 0)
 						return;
-					if ((approxindata = buffer.MemChr(33, 0, 16)) < 0)
+					if ((channelLength = buffer.MemChr(33, 0, 16)) < 0)
 						return;
 
 					int infodatalen = length - 49;
@@ -224,8 +224,8 @@ namespace libemnema
 						return;
 
 					OnClientLog(addr, serial,
-						new string(Encoding.ASCII.GetChars(buffer, 17, approxinday)),
-						new string(Encoding.ASCII.GetChars(buffer, 33, approxindata)),
+						new string(Encoding.ASCII.GetChars(buffer, 17, sourceLength)),
+						new string(Encoding.ASCII.GetChars(buffer, 33, channelLength)),
 						new string(Encoding.ASCII.GetChars(buffer, 49, infodatalen)));
 					break;
 				case PacketTypes.PACKET_TYPE_RESOLV_CONF_REPLY:
