@@ -1252,7 +1252,7 @@ namespace FenroRa
             // the button, it is moved up so its bottom meets the canvas bottom. For example, with
             // canvas height 1100 and button top 820 there are 280 units of room, so a 400-high box
             // is placed at top 700.
-            double Top = (double)Canvas.GetTop(btnViewBootLog);
+            double Top = Canvas.GetTop(btnViewBootLog);
             double Bottom = MasterCanvas.Height - Top;
 
             if (e.NewSize.Height > Bottom)

@@ -148,7 +148,7 @@ namespace FenroRa
                     // The entry is dropped from both the lookup and the observable list only once
                     // every field is back at its cleared state. Each field is wiped by its own
                     // message, so removal happens on whichever null arrives last.
-                    if ((string)Entry.Name == "" && Entry.Value == "" && Entry.ValueFormat == "S" && !Entry.Writable)
+                    if (Entry.Name == "" && Entry.Value == "" && Entry.ValueFormat == "S" && !Entry.Writable)
                     {
                         DiagnosticsLookup.Remove(DiagId);
                         _Diagnostics.Remove(Entry);

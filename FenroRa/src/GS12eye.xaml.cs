@@ -48,7 +48,7 @@ namespace FenroRa
                 byte B8 = (B <= 0) ? (byte)0 : (B >= 1) ? (byte)0xFF : (byte)(B * 0xFF);
 
                 // Puts the first argument in the low byte and the third in bits 16–23.
-                return (int)(B8 << 0x10 | G8 << 0x8 | R8);
+                return B8 << 0x10 | G8 << 0x8 | R8;
             }
 
             private int GetPixel(UInt16 Value)

@@ -745,7 +745,7 @@ namespace FenroRa
                 TextBox tb = (sender as TextBox);
                 if (_GPIOs != null)
                 {
-                    uint index = (uint)((uint?)(tb.Tag)).Value;
+                    uint index = ((uint?)(tb.Tag)).Value;
                     GPI_Views[index].Label_Requests.Add(_GPIOs.TSLTallyClients_InBound_Request_Label(ClientID, index, tb.Text, GPI_Views_Label_Requests_PropertyChanged));
                 }
             }
@@ -757,7 +757,7 @@ namespace FenroRa
                 TextBox tb = (sender as TextBox);
                 if (_GPIOs != null)
                 {
-                    uint index = (uint)((uint?)(tb.Tag)).Value;
+                    uint index = ((uint?)(tb.Tag)).Value;
                     GPO_Views[index].Label_Requests.Add(_GPIOs.TSLTallyClients_OutBound_Request_Label(ClientID, index, tb.Text, GPO_Views_Label_Requests_PropertyChanged));
                 }
             }
@@ -847,7 +847,7 @@ namespace FenroRa
         {
             if (_GPIOs != null)
             {
-                uint index = (uint)((uint?)((sender as Button).Tag)).Value;
+                uint index = ((uint?)((sender as Button).Tag)).Value;
                 _GPIOs.TSLTallyClients_InBound_Request_State(ClientID, index, EGPIO_State.Set);
             }
         }
@@ -855,7 +855,7 @@ namespace FenroRa
         {
             if (_GPIOs != null)
             {
-                uint index = (uint)((uint?)((sender as Button).Tag)).Value;
+                uint index = ((uint?)((sender as Button).Tag)).Value;
                 _GPIOs.TSLTallyClients_InBound_Request_State(ClientID, index, EGPIO_State.Clear);
             }
         }
@@ -863,7 +863,7 @@ namespace FenroRa
         {
             if (_GPIOs != null)
             {
-                uint index = (uint)((uint?)((sender as Button).Tag)).Value;
+                uint index = ((uint?)((sender as Button).Tag)).Value;
                 _GPIOs.TSLTallyClients_OutBound_Request_State(ClientID, index, EGPIO_State.Set);
             }
         }
@@ -871,7 +871,7 @@ namespace FenroRa
         {
             if (_GPIOs != null)
             {
-                uint index = (uint)((uint?)((sender as Button).Tag)).Value;
+                uint index = ((uint?)((sender as Button).Tag)).Value;
                 _GPIOs.TSLTallyClients_OutBound_Request_State(ClientID, index, EGPIO_State.Clear);
             }
         }
@@ -883,7 +883,7 @@ namespace FenroRa
             if (!IgnoreChanges && (_GPIOs != null))
             {
                 CheckBox cb = sender as CheckBox;
-                uint index = (uint)((uint?)((sender as CheckBox).Tag)).Value;
+                uint index = ((uint?)((sender as CheckBox).Tag)).Value;
                 _GPIOs.TSLTallyClients_OutBound_Request_ScriptEnabled(ClientID, index, cb.IsChecked.Value);
             }
         }

@@ -115,7 +115,7 @@ namespace FenroRa
 			// uint.Parse throws on a part that is not a number; this happens before the dispatcher
 			// call.
 			uint HardwareId = uint.Parse(Sections[1]);
-			Invoke("[" + Section + "] " + Name, (Action)delegate
+			Invoke("[" + Section + "] " + Name, delegate
 			{
 				if (Disposed)
 					return;

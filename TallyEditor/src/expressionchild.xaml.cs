@@ -307,7 +307,7 @@ namespace TallyEditor
             // The canvas is fixed to the child's size plus a 4 px border on each side. Min, Max
             // and the size itself are all set so layout cannot stretch or shrink it. For example,
             // a 22x42 child gives a 30x50 canvas.
-            CanvasContainer.MinHeight = CanvasContainer.MaxHeight = (double)(CanvasContainer.Height = _Child.ActualHeight + BorderPxChild*2);
+            CanvasContainer.MinHeight = CanvasContainer.MaxHeight = CanvasContainer.Height = _Child.ActualHeight + BorderPxChild*2;
             CanvasContainer.MinWidth = CanvasContainer.MaxWidth = CanvasContainer.Width = _Child.ActualWidth + BorderPxChild*2;
 
             PolygonFrame.Fill = Brushes.Black;

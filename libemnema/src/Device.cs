@@ -170,7 +170,7 @@ namespace libemnema {
 				if (!IPv4_Addresses[i].Equals(IPAddress.Any) && IPv4_Prefixes[i] != 0) {
 					IPv4_Addresses[i].GetAddressBytes().CopyTo(data, offset + i * 4);
 					// Prefix bytes sit after the 16 address bytes, mirroring the reader.
-					data[16 + i + offset] = (byte)IPv4_Prefixes[i];
+					data[16 + i + offset] = IPv4_Prefixes[i];
 				}
 			offset += 20;
 
@@ -191,7 +191,7 @@ namespace libemnema {
 				if (!IPv6_Addresses[i].Equals(IPAddress.IPv6Any) && IPv6_Prefixes[i] != 0) {
 					IPv6_Addresses[i].GetAddressBytes().CopyTo(data, offset + i * 16);
 					// 64 = ADDR_COUNT × 16, the offset of the IPv6 prefix bytes.
-					data[64 + i + offset] = (byte)IPv6_Prefixes[i];
+					data[64 + i + offset] = IPv6_Prefixes[i];
 				}
 			offset += LIBEMNEMA_ENGINE_0_ADDR_COUNT * 17;
 

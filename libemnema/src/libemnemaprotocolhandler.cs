@@ -184,7 +184,7 @@ namespace libemnema
 						buffer_v4[19] = (byte)(this.port_ipv4);
 
 						var v4p = kvp.Value.nif.GetIPProperties().GetIPv4Properties();
-						this.socket_ipv4.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, (int)IPAddress.HostToNetworkOrder(v4p.Index));
+						this.socket_ipv4.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.HostToNetworkOrder(v4p.Index));
 
 						if ((kvp.Value.mask & InterfaceSearchMask.IPv4_Local) != 0)
 						{
@@ -220,7 +220,7 @@ namespace libemnema
 						buffer_v6[31] = (byte)(this.port_ipv6);
 
 						var v6p = kvp.Value.nif.GetIPProperties().GetIPv6Properties();
-						this.socket_ipv6.SetSocketOption(SocketOptionLevel.IPv6, SocketOptionName.MulticastInterface, (int)v6p.Index);
+						this.socket_ipv6.SetSocketOption(SocketOptionLevel.IPv6, SocketOptionName.MulticastInterface, v6p.Index);
 
 						if ((kvp.Value.mask & InterfaceSearchMask.IPv6_Local) != 0)
 						{
