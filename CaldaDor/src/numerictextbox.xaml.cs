@@ -273,8 +273,7 @@ namespace CaldaDor
 			int NumValue = 0;
 			if (NTBTextBox.Text != "")
 			{
-				bool OK = int.TryParse(NTBTextBox.Text, out NumValue);
-				if (OK == false)
+				if (!int.TryParse(NTBTextBox.Text, out NumValue))
 				{
 					// Restoring the last parsable text raises TextChanged again, and that pass
 					// takes the else branch and sets Value from the restored text.

@@ -113,10 +113,7 @@ namespace FenroRa
             var view = listView.View as GridView;
             // Example: with a 500-wide list, a 17-wide scroll bar and the 60-wide "#" column, the
             // Message column gets 423.
-            var workingWidth = listView.ActualWidth - SystemParameters.VerticalScrollBarWidth;
-            var col1 = workingWidth;
-
-            col1 -= view.Columns[0].ActualWidth;
+            var col1 = listView.ActualWidth - SystemParameters.VerticalScrollBarWidth - view.Columns[0].ActualWidth;
 
             view.Columns[1].Width = Math.Max(0, col1);
         }

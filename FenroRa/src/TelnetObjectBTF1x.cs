@@ -267,12 +267,11 @@ namespace FenroRa
                     }
                     else if (Name == "input.extrc.lockedat" && Value is int?)
                     {
-                        var uint_Value = ((int?)Value).Value;
                         // The device reports the lock time in units that are multiplied by 1000
                         // here, e.g. 270000 becomes 270000000. The int is widened to ulong before
                         // multiplying, so this cannot overflow. A negative int would wrap to a
                         // very large ulong.
-                        P.InputPortForce().ExtReclocker.SetReclockerLockedAt((ulong)uint_Value * 1000UL);
+                        P.InputPortForce().ExtReclocker.SetReclockerLockedAt((ulong)((int?)Value).Value * 1000UL);
                     }
                     else if (Name == "input.extrc.parameters" && Value is string)
                     {

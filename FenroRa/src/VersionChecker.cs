@@ -567,8 +567,7 @@ namespace FenroRa
           {
             if (!File.Exists(PV.TargetFileName))
             {
-              Task<byte[]> T = client.GetByteArrayAsync(PV.URL);
-              byte[] Data = T.Result;
+              byte[] Data = client.GetByteArrayAsync(PV.URL).Result;
               if (Data.Count() != PV.FileSize)
                 throw new Exception("Filesize does not match expected length");
               Directory.CreateDirectory(DownloadDir);
@@ -790,8 +789,7 @@ namespace FenroRa
         client.DefaultRequestHeaders.Add("User-Agent", "BarnStudio.exe " + ver.ToString());
 
         var content = new StringContent(GetJSON(Nodes), Encoding.UTF8, "application/json");
-        Task<HttpResponseMessage> HTTPReply = client.PostAsync("barnstudio-versions.php", content);
-        var httpStatus = HTTPReply.Result;
+        var httpStatus = client.PostAsync("barnstudio-versions.php", content).Result;
 
         if (httpStatus.StatusCode == System.Net.HttpStatusCode.OK)
         {
@@ -1074,8 +1072,7 @@ namespace FenroRa
       // Download binaries
       try
       {
-        Task<byte[]> T = client.GetByteArrayAsync(BarnStudio_PV.URL);
-        byte[] Data = T.Result;
+        byte[] Data = client.GetByteArrayAsync(BarnStudio_PV.URL).Result;
         if (Data.Count() != BarnStudio_PV.FileSize)
           throw new Exception("Filesize does not match expected length");
         Directory.CreateDirectory(DownloadDir);

@@ -56,10 +56,9 @@ namespace TallyEditor {
         }
 
         internal void SetFader(int counter) {
-            bool? isChecked = ScriptingEnabled.IsChecked;
             // IsChecked is read as non-null here and in ScriptingEnabled_Checked; an indeterminate
             // box would throw.
-            if (isChecked.Value) {
+            if (ScriptingEnabled.IsChecked.Value) {
                 ScriptEnabledLabel.Foreground = Brushes.White;
                 return;
             }
