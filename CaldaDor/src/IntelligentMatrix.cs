@@ -22,8 +22,8 @@ namespace CaldaDor {
 
     public static readonly Brush SelectionBoxBrush = Brushes.DarkGray;
     public static readonly Brush SelectionSelectBoxBrush = Brushes.DarkCyan;
-    public static readonly Thickness SelectionBoxBorderThickness = new Thickness(2);
-    public static readonly Thickness SelectionBoxPadding = new Thickness(1);
+    public static readonly Thickness SelectionBoxBorderThickness = new Thickness(_SelectionBoxBorderThickness);
+    public static readonly Thickness SelectionBoxPadding = new Thickness(_SelectionBoxPadding);
     public const double SelectionBoxSize = 16;
     private const double _SelectionBoxBorderThickness = 2;
     private const double _SelectionBoxPadding = 1;
@@ -1393,7 +1393,7 @@ namespace CaldaDor {
       needRecalc = false;
       var yMax = 0.0;
       var xMax = 0.0;
-      var PixelOffset = 3;
+      var PixelOffset = RowPixelOffset;
       var GroupExtent = 0.0;
       var LabelEdge   = 0.0;
       var HeaderExtent = 0.0;
@@ -1434,19 +1434,19 @@ namespace CaldaDor {
             Canvas.SetTop (Channel.UI2,  (double) PixelOffset);
             Canvas.SetLeft(Channel.UI1,  GroupExtent);
             Canvas.SetLeft(Channel.UI2,  LabelEdge);
-            PixelOffset += 15;
-            Size        += 15;
+            PixelOffset += NormalPixelSize;
+            Size        += NormalPixelSize;
           } else {
-            PixelOffset += 5;
-            Size        +=  5;
+            PixelOffset += SubGroupPixelSize;
+            Size        += SubGroupPixelSize;
           }
-          PixelOffset += 2;
-          Size        += 2;
+          PixelOffset += SpacingPixelSize;
+          Size        += SpacingPixelSize;
         }
         ((Border)Kvp.Value.UI).Height =  Size;
         // Only the end of the last group matters, so it is overwritten on each pass.
         yMax                     =  Start + Size;
-        PixelOffset             += 10;
+        PixelOffset             += GroupPixelSize;
       }
       InputHeader.Width         =  HeaderExtent;
       MatrixView.Height         =  yMax +  5;
@@ -1456,7 +1456,7 @@ namespace CaldaDor {
       {
         // Output columns use the same steps on the horizontal axis. They must run after the input
         // rows are placed, because each crosspoint box takes its top from its input's UI1.
-        PixelOffset = 3;
+        PixelOffset = ColumnPixelOffset;
         {
           GroupExtent = 0;
           LabelEdge   = 0;
@@ -1503,18 +1503,18 @@ namespace CaldaDor {
                     }
                   }
 
-                  PixelOffset   += 15;
-                  Size          += 15;
+                  PixelOffset   += NormalPixelSize;
+                  Size          += NormalPixelSize;
                 } else {
-                  PixelOffset   += 5;
-                  Size          += 5;
+                  PixelOffset   += SubGroupPixelSize;
+                  Size          += SubGroupPixelSize;
                 }
-                PixelOffset     += 2;
-                Size            += 2;
+                PixelOffset     += SpacingPixelSize;
+                Size            += SpacingPixelSize;
               }
               ((Border)Kvp.Value.UI).Width =  Size;
               xMax               =  Start + Size;
-              PixelOffset       +=  10;
+              PixelOffset       += GroupPixelSize;
             }
             OutputHeader.Height     =   HeaderExtent;
             MatrixView  .Width      =   xMax +  5;

@@ -345,9 +345,9 @@ namespace FenroRa
                         SFPModule.SFPModuleProperty o2 = o as SFPModule.SFPModuleProperty;
                         switch (o2.OptionIndex)
                         {
-                            case 0x07: BarnMini22DebugView_SFP1_0x07_Found(o2); break;
-                            case 0x0C: BarnMini22DebugView_SFP1_0x0c_Found(o2); break;
-                            case 0x0D: BarnMini22DebugView_SFP1_0x0d_Found(o2); break;
+                            case SFPModuleOptionIndex.InputLosSoftware: BarnMini22DebugView_SFP1_0x07_Found(o2); break;
+                            case SFPModuleOptionIndex.OperatingModeSelect: BarnMini22DebugView_SFP1_0x0c_Found(o2); break;
+                            case SFPModuleOptionIndex.InputLosHardware: BarnMini22DebugView_SFP1_0x0d_Found(o2); break;
                         }
                     }
                     break;
@@ -359,9 +359,9 @@ namespace FenroRa
                         SFPModule.SFPModuleProperty o2 = o as SFPModule.SFPModuleProperty;
                         switch (o2.OptionIndex)
                         {
-                            case 0x07: BarnMini22DebugView_SFP1_0x07_Removed(o2); break;
-                            case 0x0C: BarnMini22DebugView_SFP1_0x0c_Removed(o2); break;
-                            case 0x0D: BarnMini22DebugView_SFP1_0x0d_Removed(o2); break;
+                            case SFPModuleOptionIndex.InputLosSoftware: BarnMini22DebugView_SFP1_0x07_Removed(o2); break;
+                            case SFPModuleOptionIndex.OperatingModeSelect: BarnMini22DebugView_SFP1_0x0c_Removed(o2); break;
+                            case SFPModuleOptionIndex.InputLosHardware: BarnMini22DebugView_SFP1_0x0d_Removed(o2); break;
                         }
                     }
                     break;
@@ -381,9 +381,9 @@ namespace FenroRa
                     {
                         switch (o2.OptionIndex)
                         {
-                            case 0x07: BarnMini22DebugView_SFP2_0x07_Found(o2); break;
-                            case 0x0C: BarnMini22DebugView_SFP2_0x0c_Found(o2); break;
-                            case 0x0D: BarnMini22DebugView_SFP2_0x0d_Found(o2); break;
+                            case SFPModuleOptionIndex.InputLosSoftware: BarnMini22DebugView_SFP2_0x07_Found(o2); break;
+                            case SFPModuleOptionIndex.OperatingModeSelect: BarnMini22DebugView_SFP2_0x0c_Found(o2); break;
+                            case SFPModuleOptionIndex.InputLosHardware: BarnMini22DebugView_SFP2_0x0d_Found(o2); break;
                         }
                     }
                     break;
@@ -393,9 +393,9 @@ namespace FenroRa
                     {
                         switch (o2.OptionIndex)
                         {
-                            case 0x07: BarnMini22DebugView_SFP2_0x07_Removed(o2); break;
-                            case 0x0C: BarnMini22DebugView_SFP2_0x0c_Removed(o2); break;
-                            case 0x0D: BarnMini22DebugView_SFP2_0x0d_Removed(o2); break;
+                            case SFPModuleOptionIndex.InputLosSoftware: BarnMini22DebugView_SFP2_0x07_Removed(o2); break;
+                            case SFPModuleOptionIndex.OperatingModeSelect: BarnMini22DebugView_SFP2_0x0c_Removed(o2); break;
+                            case SFPModuleOptionIndex.InputLosHardware: BarnMini22DebugView_SFP2_0x0d_Removed(o2); break;
                         }
                     }
                     break;
@@ -409,11 +409,11 @@ namespace FenroRa
         {
             foreach (SFPModule.SFPModuleProperty p in m.Properties)
             {
-                if (p.OptionIndex == 0x07)
+                if (p.OptionIndex == SFPModuleOptionIndex.InputLosSoftware)
                     BarnMini22DebugView_SFP1_0x07_Found(p);
-                else if (p.OptionIndex == 0x0C)
+                else if (p.OptionIndex == SFPModuleOptionIndex.OperatingModeSelect)
                     BarnMini22DebugView_SFP1_0x0c_Found(p);
-                else if (p.OptionIndex == 0x0D)
+                else if (p.OptionIndex == SFPModuleOptionIndex.InputLosHardware)
                     BarnMini22DebugView_SFP1_0x0d_Found(p);
             }
             ((INotifyCollectionChanged)m.Properties).CollectionChanged += BarnMini22DebugView_SFP1_CollectionChanged;
@@ -423,11 +423,11 @@ namespace FenroRa
         {
             foreach (SFPModule.SFPModuleProperty p in m.Properties)
             {
-                if (p.OptionIndex == 0x07)
+                if (p.OptionIndex == SFPModuleOptionIndex.InputLosSoftware)
                     BarnMini22DebugView_SFP2_0x07_Found(p);
-                else if (p.OptionIndex == 0x0C)
+                else if (p.OptionIndex == SFPModuleOptionIndex.OperatingModeSelect)
                     BarnMini22DebugView_SFP2_0x0c_Found(p);
-                else if (p.OptionIndex == 0x0D)
+                else if (p.OptionIndex == SFPModuleOptionIndex.InputLosHardware)
                     BarnMini22DebugView_SFP2_0x0d_Found(p);
             }
             ((INotifyCollectionChanged)m.Properties).CollectionChanged += BarnMini22DebugView_SFP2_CollectionChanged;
@@ -441,11 +441,11 @@ namespace FenroRa
         {
             foreach (SFPModule.SFPModuleProperty p in m.Properties)
             {
-                if (p.OptionIndex == 0x07)
+                if (p.OptionIndex == SFPModuleOptionIndex.InputLosSoftware)
                     BarnMini22DebugView_SFP1_0x07_Removed(p);
-                else if (p.OptionIndex == 0x0C)
+                else if (p.OptionIndex == SFPModuleOptionIndex.OperatingModeSelect)
                     BarnMini22DebugView_SFP1_0x0c_Removed(p);
-                else if (p.OptionIndex == 0x0D)
+                else if (p.OptionIndex == SFPModuleOptionIndex.InputLosHardware)
                     BarnMini22DebugView_SFP1_0x0d_Removed(p);
             }
             ((INotifyCollectionChanged)m.Properties).CollectionChanged -= BarnMini22DebugView_SFP1_CollectionChanged;
@@ -455,11 +455,11 @@ namespace FenroRa
         {
             foreach (SFPModule.SFPModuleProperty p in m.Properties)
             {
-                if (p.OptionIndex == 0x07)
+                if (p.OptionIndex == SFPModuleOptionIndex.InputLosSoftware)
                     BarnMini22DebugView_SFP2_0x07_Removed(p);
-                else if (p.OptionIndex == 0x0C)
+                else if (p.OptionIndex == SFPModuleOptionIndex.OperatingModeSelect)
                     BarnMini22DebugView_SFP2_0x0c_Removed(p);
-                else if (p.OptionIndex == 0x0D)
+                else if (p.OptionIndex == SFPModuleOptionIndex.InputLosHardware)
                     BarnMini22DebugView_SFP2_0x0d_Removed(p);
             }
             ((INotifyCollectionChanged)m.Properties).CollectionChanged -= BarnMini22DebugView_SFP2_CollectionChanged;

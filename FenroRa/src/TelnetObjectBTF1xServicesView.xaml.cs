@@ -357,7 +357,7 @@ namespace FenroRa
                 // textbox inside it comes and goes, and Dispose clears it.
                 DT_StackPanel = new StackPanel();
                 MainGrid.Children.Add(DT_StackPanel);
-                Grid.SetRow(DT_StackPanel, 1);
+                Grid.SetRow(DT_StackPanel, ROW_DYNAMIC_TCP_PORT);
                 Grid.SetColumn(DT_StackPanel, 1);
                 DT_StackPanel.Orientation = System.Windows.Controls.Orientation.Horizontal;
 

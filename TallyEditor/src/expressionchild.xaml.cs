@@ -344,7 +344,7 @@ namespace TallyEditor
 
             PolygonFrame.Fill = Brushes.Black;
             PolygonFrame.Stroke = Brushes.DarkGray;
-            PolygonFrame.StrokeThickness = 3;
+            PolygonFrame.StrokeThickness = BorderPxNoChild;
 
             PointCollection PointList = new();
             double HalfWidth = 15;

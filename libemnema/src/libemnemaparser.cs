@@ -131,7 +131,7 @@ namespace libemnema
 			{
 				List<EmNeMaDeviceIPNetwork> newlist = new List<EmNeMaDeviceIPNetwork>();
 				for (int i = 0; i < entrycount; i++)
-					newlist.Add(new EmNeMaDeviceIPNetwork(entrydata.Skip(i * 34).Take(34).ToArray()));
+					newlist.Add(new EmNeMaDeviceIPNetwork(entrydata.Skip(i * EmNeMaDeviceIPNetwork.Length).Take(EmNeMaDeviceIPNetwork.Length).ToArray()));
 				newlist.Sort();
 				device.InvokeDeviceIPConfig(newlist);
 			}
@@ -149,7 +149,7 @@ namespace libemnema
 			{
 				List<EmNeMaDeviceRoute> newlist = new List<EmNeMaDeviceRoute>();
 				for (int i = 0; i < entrycount; i++)
-					newlist.Add(new EmNeMaDeviceRoute(entrydata.Skip(i * 70).Take(70).ToArray()));
+					newlist.Add(new EmNeMaDeviceRoute(entrydata.Skip(i * EmNeMaDeviceRoute.Length).Take(EmNeMaDeviceRoute.Length).ToArray()));
 				newlist.Sort();
 				device.InvokeDeviceRoutes(newlist);
 			}

@@ -137,9 +137,9 @@ namespace libemnema
 					{
 						// Presetup the buffers
 						// Identify request
-						buffer_v4[6] = 2;
+						buffer_v4[6] = (byte)PacketTypes.PACKET_TYPE_IDENTIFY_REQUEST;
 						// ipv4
-						buffer_v4[13] = 2;
+						buffer_v4[13] = (byte)EmNeMaNetworkFamily.AF_INET;
 						// port number
 						buffer_v4[18] = (byte)(this.port_ipv4 >> 8);
 						buffer_v4[19] = (byte)(this.port_ipv4);
@@ -151,8 +151,8 @@ namespace libemnema
 					else if (ip.AddressFamily == AddressFamily.InterNetworkV6)
 					{
 						// ipv6
-						buffer_v6[13] = 10;
-						buffer_v6[6] = 2;
+						buffer_v6[13] = (byte)EmNeMaNetworkFamily.AF_INET6;
+						buffer_v6[6] = (byte)PacketTypes.PACKET_TYPE_IDENTIFY_REQUEST;
 						buffer_v6[30] = (byte)(this.port_ipv6 >> 8);
 						buffer_v6[31] = (byte)(this.port_ipv6);
 
@@ -176,9 +176,9 @@ namespace libemnema
 					{
 						// Presetup the buffers
 						// Identify request
-						buffer_v4[6] = 2;
+						buffer_v4[6] = (byte)PacketTypes.PACKET_TYPE_IDENTIFY_REQUEST;
 						// ipv4
-						buffer_v4[13] = 2;
+						buffer_v4[13] = (byte)EmNeMaNetworkFamily.AF_INET;
 						// port number
 						buffer_v4[18] = (byte)(this.port_ipv4 >> 8);
 						buffer_v4[19] = (byte)(this.port_ipv4);
@@ -214,8 +214,8 @@ namespace libemnema
 					{
 						// Presetup the buffers
 						// ipv6
-						buffer_v6[13] = 10;
-						buffer_v6[6] = 2;
+						buffer_v6[13] = (byte)EmNeMaNetworkFamily.AF_INET6;
+						buffer_v6[6] = (byte)PacketTypes.PACKET_TYPE_IDENTIFY_REQUEST;
 						buffer_v6[30] = (byte)(this.port_ipv6 >> 8);
 						buffer_v6[31] = (byte)(this.port_ipv6);
 

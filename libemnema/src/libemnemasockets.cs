@@ -175,9 +175,9 @@ namespace libemnema
 						return;
 					// Many replies may carry one extra trailing byte, which is dropped before the
 					// exact length check. With 2 entries: 2*34+15=83, and 84 is also accepted.
-					if (length == (buffer[14] * 34 + 15 + 1))
+					if (length == (buffer[14] * EmNeMaDeviceIPNetwork.Length + 15 + 1))
 						length--;
-					if (length != (buffer[14] * 34 + 15))
+					if (length != (buffer[14] * EmNeMaDeviceIPNetwork.Length + 15))
 						return;
 					OnClientIPConfig(
 						addr,
@@ -190,13 +190,13 @@ namespace libemnema
 						return;
 					if (buffer[13] != 0)
 						return;
-					if (length == (buffer[14] * 70 + 15 + 1))
+					if (length == (buffer[14] * EmNeMaDeviceRoute.Length + 15 + 1))
 						length--;
-					if (length != (buffer[14] * 70 + 15))
+					if (length != (buffer[14] * EmNeMaDeviceRoute.Length + 15))
 						return;
 					OnClientRoute(addr, buffer[14], buffer
 						.Skip(15)
-						.Take(buffer[14]*70)
+						.Take(buffer[14] * EmNeMaDeviceRoute.Length)
 						.ToArray());
 					break;
 
