@@ -2203,6 +2203,7 @@ namespace FenroRa
 				set
 				{
 					if (_Customname != value) ParentPort.Parent.RequestChange("port." + Id.ToString(), "input.label", value);
+					_Customname = value;
 					base.Customname = value;
 				}
 			}
@@ -2252,6 +2253,7 @@ namespace FenroRa
 				set
 				{
 					if (_Customname != value) ParentPort.Parent.RequestChange("port." + Id.ToString(), "output.label", value);
+					_Customname = value;
 					base.Customname = value;
 				}
 			}

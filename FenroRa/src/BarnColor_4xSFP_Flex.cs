@@ -1549,6 +1549,7 @@ namespace FenroRa
                 set
                 {
                     if (_Customname != value) ParentPort.Parent.RequestChange("port." + Id.ToString(), "input.label", value);
+                    _Customname = value;
                     base.Customname = value;
                 }
             }
@@ -1592,6 +1593,7 @@ namespace FenroRa
                 set
                 {
                     if (_Customname != value) ParentPort.Parent.RequestChange("port." + Id.ToString(), "output.label", value);
+                    _Customname = value;
                     base.Customname = value;
                 }
             }
