@@ -118,7 +118,7 @@ namespace FenroRa
                 // The count is bits 5 and up of the speed register. A count of 0 shows 0 RPM
                 // instead of dividing by zero. Example: v1 = 16 and count = 256 gives 16 * 8192 *
                 // 60 / 256 / 2 = 15360 RPM.
-                double v = (count != 0) ? v1 * 8192 * 60 / count / 2 : 0;
+                double v = (count != 0) ? v1 * 8192 * 60 / count / NR : 0;
                 lblRPMRear1.Content = v.ToString() + " RPM";
             }
         }
@@ -128,7 +128,7 @@ namespace FenroRa
             {
                 double v1 = 1 << (RearFan2Dynamics.RealValue >> 5);
                 int count = RearFan2Speed.RealValue >> 5;
-                double v = (count != 0) ? v1 * 8192 * 60 / count / 2 : 0;
+                double v = (count != 0) ? v1 * 8192 * 60 / count / NR : 0;
                 lblRPMRear2.Content = v.ToString() + " RPM";
             }
         }
@@ -138,7 +138,7 @@ namespace FenroRa
             {
                 double v1 = 1 << (RearFan3Dynamics.RealValue >> 5);
                 int count = RearFan3Speed.RealValue >> 5;
-                double v = (count != 0) ? v1 * 8192 * 60 / count / 2 : 0;
+                double v = (count != 0) ? v1 * 8192 * 60 / count / NR : 0;
                 lblRPMRear3.Content = v.ToString() + " RPM";
             }
         }
@@ -148,7 +148,7 @@ namespace FenroRa
             {
                 double v1 = 1 << (RearFan4Dynamics.RealValue >> 5);
                 int count = RearFan4Speed.RealValue >> 5;
-                double v = (count != 0) ? v1 * 8192 * 60 / count / 2 : 0;
+                double v = (count != 0) ? v1 * 8192 * 60 / count / NR : 0;
                 lblRPMRear4.Content = v.ToString() + " RPM";
             }
         }
@@ -158,7 +158,7 @@ namespace FenroRa
             {
                 double v1 = 1 << (MatrixFanDynamics.RealValue >> 5);
                 int count = MatrixFanSpeed.RealValue >> 5;
-                double v = (count != 0) ? v1 * 8192 * 60 / count / 2 : 0;
+                double v = (count != 0) ? v1 * 8192 * 60 / count / NR : 0;
                 lblRPMMatrix.Content = v.ToString() + " RPM";
             }
         }
@@ -326,25 +326,25 @@ namespace FenroRa
             // The preview assumes a multiplier of 16, which is the v1 value the speed handlers use
             // when the dynamics field is 4. It applies the same formula to the raw count. Example:
             // 256 shows 15360 RPM.
-            double v = 16 * 8192 * 60.0 / numTargetRPM1.Value / 2;
+            double v = SR * 8192 * 60.0 / numTargetRPM1.Value / NR;
             lblTargetRPM1.Content = v.ToString() + " RPM";
         }
 
         private void numTargetRPM2_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            double v = 16 * 8192 * 60.0 / numTargetRPM2.Value / 2;
+            double v = SR * 8192 * 60.0 / numTargetRPM2.Value / NR;
             lblTargetRPM2.Content = v.ToString() + " RPM";
         }
 
         private void numTargetRPM3_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            double v = 16 * 8192 * 60.0 / numTargetRPM3.Value / 2;
+            double v = SR * 8192 * 60.0 / numTargetRPM3.Value / NR;
             lblTargetRPM3.Content = v.ToString() + " RPM";
         }
 
         private void numTargetRPM4_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            double v = 16 * 8192 * 60.0 / numTargetRPM4.Value / 2;
+            double v = SR * 8192 * 60.0 / numTargetRPM4.Value / NR;
             lblTargetRPM4.Content = v.ToString() + " RPM";
         }
 
