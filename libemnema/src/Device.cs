@@ -59,7 +59,7 @@ namespace libemnema {
 			IPv4_Addresses = new IPAddress[LIBEMNEMA_ENGINE_0_ADDR_COUNT];
 			for (int i = 0; i < IPv4_Addresses.Count(); ++i) IPv4_Addresses[i] = IPAddress.Any;
 			IPv4_Gateway = IPAddress.Any;
-			IPv4_Prefixes = new byte[4];
+			IPv4_Prefixes = new byte[LIBEMNEMA_ENGINE_0_ADDR_COUNT];
 			IPv4_NameServers = new IPAddress[LIBEMNEMA_ENGINE_0_NS_COUNT];
 			for (int i = 0; i < IPv4_NameServers.Count(); ++i) IPv4_NameServers[i] = IPAddress.Any;
 			IPv4_NameSearches = new string[LIBEMNEMA_ENGINE_0_SEARCH_COUNT];
@@ -67,7 +67,7 @@ namespace libemnema {
 			IPv6_Addresses = new IPAddress[LIBEMNEMA_ENGINE_0_ADDR_COUNT];
 			for (int i = 0; i < IPv6_Addresses.Count(); ++i) IPv6_Addresses[i] = IPAddress.IPv6Any;
 			IPv6_Gateway = IPAddress.IPv6Any;
-			IPv6_Prefixes = new byte[4];
+			IPv6_Prefixes = new byte[LIBEMNEMA_ENGINE_0_ADDR_COUNT];
 			IPv6_NameServers = new IPAddress[LIBEMNEMA_ENGINE_0_NS_COUNT];
 			for (int i = 0; i < IPv6_NameServers.Count(); ++i) IPv6_NameServers[i] = IPAddress.IPv6Any;
 			IPv6_NameSearches = new string[LIBEMNEMA_ENGINE_0_SEARCH_COUNT];
@@ -82,11 +82,11 @@ namespace libemnema {
 		/// </summary>
 		public EmNeMaDeviceConfig(byte[] data) {
 			IPv4_Addresses = new IPAddress[LIBEMNEMA_ENGINE_0_ADDR_COUNT];
-			IPv4_Prefixes = new byte[4];
+			IPv4_Prefixes = new byte[LIBEMNEMA_ENGINE_0_ADDR_COUNT];
 			IPv4_NameServers = new IPAddress[LIBEMNEMA_ENGINE_0_NS_COUNT];
 			IPv4_NameSearches = new string[LIBEMNEMA_ENGINE_0_SEARCH_COUNT];
 			IPv6_Addresses = new IPAddress[LIBEMNEMA_ENGINE_0_ADDR_COUNT];
-			IPv6_Prefixes = new byte[4];
+			IPv6_Prefixes = new byte[LIBEMNEMA_ENGINE_0_ADDR_COUNT];
 			IPv6_NameServers = new IPAddress[LIBEMNEMA_ENGINE_0_NS_COUNT];
 			IPv6_NameSearches = new string[LIBEMNEMA_ENGINE_0_SEARCH_COUNT];
 
