@@ -1572,16 +1572,7 @@ namespace FenroRa
 		{
 			DetectionThread_ProbeBarnColor_4xEthPoE DetectionProbe = Probe as DetectionThread_ProbeBarnColor_4xEthPoE;
 			BarnColor_4xEthPoe_ConnectionTCP Client = DetectionProbe.StealClient() as BarnColor_4xEthPoe_ConnectionTCP;
-			// WriteClient is swapped on the dispatcher thread, and the partly filled write
-			// buffer is discarded with it.
-			eventInvoker.Invoke(delegate ()
-			{
-				lock (SectionCacheLock)
-				{
-					WriteClient = Client;
-					WriteBuffer_fill = 0;
-				}
-			});
+			InstallWriteClient(Client);
 			lock (SectionCacheLock)
 			{
 				foreach (var S in Sections.ToList())

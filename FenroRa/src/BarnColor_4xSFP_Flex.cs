@@ -1089,14 +1089,7 @@ namespace FenroRa
 
             BarnColor_4xSFP_Flex_SDIConnectionTCP Client = P.StealClient() as BarnColor_4xSFP_Flex_SDIConnectionTCP;
 
-            eventInvoker.Invoke(() =>
-            {
-                lock (SectionCacheLock)
-                {
-                    WriteClient = Client;
-                    WriteBuffer_fill = 0;
-                }
-            });
+            InstallWriteClient(Client);
             lock (SectionCacheLock)
             {
                 bool Have_BarnColor4xSFP_Section = Sections.ContainsKey("BarnColor4xSFP");

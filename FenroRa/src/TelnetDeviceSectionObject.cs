@@ -205,14 +205,7 @@ namespace FenroRa
         internal override void DetectionThread_PostInstallProbe(DetectionThread_Probe Probe)
         {
             var Client = Probe.StealClient() as DeviceSectionConnectionTCP;
-            eventInvoker.Invoke(() =>
-            {
-                lock (SectionCacheLock)
-                {
-                    WriteClient = Client;
-                    WriteBuffer_fill = 0;
-                }
-            });
+            InstallWriteClient(Client);
             lock (SectionCacheLock)
             {
                 DetectionThread_PurgeSections_SectionCacheLocked();

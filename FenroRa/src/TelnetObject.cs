@@ -577,6 +577,24 @@ namespace FenroRa
 		}
 		#endregion
 		internal TelnetClient WriteClient = null;
+
+		/// <summary>
+		/// Called from the detection thread after a probe succeeds: the probe's connection becomes
+		/// the write client on the dispatcher, and the partly filled write buffer is dropped with
+		/// the old one. SectionCacheLock is taken on the dispatcher rather than held across the
+		/// call, so the dispatcher never waits on a thread that waits on it.
+		/// </summary>
+		internal void InstallWriteClient(TelnetClient Client)
+		{
+			eventInvoker.Invoke((Action)delegate
+			{
+				lock (SectionCacheLock)
+				{
+					WriteClient = Client;
+					WriteBuffer_fill = 0;
+				}
+			});
+		}
 		internal virtual void WriteClient_Send_SectionCacheLocked(string Section, string Name, object Value)
 		{
 			// Boxed ints match int? here, so both int and int? values send as plain numbers;

@@ -601,14 +601,7 @@ namespace FenroRa
         internal override void DetectionThread_PostInstallProbe(DetectionThread_Probe Probe)
         {
             DeviceSectionConnectionTCP Client = Probe.StealClient() as DeviceSectionConnectionTCP;
-            eventInvoker.Invoke((Action)delegate
-            {
-                lock (SectionCacheLock)
-                {
-                    WriteClient = Client;
-                    WriteBuffer_fill = 0;
-                }
-            });
+            InstallWriteClient(Client);
             lock (SectionCacheLock)
             {
                 AllPortsAvailable = false;
