@@ -290,7 +290,8 @@ namespace FenroRa
 
 		/// <summary>
 		/// Must be called on the dispatcher thread so requests start in the order the user made
-		/// them; the real work then runs on a helper thread under SectionCacheLock.
+		/// them; the real work then runs on a helper thread under SectionCacheLock, each helper
+		/// after the one before it.
 		/// </summary>
 		internal void RequestChange(WriteQueueObjectTelnetGeneric reference)
 		{
@@ -301,11 +302,14 @@ namespace FenroRa
 				Debugger.Break();
 				throw new ThreadStateException("Should be called from main thread directly");
 			}
+			Thread previous = RequestChangeThread;
 			Thread thr = new Thread((ThreadStart)delegate
 			{
 				// Queue must be done in order, unfortunately this means we
 				// can not change the main GUI thread directly as it might
 				// operate concurrent with TelnetThread() on other operation
+				previous?.Join();
+				previous = null;
 				lock (SectionCacheLock)
 				{
 					// We call the two calls as single statement to prevent running the echoed
@@ -318,7 +322,12 @@ namespace FenroRa
 			});
 			thr.Name = "Helper thread for TelnetRequestChange";
 			thr.Start();
+			RequestChangeThread = thr;
 		}
+		/// <summary>
+		/// The helper of the last request; only the dispatcher thread reads and sets it.
+		/// </summary>
+		Thread RequestChangeThread;
 
 		internal WriteQueueObjectTelnetGeneric RequestChange(string SectionName, string Name, int Value, PropertyChangedEventHandler PropertyChangedCallback)
 		{
@@ -1736,6 +1745,12 @@ namespace FenroRa
 			catch (Exception)
 			{
 				if (Debugger.IsAttached) Debugger.Break();
+				// The thread ends here: the master lock is released and DetectionThread cleared,
+				// so a later restart starts a new thread instead of waiting on a dead one.
+				if (!Monitor.IsEntered(DetectionThread_MasterLock))
+					Monitor.Enter(DetectionThread_MasterLock);
+				DetectionThread = null;
+				Monitor.Exit(DetectionThread_MasterLock);
 			}
 		}
 		#endregion
