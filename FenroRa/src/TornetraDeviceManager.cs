@@ -637,14 +637,14 @@ namespace FenroRa
                     }
                     if (Register != null)
                     {
-                        // An empty id is treated like null and removes the stored value.
+                        // An empty id is treated like null and removes the stored value, if any.
                         if (_EmnemaDevice_Id != null && _EmnemaDevice_Id != "")
                         {
                             Register.SetValue("EmnemaDevice_Id", EmnemaDevice_Id);
                         }
                         else
                         {
-                            Register.DeleteValue("EmnemaDevice_Id");
+                            Register.DeleteValue("EmnemaDevice_Id", false);
                         }
                     }
                     NotifyPropertyChanged("EmnemaDevice_Id");
