@@ -28,9 +28,9 @@ namespace TallyEditor
 		{
 			ExpressionContainer expressionContainer = new ExpressionContainer();
 
-			// Needs at least one input port. The seed is the first port in collection order, which
-			// is not necessarily the lowest Id.
-			LOS ctrl = new LOS(InputPorts, InputPorts.InputPorts.FirstOrDefault().Id);
+			// The seed is the first port in collection order, which is not necessarily the lowest
+			// Id; without ports it is 0.
+			LOS ctrl = new LOS(InputPorts, InputPorts.InputPorts.FirstOrDefault()?.Id ?? 0);
 			expressionContainer.Item = ctrl;
 			expressionContainer.IsFactory = true;
 

@@ -47,8 +47,9 @@ namespace TallyEditor
         {
             ExpressionContainer c = new ExpressionContainer();
             // The palette entry is seeded with the first port of each collection in its own order.
-            // The combo boxes list ports sorted by Id, so this may not be the top entry.
-            c.Item = new MatrixIs(Matrix, Matrix.OutputPorts.FirstOrDefault().Id, Matrix.InputPorts.FirstOrDefault().Id);
+            // The combo boxes list ports sorted by Id, so this may not be the top entry. Without
+            // ports the seed is 0.
+            c.Item = new MatrixIs(Matrix, Matrix.OutputPorts.FirstOrDefault()?.Id ?? 0, Matrix.InputPorts.FirstOrDefault()?.Id ?? 0);
             c.IsFactory = true;
             return c;
         }
