@@ -514,7 +514,8 @@ namespace CaldaDor
 
         /// <summary>
         /// Mirrors name changes made elsewhere into the grid. Writing the label text here raises
-        /// TextChanged and marks the row dirty while the text equals the stored name.
+        /// TextChanged, so the row's dirty flag is cleared after it: the text equals the stored
+        /// name.
         /// </summary>
         private void InputPort_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -533,9 +534,6 @@ namespace CaldaDor
                 {
                     // Update the text box value if changed by some other mechanism ...
                     Labels[InputHeadersLookup[param]].Text = param.Customname;
-                }
-                else
-                {
                     LabelChanged[InputHeadersLookup[param]] = false;
                 }
             }
