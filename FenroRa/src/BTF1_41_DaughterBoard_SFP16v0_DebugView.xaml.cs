@@ -953,12 +953,12 @@ namespace FenroRa
                     // The initial text is built from ValueInteger, while later updates use the
                     // Value string.
                     InsertionEvents.Text = "Events: " + _Insertion_DE.ValueInteger.ToString() + " pkts/sec";
-                    // Colour rule as coded: a value at or below IntegerWarningMaxValue gives
-                    // InitOK, a value at or below IntegerMaxValue gives InitFailed, and anything
-                    // above gives InitWarning. For example, with warning max 10 and max 100, a
-                    // value of 50 gives InitFailed.
+                    // Colour rule: a value at or below IntegerWarningMaxValue gives InitOK, a value
+                    // at or below IntegerMaxValue gives InitWarning, and anything above gives
+                    // InitFailed. For example, with warning max 10 and max 100, a value of 50
+                    // gives InitWarning.
                     BoxI2C.Fill = _Insertion_DE.ValueInteger <= _Insertion_DE.IntegerWarningMaxValue ? InitOK :
-                        (_Insertion_DE.ValueInteger <= _Insertion_DE.IntegerMaxValue ? InitFailed : InitWarning);
+                        (_Insertion_DE.ValueInteger <= _Insertion_DE.IntegerMaxValue ? InitWarning : InitFailed);
                 }
                 else
                 {
@@ -975,14 +975,14 @@ namespace FenroRa
                 // The same three-way colour rule as in the setter. It is repeated here so that a
                 // value change recolours the box.
                 BoxI2C.Fill = _Insertion_DE.ValueInteger <= _Insertion_DE.IntegerWarningMaxValue ? InitOK :
-                        (_Insertion_DE.ValueInteger <= _Insertion_DE.IntegerMaxValue ? InitFailed : InitWarning);
+                        (_Insertion_DE.ValueInteger <= _Insertion_DE.IntegerMaxValue ? InitWarning : InitFailed);
             }
             else if (e.PropertyName == "IntegerWarningMaxValue" || e.PropertyName == "IntegerMaxValue")
             {
                 // A change to either limit can move the colour even when the value stays the same,
                 // so the box is re-evaluated.
                 BoxI2C.Fill = _Insertion_DE.ValueInteger <= _Insertion_DE.IntegerWarningMaxValue ? InitOK :
-                        (_Insertion_DE.ValueInteger <= _Insertion_DE.IntegerMaxValue ? InitFailed : InitWarning);
+                        (_Insertion_DE.ValueInteger <= _Insertion_DE.IntegerMaxValue ? InitWarning : InitFailed);
             }
         }
         private void Diag_Added(DiagnosticsEntry DE)

@@ -89,6 +89,10 @@ namespace FenroRa
             {
                 
                 lblIOErr.Text = _DiagReadError.Value;
+                if (Prop0x0c != null && Prop0x0c.ValueInteger != 0)
+                {
+                    Box.Fill = _DiagReadError.ValueInteger == 0 ? InitOK : InitWarning;
+                }
             }
             private SFPModule _SM;
             public SFPModule SM
@@ -102,6 +106,9 @@ namespace FenroRa
                     if (_SM != null)
                     {
                         ((INotifyCollectionChanged)_SM.Properties).CollectionChanged -= SFP_tracker_CollectionChanged;
+                        // The old module's properties leave as one Remove, which detaches their
+                        // handlers and clears the panel.
+                        SFP_tracker_CollectionChanged(null, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, _SM.Properties.ToList()));
                     }
 
                     _SM = value;
@@ -3135,7 +3142,7 @@ namespace FenroRa
                     // Value string.
                     InsertionEvents.Text = "Events: " + _Insertion_DE.ValueInteger.ToString() + " pkts/sec";
                     BoxI2C.Fill = _Insertion_DE.ValueInteger <= _Insertion_DE.IntegerWarningMaxValue ? InitOK :
-                                    _Insertion_DE.ValueInteger <= _Insertion_DE.IntegerMaxValue ? InitFailed : InitWarning;
+                                    _Insertion_DE.ValueInteger <= _Insertion_DE.IntegerMaxValue ? InitWarning : InitFailed;
                 }
                 else
                 {
@@ -3150,13 +3157,13 @@ namespace FenroRa
             {
                 InsertionEvents.Text = "Events: " + _Insertion_DE.Value + " pkts/sec";
                 BoxI2C.Fill = _Insertion_DE.ValueInteger <= _Insertion_DE.IntegerWarningMaxValue ? InitOK :
-                                    _Insertion_DE.ValueInteger <= _Insertion_DE.IntegerMaxValue ? InitFailed : InitWarning;
+                                    _Insertion_DE.ValueInteger <= _Insertion_DE.IntegerMaxValue ? InitWarning : InitFailed;
             }
             else if (e.PropertyName == "IntegerWarningMaxValue"
                 || e.PropertyName == "IntegerMaxValue")
             {
                 BoxI2C.Fill = _Insertion_DE.ValueInteger <= _Insertion_DE.IntegerWarningMaxValue ? InitOK :
-                                    _Insertion_DE.ValueInteger <= _Insertion_DE.IntegerMaxValue ? InitFailed : InitWarning;
+                                    _Insertion_DE.ValueInteger <= _Insertion_DE.IntegerMaxValue ? InitWarning : InitFailed;
             }
 
         }
