@@ -181,7 +181,7 @@ namespace FenroRa
         class HardwareTypeNotPresent : HardwareType
         {
             public HardwareTypeNotPresent()
-                : base(13371337u)
+                : base(13371339u)
             {
                 this.SetParameterSpecification(0, "SFP present", "rB");
             }
